@@ -19,6 +19,9 @@ namespace FENVAVEL
         public const int TrlRefresh = 3;
         public const int TrlFwuManager = 5;
         public const int TrlFwuApiCalls = 6;
+        public const int TC_DCMESSAGE = TrlRadio;
+        public const int TC_CALLMESSAGE = TrlSubscription;
+        public const int TC_PROTOCOL = TrlProtocol;
 
         private SOPHO.Library.DIAGCLIENTCOMLib.DiagClientXClass diag;
 
