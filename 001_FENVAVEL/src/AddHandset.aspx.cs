@@ -8,8 +8,6 @@ using System.Data.OleDb;
 using System.Resources;
 using System.Text;
 using System.Collections;
-using BSS;
-using FWU.Domain;
 
 
 namespace FENVAVEL

@@ -16,7 +16,6 @@ using System.Resources;
 using System.IO;
 
 namespace FENVAVEL {
-    using ExceptionHandling = BSS.ExceptionHandling;
 
     /// <summary>
     /// Summary description for AddRange.

@@ -12,7 +12,7 @@ namespace FENVAVEL {
 
     using Microsoft.Win32;
     using ICSharpCode.SharpZipLib.Zip;
-    using ICSharpCode.SharpZipLib.Checksums;
+    using ICSharpCode.SharpZipLib.Checksum;
 
     using CALTETIX.FileSplitter;
 

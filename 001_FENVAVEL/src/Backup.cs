@@ -27,7 +27,7 @@ namespace FENVAVEL
 					s.SetLevel(9);
 					s.UseZip64 = ICSharpCode.SharpZipLib.Zip.UseZip64.Off;
 
-					ICSharpCode.SharpZipLib.Checksums.Crc32 crc32 = new ICSharpCode.SharpZipLib.Checksums.Crc32();
+					ICSharpCode.SharpZipLib.Checksum.Crc32 crc32 = new ICSharpCode.SharpZipLib.Checksum.Crc32();
 
 					foreach (string file in files)
 					{

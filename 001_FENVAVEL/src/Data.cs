@@ -841,7 +841,7 @@ namespace FENVAVEL
 						continue;
 					if (j == 1) 
 					{
-						receivePort = Convert.ToInt32(values[1], 10);
+						receivePort = Convert.ToInt32(value, 10);
 						break;
 					}
 					j++;

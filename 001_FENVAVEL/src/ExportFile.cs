@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using ADODB;
 using System.Data;
-using System.Data.OleDb;
+using OleDbDataAdapter = ADODB.OleDbDataAdapter;
 
 namespace FENVAVEL
 {

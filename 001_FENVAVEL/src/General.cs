@@ -33,4 +33,19 @@ namespace FENVAVEL
       return result;
     }
   }
+
+  /// <summary>
+  /// String extensions.
+  /// </summary>
+  public static class StringExtensions
+  {
+    /// <summary>
+    /// Format a string, as General.Format does.
+    /// </summary>
+    [System.Diagnostics.DebuggerStepThrough]
+    public static string Format(this string formatText, params object[] data)
+    {
+      return General.Format(formatText, data);
+    }
+  }
 }

@@ -335,6 +335,7 @@ namespace FENVAVEL
          HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(FenvavelUrl);
          request.KeepAlive = true;
          request.Credentials = CredentialCache.DefaultCredentials;
+         request.GetResponse().Close();
       }
 
       public static bool SendArchiveMail(List<string> emailTo, string subject, string body, string fileName)

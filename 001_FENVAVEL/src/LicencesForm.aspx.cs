@@ -8,7 +8,6 @@ using System.Threading;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
-using FWU.Common;
 
 /// <summary>
 /// Licence entry page: loads the stored handset, G729, two-channel upgrade, multi-site and branch

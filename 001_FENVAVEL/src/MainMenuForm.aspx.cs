@@ -9,7 +9,6 @@ using System.Web.UI.WebControls;
 using System.Resources;
 using System.IO;
 
-using FWU.Common;
 
 /// <summary>
 /// Main menu page: shows access point, subscription and licence usage, and offers backup, archive

@@ -10,9 +10,8 @@ namespace FENVAVEL {
     using System.Threading;
     using System.Configuration;
 
-    using FWU.Common;
 
-    using ICSharpCode.SharpZipLib.Checksums;
+    using ICSharpCode.SharpZipLib.Checksum;
     using ICSharpCode.SharpZipLib.Zip;
 
     using CALTETIX.FileSplitter;

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Configuration;
 using System.Globalization;
-using CALTETIX.CXi.Tools.Shared;
 
 namespace FENVAVEL
 {

@@ -1,5 +1,4 @@
 using System;
-using FWU.Common;
 using System.IO;
 using System.Globalization;
 using System.Net;
@@ -9,7 +8,6 @@ using System.Collections.Generic;
 using System.Net.Mail;
 using System.Threading;
 using CALTETIX.FileSplitter;
-using CALTETIX.CXi.Tools.Shared;
 
 namespace FENVAVEL
 {
@@ -458,7 +456,7 @@ namespace FENVAVEL
             }
             else
             {
-                this.diag.AddTraceLevel(Diag.TRACE_BASIC, "The nightly generated archive file does not exist!");
+                this.diag.Trace(Diag.TRACE_BASIC, "The nightly generated archive file does not exist!");
             }
         }
         /// <summary>

@@ -87,9 +87,9 @@ namespace FENVAVEL
 		public bool IsDataComplete()
 		{
 			int cnt = RadioCollection.Instance().CountOperational();
-			// Complete means one rfpinfo and one rfpchanocc row per operational radio; with zero
+			// Complete means one rfpstat and one rfpchocc row per operational radio; with zero
 			// operational radios this holds at once.
-			return ((m_EPMDataSet.rfpinfo.Count == (int)cnt)&&(m_EPMDataSet.rfpchanocc.Count == (int)cnt));
+			return ((m_EPMDataSet.rfpstat.Count == (int)cnt)&&(m_EPMDataSet.rfpchocc.Count == (int)cnt));
 		}
 
 		public void OnGetBoardStatistics(ProtocolMessage protocolMessage)

@@ -7,7 +7,6 @@ namespace FENVAVEL
     using System.Globalization;
     using System.Threading;
     using System.Text;
-    using FWU.Common;
 
     public class PrepareSubscriptionsForm : Page
     {

@@ -5,7 +5,6 @@ namespace FENVAVEL
 	using System.Security.Cryptography;
 	using System.Xml.Schema;
 	using System.Xml.Serialization;
-	using Protocol;
 
 	public class Subscription
 	{
@@ -1481,6 +1480,16 @@ namespace FENVAVEL
 			{
 				m_Diag.Exception(e);
 			}
+		}
+
+		/// <summary>
+		/// The DECT systems that PARI and SARI are asked for: RFPI is the host system, AUTONOMOUS
+		/// the system that subscriptions are prepared for (pack and go).
+		/// </summary>
+		public static class CalcRegion
+		{
+			public const int RFPI = 1;
+			public const int AUTONOMOUS = 2;
 		}
 
 		#region Status enums

@@ -182,5 +182,12 @@ namespace FENVAVEL
          protocolMessage.GetNextTermStatData( objectId );
       }
    }
-   
+
+   /// <summary>
+   /// The DECT system a subscription is created in when a performance walk finds one not yet known.
+   /// </summary>
+   public static class LoggingType
+   {
+      public const int LOGGING_NOT_EXIST = 1;
+   }
 }

@@ -22,6 +22,34 @@ namespace FENVAVEL
         public const int TC_DCMESSAGE = TrlRadio;
         public const int TC_CALLMESSAGE = TrlSubscription;
         public const int TC_PROTOCOL = TrlProtocol;
+        public const int TRACE_BASIC = TrlPerformance;
+        public const int INFO = TrlSubscription;
+
+        /// <summary>Trace levels of the performance data retrieval.</summary>
+        public static class Levels
+        {
+            public const int Entry = TrlPerformance;
+        }
+
+        /// <summary>Trace levels by how much is traced: Max is the lengthy FWU API tracing.</summary>
+        public static class TraceLevel
+        {
+            public const int Normal = TrlRefresh;
+            public const int High = TrlProtocol;
+            public const int Max = TrlFwuApiCalls;
+        }
+
+        /// <summary>Trace levels by the part of the system traced.</summary>
+        public static class TraceCategory
+        {
+            public const int Info = TrlSubscription;
+            public const int Blade = TrlFwuManager;
+        }
+
+        public static class DiagnoseLevel
+        {
+            public const uint ALL_FUNCTION_INOUT = TrlSubscription;
+        }
 
         private SOPHO.Library.DIAGCLIENTCOMLib.DiagClientXClass diag;
 
@@ -165,6 +193,20 @@ namespace FENVAVEL
             GetFileAndLineNumber(out fileName, out lineNumber);
             this.diag.HandleDiagTrace(traceLevel, fileName, lineNumber, message);
         }
+        public void Trace(uint traceLevel, string message)
+        {
+            string fileName;
+            int lineNumber;
+            GetFileAndLineNumber(out fileName, out lineNumber);
+            this.diag.HandleDiagTrace((int)traceLevel, fileName, lineNumber, message);
+        }
+        public void Trace(int traceLevel, string format, params object[] args)
+        {
+            string fileName;
+            int lineNumber;
+            GetFileAndLineNumber(out fileName, out lineNumber);
+            this.diag.HandleDiagTrace(traceLevel, fileName, lineNumber, string.Format(format, args));
+        }
         public bool TraceLevelEnabled(int traceLevel)
         {
             return (this.diag.TraceLevelEnabled(traceLevel));
@@ -183,5 +225,11 @@ namespace FENVAVEL
             lineNumber = previousFrame.GetFileLineNumber();  
         }
 
+    }
+
+    /// <summary>Trace level of the performance debug trace.</summary>
+    public static class DiagLevel
+    {
+        public const int FUNCTIONS = Diag.TrlPerformance;
     }
 }

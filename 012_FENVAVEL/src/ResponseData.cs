@@ -29,7 +29,15 @@ namespace FENVAVEL
 			SUBSCR_SUBSCRIBED,
 			SUBSCR_SUSPENDED,
 			SUBSCR_BLACK_LISTED,
-			SUBSCR_LAST_STATUS=SUBSCR_BLACK_LISTED
+			SUBSCR_LAST_STATUS=SUBSCR_BLACK_LISTED,
+			// Names the web app's Subscription.TranslateStatus uses for the values above
+			UNKNOWN = SUBSCR_UNKNOWN_STATUS,
+			FREE = SUBSCR_DISABLED,
+			ALLOCATED = SUBSCR_ALLOCATED,
+			ENABLED = SUBSCR_ENABLED,
+			SUBSCRIBED = SUBSCR_SUBSCRIBED,
+			SUSPENDED = SUBSCR_SUSPENDED,
+			BLACK_LISTED = SUBSCR_BLACK_LISTED
 		}
 
 		/// <summary>
@@ -2172,5 +2180,17 @@ namespace FENVAVEL
 		//-----------------Structures for C# dll ends ---------
 		//---------------------------------------------------------------------------------
 
+	}
+
+	/// <summary>
+	/// Message types of the replies to the debug trace (logging) requests.
+	/// </summary>
+	public static class MessageType
+	{
+		public const byte START_LOGGING_RSP = ResponseData.SET_RESULT;
+		public const byte TBC_LOG_IND = ResponseData.TBC_RECORD;
+		public const byte MBC_LOG_IND = ResponseData.MBC_RECORD;
+		public const byte TERM_LOG_IND = ResponseData.TERM_PERF_RECORD;
+		public const byte SYNC_LOG_IND = ResponseData.SYNC_PERF_RECORD;
 	}
 }

@@ -17,6 +17,14 @@ namespace FENVAVEL
             NOT_UNIQUE,
             OUT_OF_RANGE,
             FAILED,
+            DENIED,
+            INSUFFICIENT_RESOURCES,
+            // Names the web app's files use for the values above
+            Success = OK,
+            SUCCESS = OK,
+            NoError = OK,
+            Failure = FAILED,
+            ERROR = FAILED,
         };
 
         public static string GetResultText(Result.Values result)
