@@ -196,7 +196,7 @@ namespace FENVAVEL {
 				}
 				else
 				{
-					m_txtError.Text = rm.GetString("Range is too large, {0} numbers is maximum!".Format(MaxNumberImport));
+					m_txtError.Text = rm.GetString("Range is too large, {0} numbers is maximum!").Format(MaxNumberImport);
 					m_txtError.Visible = true;
 				}
 			}
@@ -284,7 +284,7 @@ namespace FENVAVEL {
 					}
 					else
 					{
-						m_txtError.Text = rm.GetString("Only {0} names/numbers can be imported at the time!".Format(MaxNumberImport));
+						m_txtError.Text = rm.GetString("Only {0} names/numbers can be imported at the time!").Format(MaxNumberImport);
 						m_txtError.Visible = true;
 					}
 				}

@@ -27,10 +27,8 @@ namespace FENVAVEL
 
 		private void TranslateUI()
 		{
-			// The year is part of the resource key, so the key changes every year. If no entry
-			// matches, the tooltip reads back empty.
-			lblCopyright.ToolTip = m_rm.GetString( string.Format(CultureInfo.InvariantCulture,
-				"© 2002-{0} CALTETIX Zentevik Unified Solutions B.V. All rights reserved.", DateTime.Today.Year));
+			lblCopyright.ToolTip = string.Format(CultureInfo.InvariantCulture, m_rm.GetString(
+				"© 2002-{0} CALTETIX Zentevik Unified Solutions B.V. All rights reserved."), DateTime.Today.Year);
 			lblCopyright.Text = "&copy; 2002-" + DateTime.Today.Year.ToString();
 		}
 
