@@ -1,6 +1,8 @@
 using NativeInterop;
+#if CRT_STARTUP
 using b;
 using PandAr;
+#endif
 using System;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
@@ -12,6 +14,11 @@ using System.Threading;
 #nullable disable
 internal partial class Module1
 {
+#if CRT_STARTUP
+  // The C runtime start-up of the mixed-mode DLL (start-up state, exit lists, AppDomain handles) and
+  // the externs of the native half. Nothing on Mono calls them and their types and library names are
+  // gone, so they stay out of the build; the members the wrappers reach follow the #endif or stand
+  // in Module1.Native.cs.
   [FixedAddressValueType]
   internal static int ExitGuard;
   [FixedAddressValueType]
@@ -584,6 +591,7 @@ internal partial class Module1
   /// The text buffer sits 12 bytes into the logic_error object.
   /// </summary>
   internal static unsafe sbyte* GetLogicErrorText(std.logic_error* p) => Module1.GetVectorData((std.v*) ((IntPtr) p + 12));
+#endif
 
   /// <summary>
   /// Each building holds two runs of 72-byte floors: the count at offset 4 and the count at offset
@@ -632,6 +640,7 @@ internal partial class Module1
     Module1.ResetBuffer((NativeInterop.NativeCharBuffer*) ((IntPtr) p + 8523692));
   }
 
+#if CRT_STARTUP
   internal static unsafe void DumpObject(CObject* p, CDumpContext* dc)
   {
   }
@@ -643,6 +652,7 @@ internal partial class Module1
   internal static unsafe void SerializeObject(CObject* p, CArchive* ar)
   {
   }
+#endif
 
   internal static unsafe void DeleteBlock(void* p) => Module1.delete(p);
 
@@ -655,6 +665,7 @@ internal partial class Module1
   {
     CCluster* p1 = (CCluster*) ((IntPtr) p + 24);
     uint num1 = 1023U;
+    uint num2;
     do
     {
       if (t)
@@ -668,7 +679,7 @@ internal partial class Module1
       Module1.ResetBuffer((NativeInterop.NativeCharBuffer*) ((IntPtr) p1 + 48));
       *(int*) ((IntPtr) p1 - 8) = 0;
       p1 = (CCluster*) ((IntPtr) p1 + 68);
-      uint num2 = num1 - 1U;
+      num2 = num1 - 1U;
       num1 = num2;
     }
     while (num2 > 0U);
@@ -717,12 +728,13 @@ internal partial class Module1
       {
         CCluster* p3 = (CCluster*) ((IntPtr) p + 16);
         uint num2 = 1023U;
+        uint num3;
         do
         {
           if (*(int*) ((IntPtr) p3 + 4) == num1)
             *(int*) p3 = *(int*) p3 != 0 ? 5 : 3;
           p3 = (CCluster*) ((IntPtr) p3 + 68);
-          uint num3 = num2 - 1U;
+          num3 = num2 - 1U;
           num2 = num3;
         }
         while (num3 > 0U);
@@ -773,6 +785,7 @@ internal partial class Module1
     *(int*) ((IntPtr) p + 4255696) = 1023;
     CCluster* p1 = (CCluster*) ((IntPtr) p + 24);
     uint num1 = 1023U;
+    uint num2;
     do
     {
       *(int*) ((IntPtr) p1 - 4) = 1023;
@@ -783,7 +796,7 @@ internal partial class Module1
       Module1.ResetBuffer((NativeInterop.NativeCharBuffer*) ((IntPtr) p1 + 48));
       *(int*) ((IntPtr) p1 - 8) = 0;
       p1 = (CCluster*) ((IntPtr) p1 + 68);
-      uint num2 = num1 - 1U;
+      num2 = num1 - 1U;
       num1 = num2;
     }
     while (num2 > 0U);
@@ -795,24 +808,26 @@ internal partial class Module1
     // MarkClusterRoot read.
     CCluster* p3 = (CCluster*) ((IntPtr) p + 2162630);
     uint num3 = 1023U;
+    uint num6;
     do
     {
       *(sbyte*) ((IntPtr) p2 + 1023) = (sbyte) 1;
       *(sbyte*) p2 = (sbyte) 1;
       CCluster* p4 = p3;
       uint num4 = 1023U;
+      uint num5;
       do
       {
         *(short*) ((IntPtr) p4 - 2093058) = (short) 0;
         *(short*) p4 = (short) 256;
         p4 = (CCluster*) ((IntPtr) p4 + 2);
-        uint num5 = num4 - 1U;
+        num5 = num4 - 1U;
         num4 = num5;
       }
       while (num5 > 0U);
       p2 = (CCluster*) ((IntPtr) p2 + 1);
       p3 = p4;
-      uint num6 = num3 - 1U;
+      num6 = num3 - 1U;
       num3 = num6;
     }
     while (num6 > 0U);
@@ -825,11 +840,11 @@ internal partial class Module1
   /// </summary>
   internal static unsafe void ResetFloor(CFloor* p)
   {
-    // The table pointer is read as a 32-bit int, so this layout assumes 32-bit pointers. The
-    // cursor starts 48 bytes into the first entry, which is why the fields below use negative
-    // offsets.
-    CDAP* cdapPtr = (CDAP*) ((IntPtr) *(int*) ((IntPtr) p + 64) + 48);
+    // The table pointer is read at its full width (8 bytes on 64-bit). The cursor starts 48 bytes
+    // into the first entry, which is why the fields below use negative offsets.
+    CDAP* cdapPtr = (CDAP*) (*(IntPtr*) ((IntPtr) p + 64) + 48);
     uint num1 = 1023U;
+    uint num3;
     do
     {
       int num2 = *(int*) ((IntPtr) cdapPtr - 36);
@@ -842,7 +857,7 @@ internal partial class Module1
         *(sbyte*) ((IntPtr) cdapPtr - 43) = (sbyte) 0;
       }
       cdapPtr = (CDAP*) ((IntPtr) cdapPtr + 68);
-      uint num3 = num1 - 1U;
+      num3 = num1 - 1U;
       num1 = num3;
     }
     while (num3 > 0U);
@@ -851,5 +866,7 @@ internal partial class Module1
     Module1.ResetBuffer((NativeInterop.NativeCharBuffer*) ((IntPtr) p + 20));
   }
 
+#if CRT_STARTUP
   internal static int _AfxInitManaged() => 0;
+#endif
 }
