@@ -792,7 +792,7 @@ namespace IPDect.DataLibrary
 				{
 					int ipRangeStart = int.Parse(ipRangeOnly.Substring(0, ipRangeOnly.IndexOf("-")), CultureInfo.InvariantCulture);
 					int ipRangeEnd = int.Parse(ipRangeOnly.Substring(ipRangeOnly.IndexOf("-") + 1), CultureInfo.InvariantCulture);
-					if (ipRange.StartsWith(ip.Substring(0, ip.LastIndexOf('.') - 1), StringComparison.InvariantCultureIgnoreCase))
+					if (ipRange.StartsWith(ip.Substring(0, ip.LastIndexOf('.') + 1), StringComparison.InvariantCultureIgnoreCase))
 					{
 						int ipOnly = int.Parse(ip.Substring(ip.LastIndexOf('.') + 1), CultureInfo.InvariantCulture);
 						retc = (ipOnly >= ipRangeStart) && (ipOnly <= ipRangeEnd);

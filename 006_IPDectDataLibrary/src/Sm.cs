@@ -172,9 +172,6 @@ namespace IPDect.DataLibrary
                         }
 
                         handsetCollection.Add(handset);
-                        // The loop ends after the first valid set, so at most one handset is added
-                        // per call.
-                        break;
                     }
                     else
                     {

@@ -4,8 +4,8 @@ namespace IPDect.DataLibrary {
 	using System.IO;
 
 	using IPDect.CommonLibrary;
-	using IPDect.CommonLibrary.Network;
-	using IPDect.CommonLibrary.Dect;
+	using static IPDect.CommonLibrary.Network;
+	using static IPDect.CommonLibrary.Dect;
 
 	/// <summary>
 	/// Configuration settings for a system on the network

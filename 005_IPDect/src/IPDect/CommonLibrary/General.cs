@@ -407,6 +407,15 @@ namespace IPDect.CommonLibrary
             item2 = temp;
         }
 
+        public static void Swap<T>(ref T item1, ref T item2)
+        {
+            Diag.TraceProgramFlow();
+
+            T temp = item1;
+            item1 = item2;
+            item2 = temp;
+        }
+
         public static bool TestBitSet(int testValue, int bitIndex)
         {
             Diag.TraceProgramFlow();
