@@ -2,12 +2,10 @@ using System;
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
-using IpDectDrawLib;
-using IPDect.Legacy.DECT.DAP;
 using IPDect.CommonLibrary;
 using System.Globalization;
 
-namespace DapSyncAnalyzer
+namespace LocationBuilder
 {
 	public class SearchDAP : MyForm
 	{
