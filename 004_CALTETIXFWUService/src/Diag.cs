@@ -205,15 +205,15 @@ namespace CALTETIX.FWU.Service
         }
 
         /// <summary>
-        /// Thread-pool threads share the "Main thread" key with the service thread. A thread
-        /// without a name has a null key, and Hashtable rejects that, so the call throws.
+        /// Thread-pool threads, and threads without a name such as the remoting threads, share
+        /// the "Main thread" key with the service thread.
         /// </summary>
         private DiagClientXClass GetDiag()
         {
             DiagClientXClass diag = null;
 
             string key = "Main thread";
-            if (!Thread.CurrentThread.IsThreadPoolThread)
+            if (!Thread.CurrentThread.IsThreadPoolThread && Thread.CurrentThread.Name != null)
                 key = Thread.CurrentThread.Name;
 
             diag = (DiagClientXClass)diagClients[key];

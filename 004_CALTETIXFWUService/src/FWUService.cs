@@ -65,8 +65,8 @@ namespace CALTETIX.FWU.Service {
         }
 
         private void Initialize() {
-            // The name must be set before Diag.Instance, because GetDiag picks its client by
-            // thread name and an unnamed thread would give a null key.
+            // The name is set before Diag.Instance, because GetDiag picks its client by thread
+            // name.
             Thread.CurrentThread.Name = "Main thread";
             diag = Diag.Instance();
 

@@ -477,7 +477,7 @@ namespace CALTETIX.FWU.Service
 				element.ServiceCallReleasedResponseReceived(ref service.releaseCause);
 				// A release that did not succeed counts as a failed message, unless the handset is
 				// already releasing or done.
-				if((byte)service.releaseCause != (byte) ReleaseCauses.Success)
+				if((byte)service.releaseCause != (byte) ServiceCallReleaseCause.NormalRelease)
 				{
 					if((element.State != HandsetState.Releasing)&&
 						(element.State != HandsetState.Finished)&&

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Collections.Generic;
 using System.Runtime.Remoting;
 using CALTETIX.FWU.Common;
-using CALTETIX.FWU.Diag;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
 
@@ -22,7 +21,7 @@ namespace CALTETIX.FWU.Service
 		/// </summary>
 		public RequestHandler()
 		{
-			diag = CALTETIX.FWU.Diag.Diag.Instance();
+			diag = Diag.Instance();
 			Initialize();
 			diag.Event("The remote object was initialized");
 		}
@@ -34,13 +33,13 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result SetConfigurationParameters(ConfigurationParameters parameters)
 		{
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "RequestHandler.SetConfigurationParameters");
+			diag.Trace (Diag.TraceLevels.BusinessLogic, "RequestHandler.SetConfigurationParameters");
 			string additional_info = "FWU Agent port:\t" + parameters.fwuAgentPort + 
 				"\nNo. of retries:\t" + parameters.numberOfRetries +
 				"\nRetry interval:\t" + parameters.retryInterval + " minutes" +
 				"\nDefault max no. of simultaneous updates:\t" + parameters.defaultMaxNoOfUpdates;
 
-			diag.Trace (Diag.Diag.TraceLevels.FWUAPI, additional_info);
+			diag.Trace (Diag.TraceLevels.FWUAPI, additional_info);
 
 			Result result = Result.ReqSucceeded;
 
@@ -51,7 +50,7 @@ namespace CALTETIX.FWU.Service
 			}
 			else
 			{
-				diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "Setting configuration parameters is not allowed");
+				diag.Trace (Diag.TraceLevels.BusinessLogic, "Setting configuration parameters is not allowed");
 				result = Result.ReqFailed;
 			}
 
@@ -65,14 +64,14 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result GetConfigurationParameters(out ConfigurationParameters parameters)
 		{
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "RequestHandler.GetConfigurationParameters");
+			diag.Trace (Diag.TraceLevels.BusinessLogic, "RequestHandler.GetConfigurationParameters");
 			Result result = serviceManagement.GetConfigurationParameters (out parameters);
 			string additional_info = "FWU Agent port:\t" + parameters.fwuAgentPort + 
 				"\nNo. of retries:\t" + parameters.numberOfRetries +
 				"\nRetry interval:\t" + parameters.retryInterval + " minutes" +
 				"\nDefault max no. of simultaneous updates:\t" + parameters.defaultMaxNoOfUpdates;
 
-			diag.Trace (Diag.Diag.TraceLevels.FWUAPI, additional_info);
+			diag.Trace (Diag.TraceLevels.FWUAPI, additional_info);
 			return result;
 		}
 
@@ -83,7 +82,7 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result SetUpdatePeriods(UpdatePeriod [] updatePeriods)
 		{
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "RequestHandler.SetUpdatePeriods");
+			diag.Trace (Diag.TraceLevels.BusinessLogic, "RequestHandler.SetUpdatePeriods");
 			string additional_info = "";
 			foreach (UpdatePeriod period in updatePeriods)
 			{
@@ -95,7 +94,7 @@ namespace CALTETIX.FWU.Service
 					"\nMaximum simultaneous updates:\t" + period.nrOfUpdates +
 					"\n---------------------------------\n";
 			}
-			diag.Trace (Diag.Diag.TraceLevels.FWUAPI, additional_info);
+			diag.Trace (Diag.TraceLevels.FWUAPI, additional_info);
 
 			Result result = Result.ReqSucceeded;
 
@@ -105,7 +104,7 @@ namespace CALTETIX.FWU.Service
 			}
 			else
 			{
-				diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "Setting update periods is not allowed");
+				diag.Trace (Diag.TraceLevels.BusinessLogic, "Setting update periods is not allowed");
 				result = Result.ReqFailed;
 			}
                 
@@ -119,7 +118,7 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result GetUpdatePeriods(out UpdatePeriod[] updatePeriods)
 		{
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "RequestHandler.GetUpdatePeriods");
+			diag.Trace (Diag.TraceLevels.BusinessLogic, "RequestHandler.GetUpdatePeriods");
 			Result result = serviceManagement.GetUpdatePeriods (out updatePeriods);
 
 			string additional_info = "";
@@ -133,7 +132,7 @@ namespace CALTETIX.FWU.Service
 					"\nMaximum simultaneous updates:\t" + period.nrOfUpdates +
 					"\n---------------------------------\n";
 			}
-			diag.Trace (Diag.Diag.TraceLevels.FWUAPI, additional_info);
+			diag.Trace (Diag.TraceLevels.FWUAPI, additional_info);
 
 			return result;
 		}
@@ -146,10 +145,10 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result SetFirmwareHandsetAssociation(string firmwareVersion, HandsetTypes handsetType)
 		{
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "RequestHandler.SetFirmwareHandsetAssociation");
+			diag.Trace (Diag.TraceLevels.BusinessLogic, "RequestHandler.SetFirmwareHandsetAssociation");
 			string additional_info = 
 				String.Format(CultureInfo.InvariantCulture, "Handset type: {0} Firmware version: {1}", handsetType.ToString(), firmwareVersion);
-			diag.Trace (Diag.Diag.TraceLevels.FWUAPI, additional_info);
+			diag.Trace (Diag.TraceLevels.FWUAPI, additional_info);
 
 			Result result = Result.ReqSucceeded;
 
@@ -159,7 +158,7 @@ namespace CALTETIX.FWU.Service
 			}
 			else
 			{
-				diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "Setting handset-firmware association is not allowed");
+				diag.Trace (Diag.TraceLevels.BusinessLogic, "Setting handset-firmware association is not allowed");
 				result = Result.ReqFailed;
 			}
 			if (result == Result.ReqSucceeded)
@@ -177,7 +176,7 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result GetFirmwareHandsetAssociations (out FirmwareHandsetAssociation [] associations)
 		{
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "RequestHandler.GetFirmwareHandsetAssociations");
+			diag.Trace (Diag.TraceLevels.BusinessLogic, "RequestHandler.GetFirmwareHandsetAssociations");
 			Result result = serviceManagement.GetFirmwareHandsetAssociations (out associations);
 
 			string additional_info = "";
@@ -188,7 +187,7 @@ namespace CALTETIX.FWU.Service
 					"\nFirmware version:\t" + association.firmwareFile + 
 					"\n---------------------------------\n";
 			}
-			diag.Trace (Diag.Diag.TraceLevels.FWUAPI, additional_info);
+			diag.Trace (Diag.TraceLevels.FWUAPI, additional_info);
 
 			return result;
 		}
@@ -200,9 +199,9 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result SendFirmwareFile(byte[] fileData, string firmwareFileName)
 		{
-			diag.Trace(Diag.Diag.TraceLevels.BusinessLogic, "RequestHandler.SendFirmwareFile");
+			diag.Trace(Diag.TraceLevels.BusinessLogic, "RequestHandler.SendFirmwareFile");
 			string additional_info = "File name:\t" + firmwareFileName + "\nFile size (in bytes):\t" + fileData.Length;
-			diag.Trace(Diag.Diag.TraceLevels.FWUAPI, additional_info);
+			diag.Trace(Diag.TraceLevels.FWUAPI, additional_info);
 			Result result = serviceManagement.SendFirmwareFile(fileData, firmwareFileName);
 
 			return result;
@@ -216,10 +215,10 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result RemoveFirmwareFile(string firmwareFileName, HandsetTypes handsetType)
 		{
-			diag.Trace(Diag.Diag.TraceLevels.BusinessLogic, "RequestHandler.RemoveFirmwareFile");
+			diag.Trace(Diag.TraceLevels.BusinessLogic, "RequestHandler.RemoveFirmwareFile");
 			string additional_info = "File name:\t" + firmwareFileName;
 			
-			diag.Trace(Diag.Diag.TraceLevels.FWUAPI, additional_info);
+			diag.Trace(Diag.TraceLevels.FWUAPI, additional_info);
 			try
 			{
 				// check if this firmware is currently used and there are handsets using it
@@ -248,7 +247,7 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result AddHandsetList(Handset [] handsets)
 		{
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "RequestHandler.AddHandsetList");
+			diag.Trace (Diag.TraceLevels.BusinessLogic, "RequestHandler.AddHandsetList");
 			Result result;
 			string additional_info = "";
 
@@ -261,15 +260,15 @@ namespace CALTETIX.FWU.Service
 					"\nSystem PARI:\t" + handset.pari +
 					"\n---------------------------------\n";
 			}
-			diag.Trace (Diag.Diag.TraceLevels.FWUAPI, additional_info);
+			diag.Trace (Diag.TraceLevels.FWUAPI, additional_info);
 			if (serviceManagement.ProcessState == FWUProcessState.Idle || serviceManagement.ProcessState == FWUProcessState.Paused)
 			{
-				diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "Adding handsets is allowed");
+				diag.Trace (Diag.TraceLevels.BusinessLogic, "Adding handsets is allowed");
 				result = handsetManagement.AddHandsetList(handsets);
 			}
 			else
 			{
-				diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "Adding handsets is not allowed");
+				diag.Trace (Diag.TraceLevels.BusinessLogic, "Adding handsets is not allowed");
 				result = Result.ReqFailed;
 			}
 			return result;
@@ -282,7 +281,7 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result GetHandsetList(out Handset[] handsets)
 		{
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "RequestHandler.GetHandsetList");
+			diag.Trace (Diag.TraceLevels.BusinessLogic, "RequestHandler.GetHandsetList");
 
 			Result result = handsetManagement.GetHandsetList (out handsets);
 
@@ -297,7 +296,7 @@ namespace CALTETIX.FWU.Service
 					"\nNo. of retries:\t" + handset.nrOfRetries +
 					"\n---------------------------------\n";
 			}
-			diag.Trace (Diag.Diag.TraceLevels.FWUAPI, additional_info);
+			diag.Trace (Diag.TraceLevels.FWUAPI, additional_info);
 
 			return result;
 		}
@@ -309,10 +308,10 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result GetProcessState (out FWUProcessState processState)
 		{
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "RequestHandler.GetProcessState");
+			diag.Trace (Diag.TraceLevels.BusinessLogic, "RequestHandler.GetProcessState");
 			processState = serviceManagement.ProcessState;
 			string additional_info = "Process state:\t" + processState;
-			diag.Trace (Diag.Diag.TraceLevels.FWUAPI, additional_info);
+			diag.Trace (Diag.TraceLevels.FWUAPI, additional_info);
 			return Result.ReqSucceeded;
 		}
 
@@ -324,24 +323,24 @@ namespace CALTETIX.FWU.Service
 		{
 			diag.Event ("Starting the update process");
 			string additional_info = "Desired FWU process state: Automatic";
-			diag.Trace (Diag.Diag.TraceLevels.FWUAPI, additional_info);
+			diag.Trace (Diag.TraceLevels.FWUAPI, additional_info);
 			Result result = Result.ReqSucceeded;
 
 			FWUProcessState processState = serviceManagement.ProcessState;
 			if (processState != FWUProcessState.Idle)
 			{
-				diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "Starting is not allowed because the update process state is " + processState.ToString());
+				diag.Trace (Diag.TraceLevels.BusinessLogic, "Starting is not allowed because the update process state is " + processState.ToString());
 				return Result.ReqFailed;
 			}
 
 			result = handsetManagement.StartUpdate ();
 			if (result == Result.ReqSucceeded)
 			{
-				diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "Update started");
+				diag.Trace (Diag.TraceLevels.BusinessLogic, "Update started");
 			}
 			else
 			{
-				diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "Starting the update failed");
+				diag.Trace (Diag.TraceLevels.BusinessLogic, "Starting the update failed");
 			}
 			return result;            
 		}
@@ -354,23 +353,23 @@ namespace CALTETIX.FWU.Service
 		{
 			diag.Event ("Canceling the update process");
 			string additional_info = "Desired FWU process state: Idle";
-			diag.Trace (Diag.Diag.TraceLevels.FWUAPI, additional_info);
+			diag.Trace (Diag.TraceLevels.FWUAPI, additional_info);
 			Result result = Result.ReqSucceeded;
 
 			FWUProcessState processState = serviceManagement.ProcessState;
 			if (processState != FWUProcessState.Ongoing)
 			{
-				diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "Canceling is not allowed because the update process state is " + processState.ToString());
+				diag.Trace (Diag.TraceLevels.BusinessLogic, "Canceling is not allowed because the update process state is " + processState.ToString());
 				return Result.ReqFailed;
 			}
 			result = handsetManagement.CancelUpdate ();
 			if (result == Result.ReqSucceeded)
 			{
-				diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "Update canceled");
+				diag.Trace (Diag.TraceLevels.BusinessLogic, "Update canceled");
 			}
 			else 
 			{
-				diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "Canceling the update failed");
+				diag.Trace (Diag.TraceLevels.BusinessLogic, "Canceling the update failed");
 			}
 			return result;            
 		}
@@ -383,23 +382,23 @@ namespace CALTETIX.FWU.Service
 		{
 			diag.Event ("Pausing the update process");
 			string additional_info = "Desired FWU process state: Paused";
-			diag.Trace (Diag.Diag.TraceLevels.FWUAPI, additional_info);
+			diag.Trace (Diag.TraceLevels.FWUAPI, additional_info);
 			Result result = Result.ReqSucceeded;
 
 			FWUProcessState processState = serviceManagement.ProcessState;
 			if (processState != FWUProcessState.Ongoing)
 			{
-				diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "Pausing is not allowed because the update process state is " + processState.ToString());
+				diag.Trace (Diag.TraceLevels.BusinessLogic, "Pausing is not allowed because the update process state is " + processState.ToString());
 				return Result.ReqFailed;
 			}
 			result = handsetManagement.PauseUpdate ();
 			if (result == Result.ReqSucceeded)
 			{
-				diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "Update paused");
+				diag.Trace (Diag.TraceLevels.BusinessLogic, "Update paused");
 			}
 			else
 			{
-				diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "Pausing the update failed");
+				diag.Trace (Diag.TraceLevels.BusinessLogic, "Pausing the update failed");
 			}
 			return result;            
 		}
@@ -412,23 +411,23 @@ namespace CALTETIX.FWU.Service
 		{
 			diag.Event ("Resuming the update process");
 			string additional_info = "Desired FWU process state: Automatic";
-			diag.Trace (Diag.Diag.TraceLevels.FWUAPI, additional_info);
+			diag.Trace (Diag.TraceLevels.FWUAPI, additional_info);
 			Result result = Result.ReqSucceeded;
 
 			FWUProcessState processState = serviceManagement.ProcessState;
 			if (processState != FWUProcessState.Paused)
 			{
-				diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "Resuming is not allowed because the update process state is " + processState.ToString());
+				diag.Trace (Diag.TraceLevels.BusinessLogic, "Resuming is not allowed because the update process state is " + processState.ToString());
 				return Result.ReqFailed;
 			}
 			result = handsetManagement.ResumeUpdate ();
 			if (result == Result.ReqSucceeded)
 			{
-				diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "Update resumed");
+				diag.Trace (Diag.TraceLevels.BusinessLogic, "Update resumed");
 			}
 			else 
 			{
-				diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "Resuming the update failed");
+				diag.Trace (Diag.TraceLevels.BusinessLogic, "Resuming the update failed");
 			}
 			return result;            
 		}
@@ -440,9 +439,9 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result RescheduleHandset(string dnr)
 		{
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "RequestHandler.RescheduleHandset");
+			diag.Trace (Diag.TraceLevels.BusinessLogic, "RequestHandler.RescheduleHandset");
 			string additional_info = "Reschedule handset, DNR:\t" + dnr;
-			diag.Trace (Diag.Diag.TraceLevels.FWUAPI, additional_info);
+			diag.Trace (Diag.TraceLevels.FWUAPI, additional_info);
 
 			Result result = handsetManagement.RescheduleHandset(dnr);
             
@@ -456,7 +455,7 @@ namespace CALTETIX.FWU.Service
 				additional_info = additional_info + " failed";
 			}
 
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, additional_info);
+			diag.Trace (Diag.TraceLevels.BusinessLogic, additional_info);
 
 			return result;
 		}
@@ -467,9 +466,9 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result RemoveReadyHandsets()
 		{
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "RequestHandler.RemoveReadyHandsets");
+			diag.Trace (Diag.TraceLevels.BusinessLogic, "RequestHandler.RemoveReadyHandsets");
 			string additional_info = "Removing ready handsets ...";
-			diag.Trace (Diag.Diag.TraceLevels.FWUAPI, additional_info);
+			diag.Trace (Diag.TraceLevels.FWUAPI, additional_info);
 
 			Result result = handsetManagement.RemoveReadyHandsets();
             
@@ -483,7 +482,7 @@ namespace CALTETIX.FWU.Service
 				additional_info = additional_info + " failed";
 			}
 
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, additional_info);
+			diag.Trace (Diag.TraceLevels.BusinessLogic, additional_info);
 
 			return result;
 		}
@@ -495,9 +494,9 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result RemoveFailedHandset(string dnr)
 		{
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "RequestHandler.RemoveFailedHandset");
+			diag.Trace (Diag.TraceLevels.BusinessLogic, "RequestHandler.RemoveFailedHandset");
 			string additional_info = "Removing failed handset, DNR:\t" + dnr;
-			diag.Trace (Diag.Diag.TraceLevels.FWUAPI, additional_info);
+			diag.Trace (Diag.TraceLevels.FWUAPI, additional_info);
 
 			Result result = handsetManagement.RemoveFailedHandset(dnr);
             
@@ -511,7 +510,7 @@ namespace CALTETIX.FWU.Service
 				additional_info = additional_info + " failed";
 			}
 
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, additional_info);
+			diag.Trace (Diag.TraceLevels.BusinessLogic, additional_info);
 
 			return result;
 		}
@@ -523,7 +522,7 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result GetFirmwareList(out string[] firmwareList)
 		{
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "RequestHandler.GetFirmwareList");
+			diag.Trace (Diag.TraceLevels.BusinessLogic, "RequestHandler.GetFirmwareList");
 			Result result = serviceManagement.GetFirmwareList (out firmwareList);
 
 			string additional_info = "Existing firmware files:";
@@ -532,7 +531,7 @@ namespace CALTETIX.FWU.Service
 				additional_info = additional_info + '\n' + firmware;
 			}
 
-			diag.Trace (Diag.Diag.TraceLevels.FWUAPI, additional_info);
+			diag.Trace (Diag.TraceLevels.FWUAPI, additional_info);
 
 			return result;
 		}
@@ -580,7 +579,7 @@ namespace CALTETIX.FWU.Service
 			}
 			else
 			{
-				CALTETIX.FWU.Diag.Diag.Instance().Exception ("No configuration settings can be found. Please check the configuration file");
+				Diag.Instance().Exception ("No configuration settings can be found. Please check the configuration file");
 			}
 		}	
 
@@ -609,10 +608,10 @@ namespace CALTETIX.FWU.Service
 			}
 			catch (System.NullReferenceException nrEx)
 			{
-				CALTETIX.FWU.Diag.Diag.Instance().Exception (nrEx);
-				CALTETIX.FWU.Diag.Diag.Instance().Event (String.Format(CultureInfo.InvariantCulture,"RequestHandler.Stop(): serviceManagement = {0}", (serviceManagement == null)? "null": serviceManagement.ToString()));
-				CALTETIX.FWU.Diag.Diag.Instance().Event (String.Format(CultureInfo.InvariantCulture,"RequestHandler.Stop(): handsetManagement = {0}", (handsetManagement == null)? "null": handsetManagement.ToString()));
-				CALTETIX.FWU.Diag.Diag.Instance().Event (String.Format(CultureInfo.InvariantCulture,"RequestHandler.Stop(): tcpChannel = {0}", (tcpChannel == null)? "null": tcpChannel.ToString()));
+				Diag.Instance().Exception (nrEx);
+				Diag.Instance().Event (String.Format(CultureInfo.InvariantCulture,"RequestHandler.Stop(): serviceManagement = {0}", (serviceManagement == null)? "null": serviceManagement.ToString()));
+				Diag.Instance().Event (String.Format(CultureInfo.InvariantCulture,"RequestHandler.Stop(): handsetManagement = {0}", (handsetManagement == null)? "null": handsetManagement.ToString()));
+				Diag.Instance().Event (String.Format(CultureInfo.InvariantCulture,"RequestHandler.Stop(): tcpChannel = {0}", (tcpChannel == null)? "null": tcpChannel.ToString()));
 			}
 		}
 
@@ -623,11 +622,11 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result RescheduleMovedHandset(Handset handset)
 		{
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "RequestHandler.RescheduleMovedHandset");
+			diag.Trace (Diag.TraceLevels.BusinessLogic, "RequestHandler.RescheduleMovedHandset");
 			string additional_info = "Rescheduling moved handset with DNR: " + handset.dnr +
 				"\nNew IP Address:\t" + handset.location +
 				"\nNew board number:\t" + handset.board;
-			diag.Trace (Diag.Diag.TraceLevels.FWUAPI, additional_info);
+			diag.Trace (Diag.TraceLevels.FWUAPI, additional_info);
 
 			Result result = handsetManagement.RescheduleMovedHandset(handset);
             
@@ -641,7 +640,7 @@ namespace CALTETIX.FWU.Service
 				additional_info = additional_info + " failed";
 			}
 
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, additional_info);
+			diag.Trace (Diag.TraceLevels.BusinessLogic, additional_info);
 
 			return result;
 		}
@@ -650,7 +649,7 @@ namespace CALTETIX.FWU.Service
 		private const int defaultFwuApiPort = 28010;
 		
 		private static TcpChannel tcpChannel;
-		private Diag.Diag diag;  
+		private Diag diag;  
 		private static ServiceManagement serviceManagement;
 		private static HandsetManagement handsetManagement;
 	}

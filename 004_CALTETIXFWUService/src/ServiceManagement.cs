@@ -4,7 +4,6 @@ using System.IO;
 using System.Net.Sockets;
 using System.Collections.Generic;
 using CALTETIX.FWU.Common;
-using CALTETIX.FWU.Diag;
 
 namespace CALTETIX.FWU.Service
 {
@@ -98,10 +97,10 @@ namespace CALTETIX.FWU.Service
 			// Create an empty list, the associations will be initialized when checking
 			// the firmware list
 			associations = new Hashtable ();
-			diag = CALTETIX.FWU.Diag.Diag.Instance();
+			diag = Diag.Instance();
 
 			dataHandler.LoadConfigurationData(ref configParam, ref updatePeriods, ref associations);
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "ServiceManagement initialized");
+			diag.Trace (Diag.TraceLevels.BusinessLogic, "ServiceManagement initialized");
 		}
 
 		/// <summary>
@@ -111,7 +110,7 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result SetConfigurationParameters(ConfigurationParameters parameters)
 		{
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "ServiceManagement.SetConfigurationParameters");
+			diag.Trace (Diag.TraceLevels.BusinessLogic, "ServiceManagement.SetConfigurationParameters");
 			Result result = Result.OtherFailure;
 			if (dataHandler.SaveConfigurationData (parameters, updatePeriods, associations))
 			{
@@ -128,7 +127,7 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result GetConfigurationParameters (out ConfigurationParameters parameters)
 		{
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "ServiceManagement.GetConfigurationParameters");
+			diag.Trace (Diag.TraceLevels.BusinessLogic, "ServiceManagement.GetConfigurationParameters");
 			parameters = configParam;
 			Result result = Result.ReqSucceeded;
 			return result;
@@ -141,7 +140,7 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result SetUpdatePeriods (UpdatePeriod[] periods)
 		{
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "ServiceManagement.SetUpdatePeriods");
+			diag.Trace (Diag.TraceLevels.BusinessLogic, "ServiceManagement.SetUpdatePeriods");
 			Result result = Result.OtherFailure;
 			if (dataHandler.SaveConfigurationData (configParam, ArrayList.Adapter (periods), associations))
 			{
@@ -158,7 +157,7 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result GetUpdatePeriods (out UpdatePeriod[] periods)
 		{
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "ServiceManagement.GetUpdatePeriods");
+			diag.Trace (Diag.TraceLevels.BusinessLogic, "ServiceManagement.GetUpdatePeriods");
 			periods = (UpdatePeriod[]) updatePeriods.ToArray (typeof(UpdatePeriod));
 			Result result = Result.ReqSucceeded;
 			return result;
@@ -172,13 +171,13 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result SetFirmwareHandsetAssociation (string firmwareVersion, HandsetTypes handsetType)
 		{
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "ServiceManagement.SetFirmwareHandsetAssociation");
+			diag.Trace (Diag.TraceLevels.BusinessLogic, "ServiceManagement.SetFirmwareHandsetAssociation");
 			Result result = Result.OtherFailure;
 
 			// verify if association already exists --> do nothing and return
 			if (((FirmwareHandsetAssociation) associations[handsetType]).firmwareFile.Equals(firmwareVersion,StringComparison.InvariantCultureIgnoreCase))
 			{
-				diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "ServiceManagement, Association already defined");
+				diag.Trace (Diag.TraceLevels.BusinessLogic, "ServiceManagement, Association already defined");
 				return Result.ReqSucceeded;
 			}
 			
@@ -210,7 +209,7 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result GetFirmwareHandsetAssociations (out FirmwareHandsetAssociation[] assoc)
 		{
-			diag.Trace (Diag.Diag.TraceLevels.BusinessLogic, "ServiceManagement.GetFirmwareHandsetAssociations");
+			diag.Trace (Diag.TraceLevels.BusinessLogic, "ServiceManagement.GetFirmwareHandsetAssociations");
 			assoc = new FirmwareHandsetAssociation[associations.Count];
 			associations.Values.CopyTo(assoc,0);
 			return Result.ReqSucceeded;
@@ -223,7 +222,7 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result SendFirmwareFile(byte [] fileData, string firmwareFileName)
 		{
-			diag.Trace(Diag.Diag.TraceLevels.BusinessLogic, "ServiceManagement.SendFirmwareFile");
+			diag.Trace(Diag.TraceLevels.BusinessLogic, "ServiceManagement.SendFirmwareFile");
 			if (!IsPlainFileName(firmwareFileName))
 			{
 				diag.Event(firmwareFileName + " is not a valid firmware file name");
@@ -241,7 +240,7 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result RemoveFirmwareFile(string firmwareFileName)
 		{
-			diag.Trace(Diag.Diag.TraceLevels.BusinessLogic, "ServiceManagement.RemoveFirmwareFile");
+			diag.Trace(Diag.TraceLevels.BusinessLogic, "ServiceManagement.RemoveFirmwareFile");
 			if (!IsPlainFileName(firmwareFileName))
 			{
 				diag.Event(firmwareFileName + " is not a valid firmware file name");
@@ -259,7 +258,7 @@ namespace CALTETIX.FWU.Service
 		/// <returns>Successful or failed result</returns>
 		public Result GetFirmwareList(out string [] firmwareList)
 		{
-			diag.Trace(Diag.Diag.TraceLevels.BusinessLogic, "ServiceManagement.GetFirmwareList");
+			diag.Trace(Diag.TraceLevels.BusinessLogic, "ServiceManagement.GetFirmwareList");
 			Result result = Result.ReqSucceeded;
 			ArrayList files = dataHandler.GetFirmwareList();
 			firmwareList = new string[files.Count];
@@ -290,7 +289,7 @@ namespace CALTETIX.FWU.Service
 			daf.EndInvoke(result);
 			// check if this is used and if we have to set to empty the firmware
 			bool needToRemove = false;
-			CALTETIX.FWU.Common.HandsetTypes handsetType = CALTETIX.FWU.Common.HandsetTypes.Unknown;
+			CALTETIX.FWU.Common.HandsetTypes handsetType = default(CALTETIX.FWU.Common.HandsetTypes);
 			string fileName = (string) state[1];
 
 			CALTETIX.FWU.Common.FirmwareHandsetAssociation [] assoc;
@@ -340,7 +339,7 @@ namespace CALTETIX.FWU.Service
                   		
 		private DataHandler dataHandler;
 
-		private Diag.Diag diag;
+		private Diag diag;
 		private ConfigurationParameters configParam;
 		private FWUProcessState processState;
 		private ArrayList updatePeriods;

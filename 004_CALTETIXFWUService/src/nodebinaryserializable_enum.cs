@@ -35,7 +35,10 @@ namespace CALTETIX.FWU.Service
 		/// </summary>
 		FWUServiceCallSetupRequest		= 0x02,
 		FWUServiceCallReleaseRequest	= 0x04,
-		FWUServiceDataRequest			= 0x06
+		FWUServiceDataRequest			= 0x06,
+		SetupServiceCall				= FWUServiceCallSetupRequest,
+		ReleaseServiceCall				= FWUServiceCallReleaseRequest,
+		TransparentData					= FWUServiceDataRequest
     }
     
 	/// <summary>
@@ -54,6 +57,7 @@ namespace CALTETIX.FWU.Service
 	public enum Status : byte 
 	{
 		Success 		= 0,
+		OK				= Success,
 		NotSupported	= 1,
 		BadArguments	= 2,
 		BadAddress		= 3,
