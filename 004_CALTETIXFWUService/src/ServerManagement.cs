@@ -228,10 +228,10 @@ namespace CALTETIX.FWU.Service
             // since our hash table contains this reference.
             if (server.IsConnected == true)
             {
-                server.Send(protocolMessage.Message);
-                // The response timer starts only once the connection is open and the send has been
-                // issued.
+                // The response timer starts only once the connection is open, and before the send,
+                // so that a response arriving at once finds it running and stops it.
                 protocolMessage.StartTimer();
+                server.Send(protocolMessage.Message);
                 return;
             }
 
