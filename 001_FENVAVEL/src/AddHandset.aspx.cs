@@ -8,6 +8,7 @@ using System.Data.OleDb;
 using System.Resources;
 using System.Text;
 using System.Collections;
+using CALTETIX.FWU.Common;
 
 
 namespace FENVAVEL

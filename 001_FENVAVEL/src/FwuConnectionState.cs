@@ -1,4 +1,4 @@
-namespace FENVAVEL
+namespace CALTETIX.FWU.Common
 {
     /// <summary>
     /// The connection state of the FENVAVEL to the Backend

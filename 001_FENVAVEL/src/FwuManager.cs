@@ -291,7 +291,7 @@ namespace FENVAVEL
             DectDataSet.SubscriptionDataTable subscriptionDataSet;
             int nrOfHandsets = 0;
 
-            lock (typeof(CALTETIX.FENVAVEL.Data.Data))
+            lock (typeof(Data))
             {
                 subscriptionDataSet = (DectDataSet.SubscriptionDataTable)this.handsetManagment.GetHandsetList();
                 statistics = new System.Collections.Hashtable();
@@ -448,7 +448,7 @@ namespace FENVAVEL
 
                     if (dnrs != null && dnrs.Length >= 1)
                     {
-                        lock (typeof(CALTETIX.FENVAVEL.Data.Data))
+                        lock (typeof(Data))
                         {
                             foreach (string dnr in dnrs)
                             {
@@ -751,7 +751,7 @@ namespace FENVAVEL
             {
                 DectDataSet.SubscriptionRow[] subscriptions;
                 DectDataSet.SubscriptionDataTable subscriptionDataSet;
-                lock (typeof(CALTETIX.FENVAVEL.Data.Data))
+                lock (typeof(Data))
                 {
                     subscriptionDataSet = (DectDataSet.SubscriptionDataTable)this.handsetManagment.GetHandsetList();
                     subscriptions = (DectDataSet.SubscriptionRow[])(subscriptionDataSet.Select(GetFilterString(true)));
@@ -845,7 +845,7 @@ namespace FENVAVEL
             // RPN is stored as hex, while the radio table filters on its decimal value. For
             // example, "1A" becomes RPN='26'.
             string filter = "RPN='" + System.Convert.ToInt32(sub.RPN, 16) + "'";
-            DectDataSet.RadioDataTable radios = CALTETIX.FENVAVEL.Data.Data.Instance().GetRadios();
+            DectDataSet.RadioDataTable radios = Data.Instance().GetRadios();
             DectDataSet.RadioRow[] radio = (DectDataSet.RadioRow[])radios.Select(filter);
             if (radio.Length > 0)
                 inputHandset.location = radio[0].IPAddress;
@@ -1028,7 +1028,7 @@ namespace FENVAVEL
             System.IO.StreamReader r = null;
             try
             {
-                string file = System.IO.Path.Combine(CALTETIX.FENVAVEL.Data.Data.Instance().GetDataDir(), "dapcfg.txt");
+                string file = System.IO.Path.Combine(Data.Instance().GetDataDir(), "dapcfg.txt");
 
                 r = new System.IO.StreamReader(file);
                 bool found = false;
@@ -1254,7 +1254,7 @@ namespace FENVAVEL
             DectDataSet.SubscriptionDataTable subscriptionDataSet;
             DectDataSet.SubscriptionRow[] subscriptions;
             CALTETIX.FWU.Common.Handset inputHandset;
-            lock (typeof(CALTETIX.FENVAVEL.Data.Data))
+            lock (typeof(Data))
             {
                 subscriptionDataSet = (DectDataSet.SubscriptionDataTable)this.handsetManagment.GetHandsetList();
                 subscriptions = (DectDataSet.SubscriptionRow[])(subscriptionDataSet.Select(this.GetFilterString(true)));
@@ -1382,7 +1382,7 @@ namespace FENVAVEL
                 success = UpdateErrorCodes.NoSubscriptionsPresent;
                 DectDataSet.SubscriptionRow[] subscriptions;
                 DectDataSet.SubscriptionDataTable subscriptionDataSet;
-                lock (typeof(CALTETIX.FENVAVEL.Data.Data))
+                lock (typeof(Data))
                 {
                     subscriptionDataSet = (DectDataSet.SubscriptionDataTable)this.handsetManagment.GetHandsetList();
                     subscriptions = (DectDataSet.SubscriptionRow[])(subscriptionDataSet.Select());
@@ -1486,7 +1486,7 @@ namespace FENVAVEL
                     
                     DectDataSet.SubscriptionRow[] subscriptions;
                     DectDataSet.SubscriptionDataTable subscriptionDataSet;
-                    lock (typeof(CALTETIX.FENVAVEL.Data.Data))
+                    lock (typeof(Data))
                     {
                         subscriptionDataSet = (DectDataSet.SubscriptionDataTable)this.handsetManagment.GetHandsetList();
                         subscriptions = (DectDataSet.SubscriptionRow[])(subscriptionDataSet.Select());
@@ -1589,7 +1589,7 @@ namespace FENVAVEL
             this.diag.Event("In RescheduleFailedHandsets");
             bool reschedule = false;
             bool remove = false;
-            lock (typeof(CALTETIX.FENVAVEL.Data.Data))
+            lock (typeof(Data))
             {
                 subscriptionDataSet = (DectDataSet.SubscriptionDataTable)this.handsetManagment.GetHandsetList();
                 subscriptions = (DectDataSet.SubscriptionRow[])(subscriptionDataSet.Select(GetFilterString(true)));
@@ -1690,7 +1690,7 @@ namespace FENVAVEL
             {
                 DectDataSet.SubscriptionRow[] subscriptions;
                 DectDataSet.SubscriptionDataTable subscriptionDataSet;
-                lock (typeof(CALTETIX.FENVAVEL.Data.Data))
+                lock (typeof(Data))
                 {
                     subscriptionDataSet = (DectDataSet.SubscriptionDataTable)this.handsetManagment.GetHandsetList();
                     subscriptions = (DectDataSet.SubscriptionRow[])(subscriptionDataSet.Select(GetFilterString(true)));

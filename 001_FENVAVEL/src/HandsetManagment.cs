@@ -3,7 +3,7 @@ using System.Collections;
 using System.Data;
 using CALTETIX.FWU.Common;
 
-namespace FENVAVEL
+namespace CALTETIX.FWU.Common
 {
 	/// -------------------------------------------------------------------------------
 	/// <summary>
@@ -20,6 +20,10 @@ namespace FENVAVEL
 			PPModelName = name;
 		}
 	}
+}
+
+namespace FENVAVEL
+{
 
 	/// <summary>
 	/// Handset management taks, delegated from MainProgram class to

@@ -2,9 +2,9 @@ using System;
 using System.Net;
 using System.Reflection;
 
-using CALTETIX.FWU.Common;
+using FENVAVEL;
 
-namespace FENVAVEL
+namespace CALTETIX.FWU.Common
 {
     /// <summary>
     /// This class talks to the FWU API component
