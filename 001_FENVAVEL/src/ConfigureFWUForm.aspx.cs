@@ -337,10 +337,10 @@ namespace FENVAVEL
         private FirmwareHandsetAssociation FindAssociation(HandsetType htype, FirmwareHandsetAssociation[] associations)
         {
             FirmwareHandsetAssociation retVal;
-            // A struct with no match is returned with an empty file name and handset type
-            // DECTUnknown, never null.
+            // A struct with no match is returned with an empty file name and the default handset
+            // type, never null.
             retVal.firmwareFile = string.Empty;
-            retVal.handsetType = HandsetTypes.DECTUnknown;
+            retVal.handsetType = default(HandsetTypes);
             if (associations != null)
             {
                 foreach (FirmwareHandsetAssociation assoc in associations)

@@ -301,7 +301,7 @@ namespace FENVAVEL
                 foreach (CALTETIX.FWU.Common.HandsetState item in Enum.GetValues(typeof(CALTETIX.FWU.Common.HandsetState)))
                 {
                     nrOfHandsets = subscriptionDataSet.Select(string.Format("({0}) AND FWUState={1}", this.GetFilterString(true), (int)item)).Length;
-                    statistics.Add(Enum.GetName(typeof(CALTETIX.FWU.Common.HandsetState), item), nrOfHandsets);
+                    statistics[Enum.GetName(typeof(CALTETIX.FWU.Common.HandsetState), item)] = nrOfHandsets;
                 }
             }
 
