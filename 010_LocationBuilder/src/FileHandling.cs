@@ -246,8 +246,8 @@ namespace LocationBuilder
 
 				// Image names in the file are bare file names and are joined to this folder by
 				// plain string concatenation. folder therefore has to end in a directory
-				// separator, which is why the QualifyPath result is used.
-				folder = General.QualifyPath(Path.GetDirectoryName(filePath));
+				// separator: the system's own, as the image reader hands the path to native code.
+				folder = Path.GetDirectoryName(filePath) + Path.DirectorySeparatorChar;
 				sr = new StreamReader(filePath);
 				tr = new XmlTextReader(sr);
 				// Only significant white space is kept, so indentation written with

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
 using IPDect.CommonLibrary;
-using IPDect.DrawingLibrary;
+using IPDect.DrawingObjectsLibrary;
 using System.Globalization;
 
 namespace LocationBuilder

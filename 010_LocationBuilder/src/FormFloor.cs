@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using System.Globalization;
 
 using IPDect.CommonLibrary;
-using IPDect.IPDectDrawLib;
+using IPDect.DrawingObjectsLibrary;
 
 namespace LocationBuilder
 {

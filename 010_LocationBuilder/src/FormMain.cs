@@ -7,6 +7,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Globalization;
 
+using AlneTra.CommonLibrary;
 using IPDect.CommonLibrary;
 using IPDect.DrawingObjectsLibrary;
 
@@ -115,7 +116,7 @@ namespace LocationBuilder
         {
             bool returnValue = defaultValue;
 
-            if (Properties.Settings.Default.PropertyValues[field] != null)
+            if (Properties.Settings.Default[field] != null)
             {
                 returnValue = bool.Parse(Properties.Settings.Default.PropertyValues[field].PropertyValue.ToString());
             }
@@ -130,7 +131,7 @@ namespace LocationBuilder
         {
             Color returnValue = defaultColor;
 
-            if (Properties.Settings.Default.PropertyValues[field] != null)
+            if (Properties.Settings.Default[field] != null)
             {
                 returnValue = (Color)Properties.Settings.Default.PropertyValues[field].PropertyValue;
             }
@@ -148,7 +149,7 @@ namespace LocationBuilder
         {
             float returnValue = defaultValue;
 
-            if (Properties.Settings.Default.PropertyValues[field] != null)
+            if (Properties.Settings.Default[field] != null)
             {
                 returnValue = float.Parse(Properties.Settings.Default.PropertyValues[field].PropertyValue.ToString(), CultureInfo.InvariantCulture);
             }
@@ -165,7 +166,7 @@ namespace LocationBuilder
         {
             int returnValue = defaultValue;
 
-            if (Properties.Settings.Default.PropertyValues[field] != null)
+            if (Properties.Settings.Default[field] != null)
             {
                 returnValue =
                     int.Parse(Properties.Settings.Default.PropertyValues[field].PropertyValue.ToString(), CultureInfo.InvariantCulture);
@@ -309,14 +310,16 @@ namespace LocationBuilder
                     area.AreaName = areaForm.AreaName;
                     area.FillColor = floor.FillColor = areaForm.FillColor;
                     area.Height = floor.Height = areaForm.ObjectHeight;
-                    area.ImageFile = areaForm.ImageFilename;
-                    area.Info = areaForm.ObjectInfo;
+                    area.ImageFile = floor.ImageFile = areaForm.ImageFilename;
+                    area.Info = floor.Info = areaForm.ObjectInfo;
                     area.LineColor = floor.LineColor = PanelMap.OutlineColor;
                     area.LineWeight = floor.LineWeight = PanelMap.OutlineWeight;
                     area.Transparant = floor.Transparant = areaForm.Transparant;
                     area.Width = floor.Width = areaForm.ObjectWidth;
                     area.X = floor.X = areaForm.FloorX;
                     area.Y = floor.Y = areaForm.FloorY;
+                    area.GridSize = PanelMap.GridSize;
+                    area.GridVisible = PanelMap.GridVisible;
                     area.Floors.Add(floor);
                     SetFormatString(area);
                     PanelMap.SelectedFloor = 0;
@@ -594,6 +597,8 @@ namespace LocationBuilder
                 if (PanelMap.SelectedBuilding != null && PanelMap.State == MapPanel.ViewState.BuildingView)
                     floors = PanelMap.SelectedBuilding.Floors;
 
+                // Mono keeps the selected index through Clear, so it is dropped first.
+                DomainUpDownFloor.SelectedIndex = -1;
                 DomainUpDownFloor.Items.Clear();
                 foreach (Floor floor in floors)
                 {
@@ -668,7 +673,7 @@ namespace LocationBuilder
         {
             Diag.TraceProgramFlow();
 
-            areaForm.Name = "Edit Area";
+            areaForm.Text = "Edit Area";
             areaForm.AreaName = area.AreaName;
             areaForm.FillColor = area.FillColor;
             areaForm.FormatString = formatString;
@@ -684,7 +689,7 @@ namespace LocationBuilder
                 // Floor 0 is kept in step with the area.
                 area.FillColor = area.Floors[0].FillColor = areaForm.FillColor;
                 area.Height = area.Floors[0].Height = areaForm.ObjectHeight;
-                area.ImageFile = areaForm.ImageFilename;
+                area.ImageFile = area.Floors[0].ImageFile = areaForm.ImageFilename;
                 area.Info = area.Floors[0].Info = areaForm.ObjectInfo;
                 area.LineColor = area.Floors[0].LineColor = PanelMap.OutlineColor;
                 area.LineWeight = area.Floors[0].LineWeight = PanelMap.OutlineWeight;
@@ -704,7 +709,7 @@ namespace LocationBuilder
         {
             Diag.TraceProgramFlow();
 
-            buildingForm.Name = "Edit Building";
+            buildingForm.Text = "Edit Building";
             Building building;
             float height;
             float width;
@@ -771,7 +776,7 @@ namespace LocationBuilder
         {
             Diag.TraceProgramFlow();
 
-            dapForm.Name = "Edit Line";
+            dapForm.Text = "Edit DAP";
             var dap = (Dap)selection;
             dapForm.FormatString = formatString;
             dapForm.Info = dap.Info;
@@ -818,7 +823,7 @@ namespace LocationBuilder
         {
             Diag.TraceProgramFlow();
 
-            floorForm.Name = "Edit floor";
+            floorForm.Text = "Edit floor";
             var floor = (Floor)selection;
 
             floorForm.FillColor = floor.FillColor;
@@ -848,7 +853,7 @@ namespace LocationBuilder
         {
             Diag.TraceProgramFlow();
 
-            lineForm.Name = "Edit Line";
+            lineForm.Text = "Edit Line";
             // FormLine reports an accepted edit as Retry, and any other result leaves the loop.
             // The loop repeats while the line is off the map or has zero length.
             while (true)
@@ -1101,7 +1106,7 @@ namespace LocationBuilder
             {
                 mbResult = DialogResult.Yes;
 
-                buildingForm.Name = "Add Building";
+                buildingForm.Text = "Add Building";
                 buildingForm.FillColor = buildingColor;
                 buildingForm.ObjectHeight = 0;
                 buildingForm.ObjectWidth = 0;
@@ -1162,7 +1167,7 @@ namespace LocationBuilder
         {
             Diag.TraceProgramFlow();
 
-            dapForm.Name = "Add DAP";
+            dapForm.Text = "Add DAP";
 
             FloorCollection floors;
             if (PanelMap.SelectedBuilding != null)
@@ -1231,6 +1236,7 @@ namespace LocationBuilder
                     return;
 
                 dap = new Dap(dapForm.Rpn, dapForm.Info, dapForm.Coordinates);
+                dap.Mac = dapForm.Mac;
 
                 // A building selected while in location view means the typed coordinates are area
                 // coordinates, so they are shifted into the building's own coordinates.
@@ -1448,7 +1454,7 @@ namespace LocationBuilder
 
         private void HandleAddLine(FormLine lineForm)
         {
-            lineForm.Name = "Add Line";
+            lineForm.Text = "Add Line";
 
             Diag.TraceProgramFlow();
 
@@ -1901,6 +1907,7 @@ namespace LocationBuilder
             ComboBoxDapList.SelectedIndex = 0;
             ListBoxDapList.Items.Clear();
             ComboBoxBuildings.Items.Clear();
+            DomainUpDownFloor.SelectedIndex = -1;
             DomainUpDownFloor.Items.Clear();
 
             Selection = null;
@@ -2704,23 +2711,23 @@ namespace LocationBuilder
         {
             Diag.TraceProgramFlow();
 
-            using (FormSearchDap formSearch = new FormSearchDap())
+            using (SearchDAP formSearch = new SearchDAP())
             {
                 if (formSearch.ShowDialog() == DialogResult.OK)
                 {
-                    if (formSearch.SearchRpn != -1)
+                    if (formSearch.SearchRPN != -1)
                     {
                         foreach (Building building in area.Buildings)
                         {
-                            if (building.Contains(formSearch.SearchRpn))
+                            if (building.Contains(formSearch.SearchRPN))
                             {
                                 foreach (Floor floor in building.Floors)
                                 {
-                                    if (floor.Daps.Contains(formSearch.SearchRpn))
+                                    if (floor.Daps.Contains(formSearch.SearchRPN))
                                     {
                                         PanelMap.SelectedBuilding = building;
                                         PanelMap.SelectedFloor = floor.Number;
-                                        PanelMap.SelectedDap = floor.Daps[formSearch.SearchRpn];
+                                        PanelMap.SelectedDap = floor.Daps[formSearch.SearchRPN];
                                         DomainUpDownFloorUpdate();
                                         return;
                                     }
@@ -2730,16 +2737,16 @@ namespace LocationBuilder
 
                         foreach (Floor floor in area.Floors)
                         {
-                            if (floor.Daps.Contains(formSearch.SearchRpn))
+                            if (floor.Daps.Contains(formSearch.SearchRPN))
                             {
                                 PanelMap.SelectedFloor = floor.Number;
-                                PanelMap.SelectedDap = floor.Daps[formSearch.SearchRpn];
+                                PanelMap.SelectedDap = floor.Daps[formSearch.SearchRPN];
                                 DomainUpDownFloorUpdate();
                                 return;
                             }
                         }
                     }
-                    else if (formSearch.SearchMac.Length > 0)
+                    else if (formSearch.SearchMAC.Length > 0)
                     {
                         foreach (Building building in area.Buildings)
                         {
@@ -2747,7 +2754,7 @@ namespace LocationBuilder
                             {
                                 foreach (Dap dap in floor.Daps)
                                 {
-                                    if (dap.Mac.IndexOf(formSearch.SearchMac, StringComparison.InvariantCultureIgnoreCase) >= 0)
+                                    if (dap.Mac.IndexOf(formSearch.SearchMAC, StringComparison.InvariantCultureIgnoreCase) >= 0)
                                     {
                                         PanelMap.SelectedBuilding = building;
                                         PanelMap.SelectedFloor = floor.Number;
@@ -2763,7 +2770,7 @@ namespace LocationBuilder
                         {
                             foreach (Dap dap in floor.Daps)
                             {
-                                if (dap.Mac.IndexOf(formSearch.SearchMac, StringComparison.InvariantCultureIgnoreCase) >= 0)
+                                if (dap.Mac.IndexOf(formSearch.SearchMAC, StringComparison.InvariantCultureIgnoreCase) >= 0)
                                 {
                                     PanelMap.SelectedFloor = floor.Number;
                                     PanelMap.SelectedDap = dap;

@@ -17,7 +17,10 @@ namespace AlneTra.CommonLibrary
             Unknown = 0,
             Button1 = (int)DialogResult.Yes,
             Button2 = (int)DialogResult.No,
-            Button3 = (int)DialogResult.Cancel
+            Button3 = (int)DialogResult.Cancel,
+            // The names LocationBuilder uses for the first two buttons.
+            Button6 = Button1,
+            Button7 = Button2
         };
 
         private const int ButtonSpacing = 6;
@@ -67,6 +70,14 @@ namespace AlneTra.CommonLibrary
         {
             get { return LabelPrompt.Text; }
             set { LabelPrompt.Text = value; }
+        }
+
+        /// <summary>
+        /// Shows the box and answers the button that closed it.
+        /// </summary>
+        public new Buttons ShowDialog()
+        {
+            return (Buttons)base.ShowDialog();
         }
 
         private void ButtonFirst_Click(object sender, EventArgs e)
