@@ -72,7 +72,7 @@ namespace FENVAVEL
 			}
 			else
 			{
-				Response.Redirect( "Perfform.aspx", true );
+				Response.Redirect( "PerfForm.aspx", true );
 			}
 		}
 

@@ -29,7 +29,7 @@ namespace FENVAVEL
 				{
 					// The redirect ends the response by throwing ThreadAbortException, which is
 					// expected here and only traced.
-					Response.Redirect("default.aspx");
+					Response.Redirect("Default.aspx");
 				}
 				catch(System.Threading.ThreadAbortException ee)
 				{

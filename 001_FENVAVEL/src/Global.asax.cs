@@ -573,7 +573,16 @@ namespace FENVAVEL
 
       protected void Application_End(Object sender, EventArgs e)
       {
-         PerformanceDebugTrace.Instance().FlushAndCloseTraceFiles(true);
+         try
+         {
+            PerformanceDebugTrace.Instance().FlushAndCloseTraceFiles(true);
+         }
+         catch (Exception exception)
+         {
+            // An application that never started has no trace to flush; an exception here would
+            // stop the host from unloading it.
+            Global.diag.Exception(exception);
+         }
       }
 
       protected void Application_EndRequest(Object sender, EventArgs e)

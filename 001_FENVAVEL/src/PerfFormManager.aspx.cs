@@ -479,10 +479,10 @@ namespace FENVAVEL {
                             }
 
                             // The popup opens download.html relative to the page as
-                            // temp/download.html. This relies on the temp folder being the Temp
+                            // Temp/download.html. This relies on the temp folder being the Temp
                             // folder under the application base directory.
                             Response.Write(string.Format(CultureInfo.InvariantCulture, 
-                                "<script type='text/javascript'>res=window.open('temp/{0}','Download','resizable=1,scrollbars=1,width=400,height=200');</script>", 
+                                "<script type='text/javascript'>res=window.open('Temp/{0}','Download','resizable=1,scrollbars=1,width=400,height=200');</script>", 
                                 Path.GetFileName(downloadFile)));                            
                         }
                         else

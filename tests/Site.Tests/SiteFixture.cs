@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Web;
+using Xunit;
+
+namespace Site.Tests
+{
+    /// <summary>
+    /// The site started as the README starts it (001_FENVAVEL/site.sh) at http://localhost/FENVAVEL/, in a folder of
+    /// its own: a registry store of its own, an ini folder with the OEM names, and the DDS stand-in with radios
+    /// 001-004 and a new 01A, where 003 has 8 channels of a package that needs 2-channel upgrade licences, and the
+    /// system is dual band (GPS status).
+    /// </summary>
+    public class SiteFixture : IDisposable
+    {
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "fenvavel-site-" + Guid.NewGuid().ToString("N"));
+        public string DataDir => Path.Combine(Root, "SYS1");
+
+        public SiteFixture()
+        {
+            Directory.CreateDirectory(Path.Combine(Root, "ini"));
+            File.WriteAllLines(Path.Combine(Root, "ini", "dc_config.ini"),
+                new[] { "[OEM]", "PRODUCTNAME=Example DECT Manager", "NAME=Example Telephony" });
+            File.WriteAllLines(Path.Combine(Root, "dds.conf"), new[] {
+                "ddsport 41004", "dapport 41000", "pari 1F2C3A40", "sari FFFFFFFF",
+                "param 50 32", "param 51 2", "param 55 4", "param 56 0", "param 57 100",
+                "radio 1 127.0.0.11 02:00:00:00:00:01 4900B1A5 4 up 1 0",
+                "radio 2 127.0.0.12 02:00:00:00:00:02 4900B1A5 4 up 1 46",
+                "radio 3 127.0.0.13 02:00:00:00:00:03 4A00B1A5 8 up 2 38",
+                "radio 4 127.0.0.14 02:00:00:00:00:04 4900B1A5 4 down 1 40",
+                "radio 1a 127.0.0.26 02:00:00:00:00:1a 4900B1A5 4 new 3 35" });
+            Assert.Equal(0, Site("start", Path.Combine(Root, "dds.conf")));
+        }
+
+        public int Site(string command, string settings = "")
+        {
+            string script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../001_FENVAVEL/site.sh"));
+            var start = new ProcessStartInfo("bash", $"\"{script}\" {command} \"{Root}\" {settings}") { UseShellExecute = false };
+            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
+            using (Process process = Process.Start(start))
+            {
+                process.WaitForExit();
+                return process.ExitCode;
+            }
+        }
+
+        /// <summary>Reads a value until it is what the test waits for, or the time has passed.</summary>
+        public static string Until(Func<string> read, Func<string, bool> done, int seconds = 20)
+        {
+            string value = read();
+            for (DateTime end = DateTime.Now.AddSeconds(seconds); !done(value) && DateTime.Now < end; value = read())
+            {
+                Thread.Sleep(1000);
+            }
+            return value;
+        }
+
+        public void Dispose()
+        {
+            Site("stop");
+            Directory.Delete(Root, true);
+        }
+    }
+
+    [CollectionDefinition("site")]
+    public class SiteCollection : ICollectionFixture<SiteFixture>
+    {
+    }
+
+    /// <summary>
+    /// A browser of the site: one session (cookie), English as its language, and postbacks that send the last page's
+    /// form (its hidden and text fields and selected options) with the control that posts it, as a browser does.
+    /// </summary>
+    public class Browser
+    {
+        private readonly CookieContainer cookies = new CookieContainer();
+        public Uri Url = new Uri("http://localhost/FENVAVEL/");
+        public string Html = string.Empty;
+
+        public string Get(string page) => Send(new Uri(Url, page), null);
+
+        public string Post(string target, params string[] fields)
+        {
+            var form = new Dictionary<string, string>();
+            foreach (Match input in Regex.Matches(Html, "<input ([^>]*)>"))
+            {
+                string name = Attribute(input.Value, "name"), type = Attribute(input.Value, "type");
+                if (name != null && (type == "hidden" || type == "text"))
+                    form[name] = Attribute(input.Value, "value") ?? string.Empty;
+            }
+            foreach (Match select in Regex.Matches(Html, "<select name=\"([^\"]*)\".*?</select>", RegexOptions.Singleline))
+                form[select.Groups[1].Value] = Attribute(Regex.Match(select.Value, "<option selected=[^>]*>").Value, "value");
+            form["__EVENTTARGET"] = target;
+            for (int i = 0; i < fields.Length; i += 2)
+                form[fields[i]] = fields[i + 1];
+            string body = string.Join("&", form.Select(field => HttpUtility.UrlEncode(field.Key) + "=" + HttpUtility.UrlEncode(field.Value)));
+            return Send(new Uri(Url, Attribute(Regex.Match(Html, "<form [^>]*>").Value, "action")), body);
+        }
+
+        /// <summary>The naming container of the radios grid's row that shows this RPN, e.g. "m_DataGrid$ctl03".</summary>
+        public string Row(string rpn) => "m_DataGrid$" + Regex.Match(Html, "m_DataGrid_(ctl\\d+)_lblRPN_\\d+\">" + rpn + "<").Groups[1].Value;
+
+        /// <summary>The text of a label in the row of the radios grid that shows this RPN, e.g. Label("001", "lblComment").</summary>
+        public string Label(string rpn, string label) => Text(Row(rpn).Replace('$', '_') + "_" + label + "_\\d+");
+
+        public string Text(string id) => HttpUtility.HtmlDecode(Regex.Match(Html, "id=\"" + id + "\"[^>]*>([^<]*)<").Groups[1].Value);
+
+        private static string Attribute(string tag, string name)
+        {
+            Match match = Regex.Match(tag, " " + name + "=\"([^\"]*)\"");
+            return match.Success ? HttpUtility.HtmlDecode(match.Groups[1].Value) : null;
+        }
+
+        private string Send(Uri url, string form)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(url);
+            request.CookieContainer = cookies;
+            request.Headers["Accept-Language"] = "en-US";
+            request.Timeout = 120000;
+            if (form != null)
+            {
+                request.Method = "POST";
+                request.ContentType = "application/x-www-form-urlencoded";
+                byte[] body = Encoding.UTF8.GetBytes(form);
+                using (Stream stream = request.GetRequestStream()) stream.Write(body, 0, body.Length);
+            }
+            using (var response = (HttpWebResponse)request.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                Url = response.ResponseUri;
+                return Html = reader.ReadToEnd();
+            }
+        }
+    }
+}
