@@ -20,7 +20,7 @@ namespace Site.Tests
         public void StartPageStoresTheResolutionAndOpensTheFrameset()
         {
             var browser = new Browser();
-            Assert.Contains("GetClientInfo.aspx?res=' + screen.height", browser.Get("GetClientInfo.aspx"));
+            Assert.Contains("GetClientInfo.aspx?res=' + screen.height", browser.Get(string.Empty));
             string frameset = browser.Get("GetClientInfo.aspx?res=338");
             Assert.EndsWith("/FENVAVEL/Default.aspx", browser.Url.AbsolutePath);
             Assert.Contains("src=\"Header.aspx\"", frameset);
