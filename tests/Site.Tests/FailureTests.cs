@@ -35,12 +35,12 @@ namespace Site.Tests
         [Fact]
         public void ErrorPageShowsTheMissingDataDirAndTheRestartStartsTheApplicationAgain()
         {
+            // the site started again; the application starts at the first request, without its data dir
+            site.Site("stop");
+            Assert.Equal(0, site.Site("start", Path.Combine(site.Root, "dds.conf")));
             Directory.Move(site.DataDir, site.DataDir + ".away");
-            // the host restarts the application when its web.config changes; it starts without its data dir
-            string config = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../001_FENVAVEL/site/web.config"));
-            File.SetLastWriteTime(config, DateTime.Now);
             var browser = new Browser();
-            SiteFixture.Until(() => browser.Get("ErrorForm.aspx"), html => html.Contains("No system defined yet!"));
+            browser.Get("ErrorForm.aspx");
             Assert.Equal("No system defined yet!", browser.Text("ErrorLabel"));
             Assert.Equal("Please use the Dap Configurator to create a system.", browser.Text("HintLabel"));
 
