@@ -274,8 +274,9 @@ namespace FENVAVEL {
                 AddDirFilesToList(archiveFiles, fwuDiagFolder);
             }
             
-            // include dapcfg.txt from tftpdroot folder on the system drive
-            string rootDrive = Directory.GetDirectoryRoot(Environment.SystemDirectory);
+            // include dapcfg.txt from tftpdroot folder on the system drive (on Mono, where the system
+            // directory is empty, the root of the file system)
+            string rootDrive = Directory.GetDirectoryRoot(Environment.SystemDirectory + Path.DirectorySeparatorChar);
             string TFTP_ROOT = Path.Combine("tftpdroot", "dapcfg.txt");
             string tftpdroot = Path.Combine(rootDrive, TFTP_ROOT);
             if (File.Exists(tftpdroot))

@@ -460,6 +460,26 @@ static void start_logging(const struct peer *to, int rpn)
 
 /* ---------------------------------------------------------------- requests */
 
+/* Logging switched on at the radios: they log the bearers of their calls as the calls go on, so
+   their records follow the replies a moment later (LOG_DELAY_MS), not with them. */
+#define LOG_DELAY_MS 100
+static struct { int due; struct timespec at; int sock; struct sockaddr_in addr; struct dm_request rq; } radio_logs;
+
+static long ms_until(const struct timespec *at)
+{
+    struct timespec now;
+    clock_gettime(CLOCK_MONOTONIC, &now);
+    return (at->tv_sec - now.tv_sec) * 1000 + (at->tv_nsec - now.tv_nsec) / 1000000;
+}
+
+static void send_radio_logs(void)
+{
+    struct peer to = { .sock = radio_logs.sock, .addr = radio_logs.addr, .rq = &radio_logs.rq };
+    radio_logs.due = 0;
+    for (int rpn = 0; rpn < MAX_RPN; rpn++)
+        if (running(rpn)) start_logging(&to, rpn);
+}
+
 /* A request to the radios' multicast target: each operational radio answers. */
 static void radio_request(const struct peer *to)
 {
@@ -468,12 +488,19 @@ static void radio_request(const struct peer *to)
         switch (to->rq->cmd) {
         case DM_GET_RFP_PM_DATA: send_radio_statistics(to, rpn); break;
         case DM_GET_RFP_CHAN_OCC_DATA: send_channel_occupation(to, rpn); break;
-        case DM_TERM_TBC_SET_ALL:
-            set_result(to, 1);
-            if (to->rq->value) start_logging(to, rpn);
-            break;
+        case DM_TERM_TBC_SET_ALL: set_result(to, 1); break;
         default: return;   /* a radio ignores what is meant for the DDS */
         }
+    }
+    if (to->rq->cmd == DM_TERM_TBC_SET_ALL) {
+        radio_logs.due = to->rq->value;
+        radio_logs.sock = to->sock;
+        radio_logs.addr = to->addr;
+        radio_logs.rq = *to->rq;
+        clock_gettime(CLOCK_MONOTONIC, &radio_logs.at);
+        radio_logs.at.tv_nsec += LOG_DELAY_MS * 1000000L;
+        radio_logs.at.tv_sec += radio_logs.at.tv_nsec / 1000000000L;
+        radio_logs.at.tv_nsec %= 1000000000L;
     }
 }
 
@@ -596,7 +623,8 @@ static void dds_request(const struct peer *to)
             action_result(to, 0);
             break;
         }
-        s->status = rq->value;
+        /* a copy brings the handset's UAK, with which it is subscribed; a restore keeps its status */
+        s->status = rq->cmd == DM_COPY_SUBSCRIPTION ? DM_SUBSCR_SUBSCRIBED : rq->value;
         s->pp_type = rq->pp_type;
         memcpy(s->uak, rq->uak, sizeof s->uak);
         s->uak_nr = 1;
@@ -690,7 +718,9 @@ int main(int argc, char **argv)
     fflush(stdout);
 
     for (;;) {
-        if (poll(ports, 2, -1) < 0 && errno != EINTR) return 1;
+        long wait = radio_logs.due ? ms_until(&radio_logs.at) : -1;
+        if (poll(ports, 2, radio_logs.due && wait < 0 ? 0 : (int)wait) < 0 && errno != EINTR) return 1;
+        if (radio_logs.due && ms_until(&radio_logs.at) <= 0) send_radio_logs();
         for (int p = 0; p < 2; p++) {
             struct dm_request rq;
             struct peer to = { .sock = ports[p].fd, .rq = &rq };

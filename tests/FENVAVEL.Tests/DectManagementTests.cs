@@ -10,8 +10,6 @@ namespace FENVAVEL.Tests
 
         public DectManagementTests(WebAppFixture app)
         {
-            dm.CheckSystemType();
-            WebAppFixture.Until(() => Data.Instance().LicenseRequired && dm.GetPBXType() == 2, done => done);
         }
 
         [Fact]

@@ -20,13 +20,15 @@ namespace FENVAVEL.Tests
     {
         public const uint Pari = 0x1F2C3A40;
         public readonly string Root = Path.Combine(Path.GetTempPath(), "fenvavel-" + Guid.NewGuid().ToString("N"));
-        private readonly Process dds;
+        private readonly string settings;
+        private Process dds;
 
         public WebAppFixture()
         {
             string dataDir = Path.Combine(Root, "SYS1");
             Directory.CreateDirectory(dataDir);
             Directory.CreateDirectory(Path.Combine(Root, "ini"));
+            Directory.CreateDirectory(Path.Combine(Root, "diag", "DAP Controller"));
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\Zentevik\DAP Controller"))
             {
@@ -36,6 +38,10 @@ namespace FENVAVEL.Tests
                 key.SetValue("System Type", "Single System");
                 key.SetValue("SystemFolder", Root);
             }
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Zentevik\Common\Diag@Net"))
+            {
+                key.SetValue("DiagDir", Path.Combine(Root, "diag"));
+            }
 
             int first = FreePortBlock();
             int radios = first + 10;
@@ -44,28 +50,51 @@ namespace FENVAVEL.Tests
                 "[DS]", "127.0.0.1 " + first + "-" + (first + 9),
                 "[DAP]", "127.0.0.1 " + radios + "-" + (radios + 9) + " 1",
                 "[DAPPRF]", "127.0.0.1 " + radios });
-            string settings = Path.Combine(Root, "dds.conf");
+            settings = Path.Combine(Root, "dds.conf");
             File.WriteAllLines(settings, new[] {
                 "ddsport " + (first + 4), "dapport " + radios, "pari " + Pari.ToString("X8"), "sari FFFFFFFF",
                 "param 50 32", "param 51 2", "param 56 0", "param 57 100",
                 "radio 1 127.0.0.11 02:00:00:00:00:01 4900B1A5 4 up 1 0",
                 "radio 2 127.0.0.12 02:00:00:00:00:02 4900B1A5 4 up 1 46",
+                "radio 3 127.0.0.13 02:00:00:00:00:03 4900B1A5 4 up 3 0",
+                "radio 4 127.0.0.14 02:00:00:00:00:04 4900B1A5 4 down 1 40",
+                "radio 7 127.0.0.17 02:00:00:00:00:07 4900B1A5 4 down 1 40",
+                "radio 1a 127.0.0.26 02:00:00:00:00:1a 4900B1A5 4 new 1a 0",
                 "subscription 2001 4 3012001F2C3A40 0123456789ABCDEF0123456789ABCDEF 1 1 415240 106 Alice*office",
-                "subscription 2002 2 3012002F2C3A40 - 0 - 0 0" });
-            dds = Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dds-standin"),
-                "\"" + settings + "\" \"" + dataDir + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
-            dds.StandardOutput.ReadLine();
+                "subscription 2002 4 3012002F2C3A40 FEDCBA9876543210FEDCBA9876543210 1 1 415241 106 Bob",
+                "subscription 2003 4 3012003F2C3A40 00112233445566778899AABBCCDDEEFF 1 2 415246 104 Carol",
+                "subscription 2004 4 3012004F2C3A40 0F1E2D3C4B5A69788796A5B4C3D2E1F0 1 2 415240 106 Dave" });
+            StartDds();
 
             typeof(Global).GetMethod("Application_Start", BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(new Global(), new object[] { null, EventArgs.Empty });
             Assert.Equal(Global.FenvavelErrorCodes.NoError, Global.ErrorCode);
+
+            // The last step of Session_Start: PARI, SARI and then the PBX type of the DDS.
+            var dm = new DectManagement(false);
+            dm.CheckSystemType();
+            Until(() => dm.GetPBXType(), type => type == 2);
         }
 
-        /// <summary>Reads a value until it is what the test waits for, or 10 s have passed.</summary>
-        public static T Until<T>(Func<T> read, Func<T, bool> done)
+        /// <summary>Starts the DDS stand-in on the ports of dapcfg.txt, with the radios and subscriptions of its settings.</summary>
+        public void StartDds()
+        {
+            dds = Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dds-standin"),
+                "\"" + settings + "\" \"" + Path.Combine(Root, "SYS1") + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            dds.StandardOutput.ReadLine();
+        }
+
+        public void StopDds()
+        {
+            dds.Kill();
+            dds.WaitForExit();
+        }
+
+        /// <summary>Reads a value until it is what the test waits for, or the seconds have passed.</summary>
+        public static T Until<T>(Func<T> read, Func<T, bool> done, int seconds = 10)
         {
             T value = read();
-            for (int i = 0; i < 100 && !done(value); i++)
+            for (int i = 0; i < seconds * 10 && !done(value); i++)
             {
                 Thread.Sleep(100);
                 value = read();
@@ -98,8 +127,7 @@ namespace FENVAVEL.Tests
 
         public void Dispose()
         {
-            dds.Kill();
-            dds.WaitForExit();
+            StopDds();
         }
     }
 
