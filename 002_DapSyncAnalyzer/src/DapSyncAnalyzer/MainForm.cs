@@ -10,6 +10,7 @@ using System.Security.Permissions;
 using Microsoft.Win32;
 using IPDect.CommonLibrary;
 using DapSyncTree;
+using LocationBuilder;
 
 namespace DapSyncAnalyzer
 {

@@ -802,9 +802,7 @@ namespace DapSyncAnalyzer
 					// that setter fills the DNR column from it.
 					foreach(DataRow row in dtSM.Rows)
 					{
-						dtTBC.BeginLoadData();
 						dnrToPmidTable.Add(CalculatePMID((int)row["RecNum"]), (int)row["DNR"]);
-						dtTBC.EndLoadData();
 					}
 
 					// Update the filename
@@ -1014,13 +1012,13 @@ namespace DapSyncAnalyzer
 						newRow["Prev. RPN"] = row["prev-rpn"];
 
 						//Parse the time start end end timestamps
-						if (DateTime.TryParseExact(row["Time End"].ToString() + " "
+						if (DateTime.TryParseExact(row["date"].ToString() + " "
 							+ row["time"].ToString(),
 							"yy/%M/%d HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None,
 							out timeStamp))
 						{
 							newRow["Time End"] = timeStamp;
-							if(stopTimeStamp == DateTime.MinValue)
+							if(stopTimeStamp < timeStamp)
 							{
 								stopTimeStamp = timeStamp;
 							}

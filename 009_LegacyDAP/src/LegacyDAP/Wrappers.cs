@@ -21,6 +21,18 @@ namespace LegacyDAP {
 		}
 
 		/// <summary>
+		/// The DAP's place in the location plan, as the location loader writes it. LocationInit is
+		/// set last, as Configure sets Initialized.
+		/// </summary>
+		public unsafe void SetLocation(int floor, int x, int y, String info) {
+			*(int*) ((byte*) Dap + FloorOffset) = floor;
+			*(int*) ((byte*) Dap + XPositionOffset) = x;
+			*(int*) ((byte*) Dap + YPositionOffset) = y;
+			Module1.AssignBuffer((NativeCharBuffer*) ((byte*) Dap + LocationInfoOffset), info);
+			*(bool*) ((byte*) Dap + LocationInitOffset) = true;
+		}
+
+		/// <summary>
 		/// Frees nothing: after SetDAPArray, Dap points into the cluster's memory.
 		/// </summary>
 		protected virtual void Dispose(bool disposing) {

@@ -111,6 +111,7 @@ namespace DapSyncAnalyzer.CustomControls
             this.BtnDown.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Center;
             this.BtnDown.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.BtnDown.ImageAlign = System.Drawing.ContentAlignment.TopCenter;
+            this.BtnDown.Location = new System.Drawing.Point(72, 12);
             this.BtnDown.Name = "BtnDown";
             this.BtnDown.Size = new System.Drawing.Size(24, 12);
             this.BtnDown.TabIndex = 2;
@@ -124,6 +125,7 @@ namespace DapSyncAnalyzer.CustomControls
             this.BtnUp.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Center;
             this.BtnUp.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.BtnUp.ImageAlign = System.Drawing.ContentAlignment.BottomCenter;
+            this.BtnUp.Location = new System.Drawing.Point(72, 0);
             this.BtnUp.Name = "BtnUp";
             this.BtnUp.Size = new System.Drawing.Size(24, 12);
             this.BtnUp.TabIndex = 1;
