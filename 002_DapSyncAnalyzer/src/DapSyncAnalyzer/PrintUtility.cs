@@ -46,7 +46,15 @@ namespace DapSyncAnalyzer
                 dialog.Document = document;
                 if (dialog.ShowDialog() == DialogResult.OK)
                 {
-                    document.Print();
+                    // With no printer installed, the print ends with the reason instead.
+                    try
+                    {
+                        document.Print();
+                    }
+                    catch (InvalidPrinterException ex)
+                    {
+                        MsgBox.Show(ex.Message, General.AppError, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    }
                 }
             }
         }
