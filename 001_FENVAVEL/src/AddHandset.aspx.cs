@@ -8,8 +8,7 @@ using System.Data.OleDb;
 using System.Resources;
 using System.Text;
 using System.Collections;
-using BSS;
-using FWU.Domain;
+using CALTETIX.FWU.Common;
 
 
 namespace FENVAVEL

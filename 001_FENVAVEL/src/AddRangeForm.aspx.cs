@@ -16,7 +16,6 @@ using System.Resources;
 using System.IO;
 
 namespace FENVAVEL {
-    using ExceptionHandling = BSS.ExceptionHandling;
 
     /// <summary>
     /// Summary description for AddRange.
@@ -197,7 +196,7 @@ namespace FENVAVEL {
 				}
 				else
 				{
-					m_txtError.Text = rm.GetString("Range is too large, {0} numbers is maximum!".Format(MaxNumberImport));
+					m_txtError.Text = rm.GetString("Range is too large, {0} numbers is maximum!").Format(MaxNumberImport);
 					m_txtError.Visible = true;
 				}
 			}
@@ -285,7 +284,7 @@ namespace FENVAVEL {
 					}
 					else
 					{
-						m_txtError.Text = rm.GetString("Only {0} names/numbers can be imported at the time!".Format(MaxNumberImport));
+						m_txtError.Text = rm.GetString("Only {0} names/numbers can be imported at the time!").Format(MaxNumberImport);
 						m_txtError.Visible = true;
 					}
 				}
