@@ -288,6 +288,14 @@ namespace LocationBuilder
 				TextBoxFloorNumber.Focus();
 				return;
 			}
+			// The location boxes are read back as the floor origin.
+			if ( !float.TryParse( TextBoxX.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out floorX ) ||
+				!float.TryParse( TextBoxY.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out floorY ) )
+			{
+				MsgBox.Show( this, "Invalid location entered!", General.AppWarning, MessageBoxButtons.OK, MessageBoxIcon.Warning );
+				TextBoxX.Focus();
+				return;
+			}
 			// Height and width are checked only when no floor image is given. With an image, those
 			// fields are not checked.
 			if ( ImageFilename.Length == 0 )

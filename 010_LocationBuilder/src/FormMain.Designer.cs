@@ -749,6 +749,7 @@ namespace LocationBuilder {
             this.CheckBoxDrawLine.TabIndex = 9;
             this.CheckBoxDrawLine.Text = "Draw line";
             this.CheckBoxDrawLine.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+            this.CheckBoxDrawLine.Click += new System.EventHandler(this.CheckBoxDrawLine_Click);
             this.CheckBoxDrawLine.Click += new System.EventHandler(this.CheckBoxDrawLine_CheckedChanged);
             // 
             // ButtonAddBuilding

@@ -65,6 +65,10 @@ namespace LocationBuilder
         /// When false, mouse moves leave the coordinate tooltip alone.
         /// </summary>
         private bool showCoordinate = true;
+        /// <summary>
+        /// Set by ExitProgram: the Closing that Application.Exit raises then asks nothing more.
+        /// </summary>
+        private bool exiting;
 
         /// <summary>
         /// Constructor. No parameters. Constructs the form.
@@ -828,8 +832,8 @@ namespace LocationBuilder
 
             floorForm.FillColor = floor.FillColor;
             floorForm.FloorNumber = floor.Number;
-            floorForm.FloorX = floor.X;
-            floorForm.FloorY = floor.Y;
+            floorForm.FloorX = -floor.X;
+            floorForm.FloorY = -floor.Y;
             floorForm.FormatString = formatString;
             floorForm.ImageFilename = floor.ImageFile;
             floorForm.ObjectHeight = floor.Height;
@@ -846,6 +850,7 @@ namespace LocationBuilder
                 floor.Width = floorForm.ObjectWidth;
                 floor.X = floorForm.FloorX;
                 floor.Y = floorForm.FloorY;
+                PanelMap.Invalidate();
             }
         }
 
@@ -910,6 +915,7 @@ namespace LocationBuilder
 
             Properties.Settings.Default.Save();
 
+            exiting = true;
             Application.Exit();
         }
 
@@ -933,6 +939,8 @@ namespace LocationBuilder
         private void FormMain_Closing(object sender, CancelEventArgs e)
         {
             Diag.TraceProgramFlow();
+            if (exiting)
+                return;
 
             // An area hash that differs from the one stored at the last new, open or save counts
             // as unsaved changes. Cancel keeps the form open.
@@ -2071,6 +2079,7 @@ namespace LocationBuilder
 
             using (FormLine lineForm = new FormLine())
             {
+                lineForm.FormatString = formatString;
                 PointF pnt = PanelMap.CursorCoordinates();
                 // Both ends of the line start at the cursor, so the form needs only the second
                 // point.

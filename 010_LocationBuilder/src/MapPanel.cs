@@ -123,9 +123,12 @@ namespace LocationBuilder
 			get { return selectedFloor; }
 			set
 			{
+				if (value != selectedFloor)
+				{
+					selectedDap = null;
+					selectedLine = null;
+				}
 				selectedFloor = value;
-				selectedDap = null;
-				selectedLine = null;
 				Invalidate();
 			}
 		}

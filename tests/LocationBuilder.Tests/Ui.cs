@@ -31,13 +31,24 @@ namespace LocationBuilder.Tests
             Form = new FormMain();
             Form.Show();
             timer.Interval = 100;
+            DateTime answered = DateTime.Now;
             timer.Tick += delegate
             {
                 foreach (Form form in new List<Form>(Cast(Application.OpenForms)))
                 {
-                    if (answers.Count > 0 && form != Form && form.Visible && answers.Peek()(form))
+                    if (form == Form || !form.Visible)
+                        continue;
+                    if (answers.Count > 0 && answers.Peek()(form))
                     {
                         answers.Dequeue();
+                        answered = DateTime.Now;
+                        return;
+                    }
+                    // A dialog no answer fits is closed after a while, so the test ends and fails.
+                    if (DateTime.Now - answered > TimeSpan.FromSeconds(20))
+                    {
+                        form.Close();
+                        answered = DateTime.Now;
                         return;
                     }
                 }
@@ -142,14 +153,6 @@ namespace LocationBuilder.Tests
                 Click(form, form.Text.StartsWith("Save") || form.Text.StartsWith("Export") ? "Save" : "Open");
                 return true;
             });
-        }
-
-        /// <summary>
-        /// True once every answer was used.
-        /// </summary>
-        internal bool Answered
-        {
-            get { return answers.Count == 0; }
         }
 
         internal static IEnumerable<T> All<T>(Control parent) where T : Control
