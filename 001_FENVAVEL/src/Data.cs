@@ -238,11 +238,11 @@ namespace FENVAVEL
 			{
                 // Temp is placed next to the requested page, and the redirect below points to the
                 // copy under the application path.
-                int pos = request.PhysicalPath.LastIndexOf(@"\") + 1;
+                int pos = request.PhysicalPath.LastIndexOf(Path.DirectorySeparatorChar) + 1;
                 string currentDirectory = request.PhysicalPath.Substring(0, pos);
                 string destinationDirectory = "Temp";
-                string actualHistoryFile = this.GetDataDir()+@"\"+HISTORY_FILENAME;
-                string DownloadHistoryFile = currentDirectory + destinationDirectory + @"\" + DAP_HISTORY_FILENAME;
+                string actualHistoryFile = Path.Combine(this.GetDataDir(), HISTORY_FILENAME);
+                string DownloadHistoryFile = Path.Combine(currentDirectory + destinationDirectory, DAP_HISTORY_FILENAME);
 
                 Directory.CreateDirectory(currentDirectory + destinationDirectory);
 

@@ -159,7 +159,7 @@ namespace Pcr
         {
             try
             {
-                string url = "http://localhost/fenvavel/PerfFormMan.aspx?FlushData=1";
+                string url = "http://localhost/FENVAVEL/PerfFormManager.aspx?FlushData=1";
                 HttpWebRequest httpReq = (HttpWebRequest)HttpWebRequest.Create(url);
 
                 Diag.DbEvent("Save performance counters");

@@ -29,7 +29,7 @@ enum radio_state { RADIO_NONE, RADIO_UP, RADIO_DOWN, RADIO_NEW };   /* NEW: runn
 static const char *const state_names[] = { "", "up", "down", "new" };
 
 struct radio {
-    uint8_t state, ip[4], mac[6], channels, rssi;
+    uint8_t state, ip[4], mac[6], channels, rssi, busy;   /* busy: channels its calls use half of the time */
     char package[9];
     uint16_t lock;               /* RPN it synchronises on; its own RPN for a root */
     time_t started;
@@ -87,7 +87,7 @@ static struct subscription *free_slot(void)
 static void load_settings(const char *path)
 {
     char line[512], key[32], a[64], b[64], c[64], e[16], f[16];
-    unsigned rpn, channels, lock, rssi, status, pp_type, model, sw, id, value;
+    unsigned rpn, channels, lock, rssi, busy, status, pp_type, model, sw, id, value;
     int name_at, lineno = 0;
     FILE *file = fopen(path, "r");
 
@@ -106,9 +106,10 @@ static void load_settings(const char *path)
             params.val[params.length++] = (uint8_t)value;
             continue;
         }
+        busy = 0;
         if (!strcmp(key, "radio") &&
-            sscanf(line, "%*s %x %63s %63s %8s %u %15s %x %u", &rpn, a, b, c, &channels, e, &lock, &rssi) == 8 &&
-            rpn < MAX_RPN && lock < MAX_RPN) {
+            sscanf(line, "%*s %x %63s %63s %8s %u %15s %x %u %u", &rpn, a, b, c, &channels, e, &lock, &rssi, &busy) >= 8 &&
+            rpn < MAX_RPN && lock < MAX_RPN && busy <= channels) {
             struct radio *r = &radios[rpn];
             for (r->state = RADIO_UP; r->state <= RADIO_NEW && strcmp(e, state_names[r->state]); r->state++) {}
             if (r->state <= RADIO_NEW && inet_pton(AF_INET, a, r->ip) == 1 &&
@@ -118,6 +119,7 @@ static void load_settings(const char *path)
                 r->channels = (uint8_t)channels;
                 r->lock = (uint16_t)lock;
                 r->rssi = (uint8_t)rssi;
+                r->busy = (uint8_t)busy;
                 continue;
             }
         }
@@ -369,14 +371,16 @@ static void send_radio_statistics(const struct peer *to, int rpn)
     reply(to, DM_RFP_PM_DATA, 0, &p, sizeof p);
 }
 
-/* No calls run through the stand-in, so a radio has spent all its time at 0 % occupation,
-   which is counter [channels] (counter i stands for 1 - i / channels). */
+/* A radio with calls (busy channels in its settings) has had them in use half of its time and
+   been idle, at 0 %, the rest (counter i stands for 1 - i / channels occupied). */
 static void send_channel_occupation(const struct peer *to, int rpn)
 {
     RfpBearerOccType o;
     memset(&o, 0, sizeof o);
     o.RfpId = (uint16_t)rpn;
-    o.v1[radios[rpn].channels % 13] = uptime(&radios[rpn]);
+    uint32_t up = uptime(&radios[rpn]), in_calls = radios[rpn].busy ? up / 2 : 0;
+    o.v1[radios[rpn].channels % 13] = up - in_calls;
+    o.v1[(radios[rpn].channels - radios[rpn].busy) % 13] += in_calls;
     o.v2[radios[rpn].channels % 13] = uptime(&radios[rpn]);
     o.AbsTime = (uint32_t)time(NULL);
     reply(to, DM_RFP_BEARER_OCC, 0, &o, sizeof o);

@@ -37,7 +37,7 @@ namespace Enterprise.Tests
                     string requestLine = new StreamReader(stream, Encoding.ASCII).ReadLine();
                     byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\n\r\n");
                     stream.Write(reply, 0, reply.Length);
-                    Assert.Equal("GET /fenvavel/PerfFormMan.aspx?FlushData=1 HTTP/1.1", requestLine);
+                    Assert.Equal("GET /FENVAVEL/PerfFormManager.aspx?FlushData=1 HTTP/1.1", requestLine);
                 }
             }
             finally

@@ -15,16 +15,23 @@ namespace Site.Tests
     /// <summary>
     /// The site started as the README starts it (001_FENVAVEL/site.sh) at http://localhost/FENVAVEL/, in a folder of
     /// its own: a registry store of its own, an ini folder with the OEM names, and the DDS stand-in with radios
-    /// 001-004 and a new 01A, where 003 has 8 channels of a package that needs 2-channel upgrade licences, and the
-    /// system is dual band (GPS status).
+    /// 001-004 and a new 01A, where 003 has 8 channels of a package that needs 2-channel upgrade licences, all in
+    /// calls half of the time, and the system is dual band (GPS status). web.config holds the settings of the runs
+    /// while the site runs: lab mode, alarms without reaction time and archive mails split above 1 MB.
     /// </summary>
     public class SiteFixture : IDisposable
     {
         public readonly string Root = Path.Combine(Path.GetTempPath(), "fenvavel-site-" + Guid.NewGuid().ToString("N"));
+        public readonly DateTime Created = DateTime.Now;
         public string DataDir => Path.Combine(Root, "SYS1");
+        private static readonly string WebConfig = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../001_FENVAVEL/site/web.config"));
+        private readonly string webConfig = File.ReadAllText(WebConfig);
 
         public SiteFixture()
         {
+            var settings = new Dictionary<string, string> { { "RunningInLabMode", "IpDectRuleZ" }, { "alarmReactionTime", "0" }, { "archiveEmailMaxSize", "1" } };
+            File.WriteAllText(WebConfig, Regex.Replace(webConfig, "(key=\"(\\w+)\" value=\")[^\"]*",
+                setting => settings.ContainsKey(setting.Groups[2].Value) ? setting.Groups[1].Value + settings[setting.Groups[2].Value] : setting.Value));
             Directory.CreateDirectory(Path.Combine(Root, "ini"));
             File.WriteAllLines(Path.Combine(Root, "ini", "dc_config.ini"),
                 new[] { "[OEM]", "PRODUCTNAME=Example DECT Manager", "NAME=Example Telephony" });
@@ -33,11 +40,14 @@ namespace Site.Tests
                 "param 50 32", "param 51 2", "param 55 4", "param 56 0", "param 57 100",
                 "radio 1 127.0.0.11 02:00:00:00:00:01 4900B1A5 4 up 1 0",
                 "radio 2 127.0.0.12 02:00:00:00:00:02 4900B1A5 4 up 1 46",
-                "radio 3 127.0.0.13 02:00:00:00:00:03 4A00B1A5 8 up 2 38",
+                "radio 3 127.0.0.13 02:00:00:00:00:03 4A00B1A5 8 up 2 38 8",
                 "radio 4 127.0.0.14 02:00:00:00:00:04 4900B1A5 4 down 1 40",
                 "radio 1a 127.0.0.26 02:00:00:00:00:1a 4900B1A5 4 new 3 35" });
             Assert.Equal(0, Site("start", Path.Combine(Root, "dds.conf")));
         }
+
+        /// <summary>The mails the site sent, as the mail sink keeps them.</summary>
+        public string[] Mails() => Directory.GetFiles(Path.Combine(Root, "mail", "new")).Select(File.ReadAllText).ToArray();
 
         public int Site(string command, string settings = "")
         {
@@ -65,6 +75,7 @@ namespace Site.Tests
         public void Dispose()
         {
             Site("stop");
+            File.WriteAllText(WebConfig, webConfig);
             Directory.Delete(Root, true);
         }
     }
