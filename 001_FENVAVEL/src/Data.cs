@@ -215,8 +215,8 @@ namespace FENVAVEL
 				string filePath = this.GetDataDirFilePath(filename);
 				if (filePath != null && File.Exists(filePath))
 				{
-					// response.End ends the request here, so no code after it in this request
-					// runs.
+					// response.End ends the request here with a ThreadAbortException, so no code
+					// after it in this request runs; that end is no error of the download.
 					response.ContentType = "binary/octet-stream";
 					response.AddHeader("Content-Disposition", "attachment; filename=" + filename);
 					response.WriteFile(filePath);
@@ -225,11 +225,27 @@ namespace FENVAVEL
                 else
                     this.statusText = General.Format("The file {0} does not exists in {1}", filename, this.GetDataDir());
 			}
-			catch (Exception e)
+			catch (Exception e) when (!(e is ThreadAbortException))
 			{
 				diag.Exception(e);
 				this.statusText = e.Message;
 			}
+		}
+
+		/// <summary>
+		/// Hands on the export that an export page names in Session["FileToDownload"]: "Export" (the
+		/// prepared subscriptions), "ExportSubsFile" or "ExportSubsFileAndRemove" (the subscriptions
+		/// set by SetExportSubscriptions) is written to Export.xml in the data dir and downloaded as
+		/// the frameset's get_file= action downloads a file.
+		/// </summary>
+		public void DownLoadExport(string export, SubscriptionManagement subscriptionManagement, HttpResponse response)
+		{
+			string fileName = Path.Combine(this.GetDataDir(), "Export.xml");
+			if (export == "Export")
+				subscriptionManagement.Export(fileName);
+			else
+				subscriptionManagement.ExportSubsFile(fileName, export == "ExportSubsFileAndRemove");
+			this.DownLoadRequestedFile(Path.GetFileName(fileName), response);
 		}
 
 		public void DownloadHistoryFile(HttpResponse response, HttpRequest request)

@@ -218,8 +218,10 @@ namespace FENVAVEL
 				}
 
 				bindlistboxs();
+				// The download ends the response with a ThreadAbortException, which the catch lets pass.
+				Data.Instance().DownLoadExport((string)Session["FileToDownload"], m_SubscriptionManagement, Response);
 			}
-			catch(Exception Exp)
+			catch(Exception Exp) when (!(Exp is System.Threading.ThreadAbortException))
 			{
 				string exceptionText;
 

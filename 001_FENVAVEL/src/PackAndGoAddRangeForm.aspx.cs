@@ -63,6 +63,9 @@ namespace FENVAVEL
         Thread.CurrentThread.CurrentCulture = ci;
         Thread.CurrentThread.CurrentUICulture = ci;
       }
+      // The prepare system is added before its SARI is read and its numbers are added, as the
+      // preparation page does.
+      m_DectManagement.AddPrepareSystem();
 
       // Only a first load can switch the session to multi-site, and only when a real SARI is
       // stored: zero means unset and 0xffffffff is what PariForm writes for single-site. The flag

@@ -73,6 +73,8 @@ namespace FENVAVEL
         Thread.CurrentThread.CurrentCulture = ci;
         Thread.CurrentThread.CurrentUICulture = ci;
       }
+      // The prepare system is added before its PARI is read, as the preparation page does.
+      dectManagement.AddPrepareSystem();
 
       if (!IsPostBack)
       {

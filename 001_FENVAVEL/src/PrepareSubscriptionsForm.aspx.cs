@@ -834,9 +834,8 @@ namespace FENVAVEL
 
         private void m_cmdExport_Command(object sender, CommandEventArgs e)
         {
-            // Only the download request is stored here. The file itself is produced elsewhere from
-            // this session key.
             Session["FileToDownload"] = "Export";
+            Data.Instance().DownLoadExport((string)Session["FileToDownload"], subscriptionManagement, Response);
         }
 
         private void m_cmdRemove_Command(object sender, CommandEventArgs e)

@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.IO;
 using System.Resources;
 using Xunit;
@@ -79,6 +80,28 @@ namespace FENVAVEL.Tests
             Subscription handset = Subscribed("2002");
             Assert.True(sm.Update("2002", "2002", handset.GetPpName(), "001", "002", handset.GetPIN(), handset.GetPIN()));
             Assert.Equal("002", handset.GetSubsRPN());
+        }
+
+        /// <summary>
+        /// Behind the licence gate of the subscriptions page: its list filtered by number as the
+        /// page filters its view, a free number renamed with a comment and then deleted.
+        /// </summary>
+        [Fact]
+        public void ListIsFilteredAndAFreeNumberRenamedAndDeleted()
+        {
+            sm.AllocateRange("4001", "4012");
+            var view = new DataView(Data.Instance().GetSubscriptions());
+            view.RowFilter = "DectSystemID = '1' AND " + SubscriptionManagement.GetSubscriptionViewFilter("4001", "4005", 0);
+            Assert.Equal(5, view.Count);
+            view.RowFilter = "DectSystemID = '1' AND " + SubscriptionManagement.GetSubscriptionViewFilter("401", string.Empty, 1);
+            Assert.Equal(3, view.Count);
+            var ex = Assert.Throws<ArgumentException>(() => SubscriptionManagement.GetSubscriptionViewFilter("4005", "4001", 0));
+            Assert.Equal("Please specify a valid number range", ex.Message);
+
+            Assert.True(sm.Update("4012", "4099", "desk", string.Empty, string.Empty, string.Empty, string.Empty));
+            Assert.Equal("desk", sm.GetSubscription("4099").GetPpName());
+            Assert.True(sm.DeleteNumber("4099", true));
+            Assert.Null(sm.GetSubscription("4099"));
         }
 
         [Fact]

@@ -16,7 +16,8 @@ namespace Site.Tests
     /// The site started as the README starts it (001_FENVAVEL/site.sh) at http://localhost/FENVAVEL/, in a folder of
     /// its own: a registry store of its own, an ini folder with the OEM names, and the DDS stand-in with radios
     /// 001-004 and a new 01A, where 003 has 8 channels of a package that needs 2-channel upgrade licences, and the
-    /// system is dual band (GPS status).
+    /// system is dual band (GPS status); handsets are subscribed to the numbers 2001 and 2002 and to the first number
+    /// prepared for another system (#*#00000).
     /// </summary>
     public class SiteFixture : IDisposable
     {
@@ -35,7 +36,10 @@ namespace Site.Tests
                 "radio 2 127.0.0.12 02:00:00:00:00:02 4900B1A5 4 up 1 46",
                 "radio 3 127.0.0.13 02:00:00:00:00:03 4A00B1A5 8 up 2 38",
                 "radio 4 127.0.0.14 02:00:00:00:00:04 4900B1A5 4 down 1 40",
-                "radio 1a 127.0.0.26 02:00:00:00:00:1a 4900B1A5 4 new 3 35" });
+                "radio 1a 127.0.0.26 02:00:00:00:00:1a 4900B1A5 4 new 3 35",
+                "subscription 2001 4 3012001F2C3A40 0123456789ABCDEF0123456789ABCDEF 1 - 415240 106 Reception",
+                "subscription 2002 4 3012002F2C3A40 FEDCBA9876543210FEDCBA9876543210 1 - 415241 106 Warehouse",
+                "subscription #*#00000 4 3015001A3B4C50 00112233445566778899AABBCCDDEEFF 1 - 415246 104 Packed" });
             Assert.Equal(0, Site("start", Path.Combine(Root, "dds.conf")));
         }
 
@@ -88,6 +92,24 @@ namespace Site.Tests
 
         public string Post(string target, params string[] fields)
         {
+            string body = string.Join("&", Form(target, fields).Select(field => HttpUtility.UrlEncode(field.Key) + "=" + HttpUtility.UrlEncode(field.Value)));
+            return Send(Action, body);
+        }
+
+        /// <summary>A postback of a multipart form with a file chosen in its file field.</summary>
+        public string Upload(string target, string fileField, string fileName, string content)
+        {
+            string boundary = Guid.NewGuid().ToString("N"), body = string.Empty;
+            foreach (var field in Form(target))
+                body += $"--{boundary}\r\nContent-Disposition: form-data; name=\"{field.Key}\"\r\n\r\n{field.Value}\r\n";
+            body += $"--{boundary}\r\nContent-Disposition: form-data; name=\"{fileField}\"; filename=\"{fileName}\"\r\n\r\n{content}\r\n--{boundary}--\r\n";
+            return Send(Action, body, "multipart/form-data; boundary=" + boundary);
+        }
+
+        private Uri Action => new Uri(Url, Attribute(Regex.Match(Html, "<form [^>]*>").Value, "action"));
+
+        private Dictionary<string, string> Form(string target, params string[] fields)
+        {
             var form = new Dictionary<string, string>();
             foreach (Match input in Regex.Matches(Html, "<input ([^>]*)>"))
             {
@@ -96,12 +118,15 @@ namespace Site.Tests
                     form[name] = Attribute(input.Value, "value") ?? string.Empty;
             }
             foreach (Match select in Regex.Matches(Html, "<select name=\"([^\"]*)\".*?</select>", RegexOptions.Singleline))
-                form[select.Groups[1].Value] = Attribute(Regex.Match(select.Value, "<option selected=[^>]*>").Value, "value");
+            {
+                Match selected = Regex.Match(select.Value, "<option selected=[^>]*>");
+                if (selected.Success)
+                    form[select.Groups[1].Value] = Attribute(selected.Value, "value");
+            }
             form["__EVENTTARGET"] = target;
             for (int i = 0; i < fields.Length; i += 2)
                 form[fields[i]] = fields[i + 1];
-            string body = string.Join("&", form.Select(field => HttpUtility.UrlEncode(field.Key) + "=" + HttpUtility.UrlEncode(field.Value)));
-            return Send(new Uri(Url, Attribute(Regex.Match(Html, "<form [^>]*>").Value, "action")), body);
+            return form;
         }
 
         /// <summary>The naming container of the radios grid's row that shows this RPN, e.g. "m_DataGrid$ctl03".</summary>
@@ -118,7 +143,7 @@ namespace Site.Tests
             return match.Success ? HttpUtility.HtmlDecode(match.Groups[1].Value) : null;
         }
 
-        private string Send(Uri url, string form)
+        private string Send(Uri url, string form, string type = "application/x-www-form-urlencoded")
         {
             var request = (HttpWebRequest)WebRequest.Create(url);
             request.CookieContainer = cookies;
@@ -127,7 +152,7 @@ namespace Site.Tests
             if (form != null)
             {
                 request.Method = "POST";
-                request.ContentType = "application/x-www-form-urlencoded";
+                request.ContentType = type;
                 byte[] body = Encoding.UTF8.GetBytes(form);
                 using (Stream stream = request.GetRequestStream()) stream.Write(body, 0, body.Length);
             }
