@@ -5,15 +5,23 @@
 # STATE_DIR/SYS1, IniFilesDir STATE_DIR/ini, Version, System Type, SystemFolder STATE_DIR; Mono keeps HKLM under
 # /etc/mono/registry, or under $MONO_REGISTRY_PATH when set, which the fastcgi server then reads as well), makes the
 # data dir with a dapcfg.txt pointing at the DDS stand-in, starts the DDS stand-in with DDS_SETTINGS (default: the
-# sample stubs/DdsStandIn/dds.conf), Mono's fastcgi server on 127.0.0.1:9000 and nginx on port 80 (nginx.conf).
-# Logs (Diag@Net log "DECT Manager.log", fastcgi, nginx, DDS) go to STATE_DIR/log. Build first:
-#   dotnet build 001_FENVAVEL/FENVAVEL.csproj
+# sample stubs/DdsStandIn/dds.conf), Mono's fastcgi server on 127.0.0.1:9000 and nginx on port 80 (nginx.conf),
+# and beside them the FWU service (004_CALTETIXFWUService/fwu-service.sh, its data in STATE_DIR/fwu, on port 28010 as
+# web.config names it) and the FWU agent stand-in on the port the web app gives the handsets: the first port of
+# dapcfg.txt's [DAP] line plus 3; its handsets are G355s running G355_v0150. It writes STATE_DIR/ini/pp_data.ini, the
+# handset models, when there is none. Logs (Diag@Net logs "DECT Manager.log" and "FWU Service.log", fastcgi, nginx,
+# DDS, FWU agent) go to STATE_DIR/log. Build first:
+#   dotnet build 001_FENVAVEL/FENVAVEL.csproj; dotnet build 004_CALTETIXFWUService/FWU.Service.csproj;
+#   dotnet build stubs/FwuAgent/FwuAgent.csproj
 set -e
 here=$(cd "$(dirname "$0")" && pwd)
 state=$(realpath -m "${2:?usage: site.sh start|stop STATE_DIR [DDS_SETTINGS]}")
 case "$1" in
 start)
-    [ -f "$here/site/bin/FENVAVEL.dll" ] || { echo "site.sh: build first: dotnet build 001_FENVAVEL/FENVAVEL.csproj" >&2; exit 1; }
+    agent=$here/../stubs/FwuAgent/bin/Debug/net48/FwuAgent.exe
+    for built in "$here/site/bin/FENVAVEL.dll" "$here/../004_CALTETIXFWUService/bin/Debug/net48/FWU.Service.exe" "$agent"; do
+        [ -f "$built" ] || { echo "site.sh: build first: $built is missing" >&2; exit 1; }
+    done
     data=$state/SYS1
     mkdir -p "$data" "$state/ini" "$state/log" "$state/tmp"
     csharp -e "var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@\"Software\Zentevik\DAP Controller\");
@@ -21,6 +29,12 @@ key.SetValue(\"DataDir\", @\"$data\"); key.SetValue(\"IniFilesDir\", @\"$state/i
 key.SetValue(\"System Type\", \"Single System\"); key.SetValue(\"SystemFolder\", @\"$state\"); key.Close();"
     [ -f "$data/dapcfg.txt" ] || printf '%s\n' '[DAP-IMAGEFILE]' 'DAP.dwl' '[DS]' '127.0.0.1 41000-41009' \
         '[DAP]' '127.0.0.1 41000-41009 1' '[DAPPRF]' '127.0.0.1 41000' > "$data/dapcfg.txt"
+    [ -f "$state/ini/pp_data.ini" ] || printf '%s\n' 'PP_1=415240,G355' 'PP_2=415241,G955' 'PP_3=415246,I755' \
+        'PP_4=415245,M155' 'PP_5=415312,C124' > "$state/ini/pp_data.ini"
+    DIAGNET_LOG_DIR="$state/log" "$here/../004_CALTETIXFWUService/fwu-service.sh" "$state/fwu" > "$state/log/fwu-service.log" 2>&1
+    port=$(sed -n '/\[DAP\]/,$s/^[^ ]* \([0-9]*\)-.*/\1/p' "$data/dapcfg.txt" | head -n 1)
+    mono "$agent" $((port + 3)) 228196395 G355_v0150 > "$state/log/fwu-agent.log" 2>&1 &
+    echo $! > "$state/fwu-agent.pid"
     "$here/../stubs/DdsStandIn/bin/dds-standin" "$(realpath "${3:-$here/../stubs/DdsStandIn/dds.conf}")" "$data" \
         > "$state/log/dds.log" 2>&1 &
     echo $! > "$state/dds.pid"
@@ -30,15 +44,17 @@ key.SetValue(\"System Type\", \"Single System\"); key.SetValue(\"SystemFolder\",
         /socket=tcp:127.0.0.1:9000 > "$state/log/fastcgi.log" 2>&1 &
     echo $! > "$state/fastcgi.pid"
     nginx -p "$state/" -c "$here/nginx.conf" -e log/nginx-error.log
-    for i in $(seq 100); do (echo > /dev/tcp/127.0.0.1/9000) 2>/dev/null && exit 0; sleep 0.2; done
-    echo "site.sh: the fastcgi server did not start, see $state/log/fastcgi.log" >&2; exit 1
+    for listener in 9000:fastcgi.log 28010:"FWU Service.log"; do
+        for i in $(seq 100); do (echo > /dev/tcp/127.0.0.1/${listener%%:*}) 2>/dev/null && continue 2; sleep 0.2; done
+        echo "site.sh: nothing listens on port ${listener%%:*}, see $state/log/${listener#*:}" >&2; exit 1
+    done
     ;;
 stop)
-    for name in nginx fastcgi dds; do
-        pid=$(cat "$state/$name.pid" 2>/dev/null) || continue
+    for pidfile in nginx.pid fastcgi.pid dds.pid fwu-agent.pid fwu/fwu-service.lock; do
+        pid=$(cat "$state/$pidfile" 2>/dev/null) || continue
         kill "$pid" 2>/dev/null || true
         while kill -0 "$pid" 2>/dev/null; do sleep 0.1; done
-        rm -f "$state/$name.pid"
+        rm -f "$state/$pidfile"
     done
     ;;
 *)

@@ -59,7 +59,9 @@ namespace FENVAVEL
             this.fwuStatisticsTable.Rows.Clear();
 
             // Initialize the table header.
-            int iIndex = this.fwuStatisticsTable.Rows.Add(GenerateTableRow());
+            // Mono's TableRowCollection.Add returns the new row count rather than the row's index.
+            this.fwuStatisticsTable.Rows.Add(GenerateTableRow());
+            int iIndex = this.fwuStatisticsTable.Rows.Count - 1;
             // The header row uses the same two-cell layout as the data rows, so ColumnState and
             // ColumnNumber index both.
             this.fwuStatisticsTable.Rows[iIndex].CssClass = CssDataGridHeader;

@@ -39,8 +39,9 @@ namespace CALTETIX.FWU.Common
 	/// <summary>
 	/// Update state of a handset, stored as a number by the service (FWUData.xml) and by the web
 	/// application (FWUState). Each value carries the service's names and the web application's
-	/// names for it; the names of equal values are ordered so that Enum.GetName gives the
-	/// upper-case name.
+	/// names for it; the names of equal values are ordered so that Enum.GetName gives a name the
+	/// web application's string table holds (IDLE, Scheduled, BUSY, ABORTED, WAITING_FOR_RESTART,
+	/// Ready, MOVED, Failed), which its statistics page shows.
 	/// </summary>
 	public enum HandsetState
 	{
@@ -49,8 +50,8 @@ namespace CALTETIX.FWU.Common
 		S1_Scheduled		= 1,
 		Waiting				= S1_Scheduled,
 		InProcess			= S1_Scheduled,
-		SCHEDULED			= S1_Scheduled,
 		Scheduled			= S1_Scheduled,
+		SCHEDULED			= S1_Scheduled,
 		SettingUpForUpdate	= 2,
 		BUSY				= SettingUpForUpdate,
 		Establishing		= SettingUpForUpdate,
@@ -62,14 +63,14 @@ namespace CALTETIX.FWU.Common
 		ReadyForUpdate		= WAITING_FOR_RESTART,
 		Successful			= 5,
 		Finished			= Successful,
-		Ready				= Successful,
 		READY				= Successful,
+		Ready				= Successful,
 		UpdateFinished		= Successful,
 		LocationChange		= 6,
 		MOVED				= LocationChange,
 		MOVED_OK			= LocationChange,
-		FAILED				= 7,
-		Failed				= FAILED
+		Failed				= 7,
+		FAILED				= Failed
 	}
 
 	/// <summary>

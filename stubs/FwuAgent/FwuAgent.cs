@@ -1,6 +1,7 @@
 // Stand-in for the FWU agent, the device end of handset firmware update on the DECT system, which
-// can't be had here. The FWU service connects to it over TCP and sends "FU" frames (46 55 16, a
-// length byte, the message); it answers as the agent would, for any number of handsets (DNRs), and
+// can't be had here. The FWU service connects to it over TCP at the address of the handset's radio (so it
+// listens on every address of this machine) and sends "FU" frames (46 55 16, a length byte, the
+// message); it answers as the agent would, for any number of handsets (DNRs), and
 // keeps what the requests change: each handset has a running firmware with its release label and a
 // staging area that the service erases, writes and checks by CRC (the CRC-16 of CRCCalculator).
 // A firmware image starts with its release label (ASCII, up to a NUL byte); when the service sets
@@ -62,7 +63,7 @@ namespace FwuAgent
 
         public Agent(int port, int deviceId, string releaseLabel)
         {
-            listener = new TcpListener(IPAddress.Loopback, port);
+            listener = new TcpListener(IPAddress.Any, port);
             this.deviceId = deviceId;
             firstLabel = releaseLabel;
         }
@@ -76,7 +77,7 @@ namespace FwuAgent
             }
             Agent agent = new Agent(int.Parse(args[0]), int.Parse(args[1]), args[2]);
             agent.Start();
-            Console.WriteLine("FWU agent stand-in listening on 127.0.0.1:" + args[0]);
+            Console.WriteLine("FWU agent stand-in listening on port " + args[0]);
             Thread.Sleep(Timeout.Infinite);
         }
 

@@ -36,14 +36,24 @@ namespace Site.Tests
                 "radio 3 127.0.0.13 02:00:00:00:00:03 4A00B1A5 8 up 2 38",
                 "radio 4 127.0.0.14 02:00:00:00:00:04 4900B1A5 4 down 1 40",
                 "radio 1a 127.0.0.26 02:00:00:00:00:1a 4900B1A5 4 new 3 35" });
+            Prepare();
             Assert.Equal(0, Site("start", Path.Combine(Root, "dds.conf")));
         }
 
-        public int Site(string command, string settings = "")
+        /// <summary>Adds to the settings and data before the site starts.</summary>
+        protected virtual void Prepare()
         {
-            string script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../001_FENVAVEL/site.sh"));
-            var start = new ProcessStartInfo("bash", $"\"{script}\" {command} \"{Root}\" {settings}") { UseShellExecute = false };
+        }
+
+        public int Site(string command, string settings = "") => Bash($"001_FENVAVEL/site.sh {command} \"{Root}\" {settings}");
+
+        /// <summary>Runs a command line in the repository's root folder, with this site's registry and log folder.</summary>
+        public int Bash(string commandLine)
+        {
+            string repository = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
+            var start = new ProcessStartInfo("bash", "-c \"" + commandLine.Replace("\"", "\\\"") + "\"") { UseShellExecute = false, WorkingDirectory = repository };
             start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
+            start.EnvironmentVariables["DIAGNET_LOG_DIR"] = Path.Combine(Root, "log");
             using (Process process = Process.Start(start))
             {
                 process.WaitForExit();
@@ -84,9 +94,32 @@ namespace Site.Tests
         public Uri Url = new Uri("http://localhost/FENVAVEL/");
         public string Html = string.Empty;
 
-        public string Get(string page) => Send(new Uri(Url, page), null);
+        public string Get(string page) => Send(new Uri(Url, page), null, null);
 
         public string Post(string target, params string[] fields)
+        {
+            Dictionary<string, string> form = Form(target, fields);
+            string body = string.Join("&", form.Select(field => HttpUtility.UrlEncode(field.Key) + "=" + HttpUtility.UrlEncode(field.Value)));
+            return Send(Action(), Encoding.UTF8.GetBytes(body), "application/x-www-form-urlencoded");
+        }
+
+        /// <summary>A postback that sends a file in the form's file field, as a multipart form.</summary>
+        public string Upload(string target, string fileField, string fileName, byte[] content)
+        {
+            string boundary = Guid.NewGuid().ToString("N");
+            var body = new MemoryStream();
+            Action<string> write = text => { byte[] bytes = Encoding.UTF8.GetBytes(text); body.Write(bytes, 0, bytes.Length); };
+            foreach (KeyValuePair<string, string> field in Form(target))
+                write($"--{boundary}\r\nContent-Disposition: form-data; name=\"{field.Key}\"\r\n\r\n{field.Value}\r\n");
+            write($"--{boundary}\r\nContent-Disposition: form-data; name=\"{fileField}\"; filename=\"{fileName}\"\r\nContent-Type: application/octet-stream\r\n\r\n");
+            body.Write(content, 0, content.Length);
+            write($"\r\n--{boundary}--\r\n");
+            return Send(Action(), body.ToArray(), "multipart/form-data; boundary=" + boundary);
+        }
+
+        private Uri Action() => new Uri(Url, Attribute(Regex.Match(Html, "<form [^>]*>").Value, "action"));
+
+        private Dictionary<string, string> Form(string target, params string[] fields)
         {
             var form = new Dictionary<string, string>();
             foreach (Match input in Regex.Matches(Html, "<input ([^>]*)>"))
@@ -100,8 +133,7 @@ namespace Site.Tests
             form["__EVENTTARGET"] = target;
             for (int i = 0; i < fields.Length; i += 2)
                 form[fields[i]] = fields[i + 1];
-            string body = string.Join("&", form.Select(field => HttpUtility.UrlEncode(field.Key) + "=" + HttpUtility.UrlEncode(field.Value)));
-            return Send(new Uri(Url, Attribute(Regex.Match(Html, "<form [^>]*>").Value, "action")), body);
+            return form;
         }
 
         /// <summary>The naming container of the radios grid's row that shows this RPN, e.g. "m_DataGrid$ctl03".</summary>
@@ -118,17 +150,16 @@ namespace Site.Tests
             return match.Success ? HttpUtility.HtmlDecode(match.Groups[1].Value) : null;
         }
 
-        private string Send(Uri url, string form)
+        private string Send(Uri url, byte[] body, string contentType)
         {
             var request = (HttpWebRequest)WebRequest.Create(url);
             request.CookieContainer = cookies;
             request.Headers["Accept-Language"] = "en-US";
             request.Timeout = 120000;
-            if (form != null)
+            if (body != null)
             {
                 request.Method = "POST";
-                request.ContentType = "application/x-www-form-urlencoded";
-                byte[] body = Encoding.UTF8.GetBytes(form);
+                request.ContentType = contentType;
                 using (Stream stream = request.GetRequestStream()) stream.Write(body, 0, body.Length);
             }
             using (var response = (HttpWebResponse)request.GetResponse())
