@@ -47,17 +47,27 @@ namespace Site.Tests
                 "subscription 2001 4 3012001F2C3A40 0123456789ABCDEF0123456789ABCDEF 1 - 415240 106 Reception",
                 "subscription 2002 4 3012002F2C3A40 FEDCBA9876543210FEDCBA9876543210 1 - 415241 106 Warehouse",
                 "subscription #*#00000 4 3015001A3B4C50 00112233445566778899AABBCCDDEEFF 1 - 415246 104 Packed" });
+            Prepare();
             Assert.Equal(0, Site("start", Path.Combine(Root, "dds.conf")));
         }
 
         /// <summary>The mails the site sent, as the mail sink keeps them.</summary>
         public string[] Mails() => Directory.GetFiles(Path.Combine(Root, "mail", "new")).Select(File.ReadAllText).ToArray();
 
-        public int Site(string command, string settings = "")
+        /// <summary>Adds to the settings and data before the site starts.</summary>
+        protected virtual void Prepare()
         {
-            string script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../001_FENVAVEL/site.sh"));
-            var start = new ProcessStartInfo("bash", $"\"{script}\" {command} \"{Root}\" {settings}") { UseShellExecute = false };
+        }
+
+        public int Site(string command, string settings = "") => Bash($"001_FENVAVEL/site.sh {command} \"{Root}\" {settings}");
+
+        /// <summary>Runs a command line in the repository's root folder, with this site's registry and log folder.</summary>
+        public int Bash(string commandLine)
+        {
+            string repository = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
+            var start = new ProcessStartInfo("bash", "-c \"" + commandLine.Replace("\"", "\\\"") + "\"") { UseShellExecute = false, WorkingDirectory = repository };
             start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
+            start.EnvironmentVariables["DIAGNET_LOG_DIR"] = Path.Combine(Root, "log");
             using (Process process = Process.Start(start))
             {
                 process.WaitForExit();
@@ -99,25 +109,30 @@ namespace Site.Tests
         public Uri Url = new Uri("http://localhost/FENVAVEL/");
         public string Html = string.Empty;
 
-        public string Get(string page) => Send(new Uri(Url, page), null);
+        public string Get(string page) => Send(new Uri(Url, page), null, null);
 
         public string Post(string target, params string[] fields)
         {
-            string body = string.Join("&", Form(target, fields).Select(field => HttpUtility.UrlEncode(field.Key) + "=" + HttpUtility.UrlEncode(field.Value)));
-            return Send(Action, body);
+            Dictionary<string, string> form = Form(target, fields);
+            string body = string.Join("&", form.Select(field => HttpUtility.UrlEncode(field.Key) + "=" + HttpUtility.UrlEncode(field.Value)));
+            return Send(Action(), Encoding.UTF8.GetBytes(body), "application/x-www-form-urlencoded");
         }
 
-        /// <summary>A postback of a multipart form with a file chosen in its file field.</summary>
-        public string Upload(string target, string fileField, string fileName, string content)
+        /// <summary>A postback that sends a file in the form's file field, as a multipart form.</summary>
+        public string Upload(string target, string fileField, string fileName, byte[] content)
         {
-            string boundary = Guid.NewGuid().ToString("N"), body = string.Empty;
-            foreach (var field in Form(target))
-                body += $"--{boundary}\r\nContent-Disposition: form-data; name=\"{field.Key}\"\r\n\r\n{field.Value}\r\n";
-            body += $"--{boundary}\r\nContent-Disposition: form-data; name=\"{fileField}\"; filename=\"{fileName}\"\r\n\r\n{content}\r\n--{boundary}--\r\n";
-            return Send(Action, body, "multipart/form-data; boundary=" + boundary);
+            string boundary = Guid.NewGuid().ToString("N");
+            var body = new MemoryStream();
+            Action<string> write = text => { byte[] bytes = Encoding.UTF8.GetBytes(text); body.Write(bytes, 0, bytes.Length); };
+            foreach (KeyValuePair<string, string> field in Form(target))
+                write($"--{boundary}\r\nContent-Disposition: form-data; name=\"{field.Key}\"\r\n\r\n{field.Value}\r\n");
+            write($"--{boundary}\r\nContent-Disposition: form-data; name=\"{fileField}\"; filename=\"{fileName}\"\r\nContent-Type: application/octet-stream\r\n\r\n");
+            body.Write(content, 0, content.Length);
+            write($"\r\n--{boundary}--\r\n");
+            return Send(Action(), body.ToArray(), "multipart/form-data; boundary=" + boundary);
         }
 
-        private Uri Action => new Uri(Url, Attribute(Regex.Match(Html, "<form [^>]*>").Value, "action"));
+        private Uri Action() => new Uri(Url, Attribute(Regex.Match(Html, "<form [^>]*>").Value, "action"));
 
         private Dictionary<string, string> Form(string target, params string[] fields)
         {
@@ -154,17 +169,16 @@ namespace Site.Tests
             return match.Success ? HttpUtility.HtmlDecode(match.Groups[1].Value) : null;
         }
 
-        private string Send(Uri url, string form, string type = "application/x-www-form-urlencoded")
+        private string Send(Uri url, byte[] body, string contentType)
         {
             var request = (HttpWebRequest)WebRequest.Create(url);
             request.CookieContainer = cookies;
             request.Headers["Accept-Language"] = "en-US";
             request.Timeout = 120000;
-            if (form != null)
+            if (body != null)
             {
                 request.Method = "POST";
-                request.ContentType = type;
-                byte[] body = Encoding.UTF8.GetBytes(form);
+                request.ContentType = contentType;
                 using (Stream stream = request.GetRequestStream()) stream.Write(body, 0, body.Length);
             }
             using (var response = (HttpWebResponse)request.GetResponse())

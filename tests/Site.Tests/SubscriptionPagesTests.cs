@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text;
 using Xunit;
 
 namespace Site.Tests
@@ -52,10 +53,10 @@ namespace Site.Tests
         {
             var browser = new Browser();
             browser.Get("AddRangeForm.aspx");
-            browser.Upload("m_cmdImport", "importFile", "numbers.csv", "2101;Alice;2101\n");
+            browser.Upload("m_cmdImport", "importFile", "numbers.csv", Encoding.UTF8.GetBytes("2101;Alice;2101\n"));
             Assert.Equal("File format not correct!", browser.Text("m_txtError"));
 
-            browser.Upload("m_cmdImport", "importFile", "numbers.csv", "DbId,Name,Number\n7,Alice,2101\n8,Bob,2102\n");
+            browser.Upload("m_cmdImport", "importFile", "numbers.csv", Encoding.UTF8.GetBytes("DbId,Name,Number\n7,Alice,2101\n8,Bob,2102\n"));
             Assert.EndsWith("/LicencesForm.aspx", browser.Url.AbsolutePath);
             string data = File.ReadAllText(Path.Combine(site.DataDir, "FENVAVELData.xml"));
             Assert.Contains("<Number>2101</Number>", data);
@@ -86,7 +87,7 @@ namespace Site.Tests
             browser.Get("ImportForm.aspx");
             browser.Post("m_cmdOK");
             Assert.Equal("File does not exist", browser.Text("m_txtError"));
-            browser.Upload("m_cmdOK", "m_inputFile", "Export.xml", file);
+            browser.Upload("m_cmdOK", "m_inputFile", "Export.xml", Encoding.UTF8.GetBytes(file));
             Assert.Equal("All available licences are already occupied", browser.Text("m_txtError"));
         }
 
