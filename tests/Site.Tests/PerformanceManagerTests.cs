@@ -27,7 +27,7 @@ namespace Site.Tests
         }
 
         /// <summary>The performance manager as the main menu opens it in lab mode: its frame in PerfForm.aspx.</summary>
-        private static Browser Open()
+        internal static Browser Open()
         {
             var browser = new Browser();
             browser.Get("MainMenuForm.aspx");
@@ -104,16 +104,6 @@ namespace Site.Tests
         }
 
         [Fact]
-        public void SubscriptionsAreSynchronisedFromSmXml()
-        {
-            File.WriteAllText(Path.Combine(site.DataDir, "sm.xml"), "<file><data>" +
-                "<set RecNum=\"1\">3013001F2C3A40,1F2C3A40,3001,0123456789ABCDEF0123456789ABCDEF,0012345678,1,4</set>" +
-                "</data></file>");
-            Assert.Contains("alert(\"Subscription files were succesfully synchronized!\")", Open().Post("btnSync"));
-            Assert.Contains("<IPEI>0012345678</IPEI>", File.ReadAllText(Path.Combine(site.DataDir, "FENVAVELData.xml")));
-        }
-
-        [Fact]
         public void ChannelOccupationSendsAnAlarmMail()
         {
             // no alarm in the first 5 minutes after the application started, at the first request after the fixture
@@ -126,6 +116,37 @@ namespace Site.Tests
             string sent = SiteFixture.Until(() => { Open().Post("m_ArchiveFiles"); return alarm(); }, mail => mail != null,
                 (int)(latest - DateTime.Now).TotalSeconds + 60);
             Assert.Contains("RPN:3, DAP(8), Occupation: 100 % for ", sent);
+        }
+    }
+
+    [CollectionDefinition("site sync")]
+    public class SiteSyncCollection : ICollectionFixture<SiteFixture>
+    {
+    }
+
+    /// <summary>
+    /// The synchronisation from sm.xml, on a site of its own: it stops at a subscription whose number the other jobs
+    /// leave invalid (a handset the DDS keeps under a prepared number the web app no longer holds comes back from the
+    /// counters' walk under its digits, "BAB...").
+    /// </summary>
+    [Collection("site sync")]
+    public class SmSynchronisationTests
+    {
+        private readonly SiteFixture site;
+
+        public SmSynchronisationTests(SiteFixture site)
+        {
+            this.site = site;
+        }
+
+        [Fact]
+        public void SubscriptionsAreSynchronisedFromSmXml()
+        {
+            File.WriteAllText(Path.Combine(site.DataDir, "sm.xml"), "<file><data>" +
+                "<set RecNum=\"1\">3013001F2C3A40,1F2C3A40,3001,0123456789ABCDEF0123456789ABCDEF,0012345678,1,4</set>" +
+                "</data></file>");
+            Assert.Contains("alert(\"Subscription files were succesfully synchronized!\")", PerformanceManagerTests.Open().Post("btnSync"));
+            Assert.Contains("<IPEI>0012345678</IPEI>", File.ReadAllText(Path.Combine(site.DataDir, "FENVAVELData.xml")));
         }
     }
 }
