@@ -43,7 +43,7 @@ namespace FENVAVEL.Tests
         {
             Radio radio = Polled(2);
             Assert.False(rm.Update(2, 2, string.Empty, 8));
-            Assert.Equal("Invalid Licence information", rm.GetTranslatedStatusText(texts));
+            Assert.Equal("Invalid Licence information", WebAppFixture.Status(rm, texts));
             Assert.Equal(4, radio.GetNofChannels());
 
             radio.ChangeNofChannels(null, 8);
@@ -56,12 +56,12 @@ namespace FENVAVEL.Tests
             Polled(1);
             Assert.True(rm.Reboot(1));
             Assert.Equal("Rebooting 001 Succeeded",
-                WebAppFixture.Until(() => rm.GetTranslatedStatusText(texts), text => !text.EndsWith("...")));
+                WebAppFixture.Until(() => WebAppFixture.Status(rm, texts), text => !text.EndsWith("...")));
 
             rm.RebootAllBranchOfficeDAPs = true;   // as the page sets it for its Reboot all
             rm.RebootAll();
             Assert.Equal("Rebooting all Succeeded",
-                WebAppFixture.Until(() => rm.GetTranslatedStatusText(texts), text => !text.EndsWith("...")));
+                WebAppFixture.Until(() => WebAppFixture.Status(rm, texts), text => !text.EndsWith("...")));
         }
 
         [Fact]
@@ -79,7 +79,7 @@ namespace FENVAVEL.Tests
             Polled(7);   // the last radio of the poll: the board's reply has been dealt with
             rm.ImportRPNs();
             Assert.Equal("Importing the RPNs Succeeded",
-                WebAppFixture.Until(() => rm.GetTranslatedStatusText(texts), text => !text.EndsWith("...")));
+                WebAppFixture.Until(() => WebAppFixture.Status(rm, texts), text => !text.EndsWith("...")));
             Assert.NotNull(WebAppFixture.Until(() => RadioCollection.Instance().GetRadio(0x1a), radio => radio != null && radio.GetStatus()));
         }
     }

@@ -51,7 +51,7 @@ namespace FENVAVEL.Tests
             sm.AllocateRange("3001", "3001");
             Subscription number = sm.GetSubscription("3001");
             Assert.False(sm.Enable("3001"));
-            Assert.Equal("Invalid Licence information", sm.GetTranslatedStatusText(texts));
+            Assert.Equal("Invalid Licence information", WebAppFixture.Status(sm, texts));
             Assert.True(number.IsFree());
 
             number.Allocate(null, false);
@@ -109,7 +109,7 @@ namespace FENVAVEL.Tests
         {
             Subscribed("2001");
             Assert.False(sm.DeleteNumber("2001", true));
-            Assert.Equal("Only Free numbers can be Deleted", sm.GetTranslatedStatusText(texts));
+            Assert.Equal("Only Free numbers can be Deleted", WebAppFixture.Status(sm, texts));
             Assert.NotNull(sm.GetSubscription("2001"));
         }
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Resources;
 using System.Threading;
 using FENVAVEL;
 using Microsoft.Win32;
@@ -88,6 +89,21 @@ namespace FENVAVEL.Tests
         {
             dds.Kill();
             dds.WaitForExit();
+        }
+
+        /// <summary>
+        /// The status text a management object set, translated as its GetTranslatedStatusText shows it while the
+        /// app's own status (Data's, Protocol's) is empty. A save of the data beside another thread's change leaves
+        /// its error in Data's status for the rest of the run (the threads share the data set unguarded).
+        /// </summary>
+        public static string Status(object management, ResourceManager texts)
+        {
+            bool radios = management is RadioManagement;
+            Func<string, object> field = name => management.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(management);
+            lock (management)
+            {
+                return Translation.Translate(texts, (string)field(radios ? "m_statusText" : "statusText"), (object[])field(radios ? "m_statusParameters" : "statusParameters"));
+            }
         }
 
         /// <summary>Reads a value until it is what the test waits for, or the seconds have passed.</summary>
