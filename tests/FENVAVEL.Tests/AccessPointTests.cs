@@ -30,7 +30,9 @@ namespace FENVAVEL.Tests
             Polled(3);
             Assert.True(rm.Update(3, 5, "lobby", 4));
 
-            Assert.Null(RadioCollection.Instance().GetRadio(3));
+            // Update returns once the row holds the new RPN; the table's key index follows on the
+            // protocol thread that set it.
+            Assert.Null(WebAppFixture.Until(() => RadioCollection.Instance().GetRadio(3), radio => radio == null));
             Assert.Equal("lobby", RadioCollection.Instance().GetRadio(5).Comment);
         }
 
