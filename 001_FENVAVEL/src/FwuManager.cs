@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 
 namespace FENVAVEL
@@ -298,10 +299,11 @@ namespace FENVAVEL
 
                 nrOfHandsets = 0;
 
-                foreach (CALTETIX.FWU.Common.HandsetState item in Enum.GetValues(typeof(CALTETIX.FWU.Common.HandsetState)))
+                // HandsetState names each value several times; each value is counted once.
+                foreach (CALTETIX.FWU.Common.HandsetState item in Enum.GetValues(typeof(CALTETIX.FWU.Common.HandsetState)).Cast<CALTETIX.FWU.Common.HandsetState>().Distinct())
                 {
                     nrOfHandsets = subscriptionDataSet.Select(string.Format("({0}) AND FWUState={1}", this.GetFilterString(true), (int)item)).Length;
-                    statistics[Enum.GetName(typeof(CALTETIX.FWU.Common.HandsetState), item)] = nrOfHandsets;
+                    statistics.Add(Enum.GetName(typeof(CALTETIX.FWU.Common.HandsetState), item), nrOfHandsets);
                 }
             }
 

@@ -1488,8 +1488,8 @@ namespace FENVAVEL
 		/// </summary>
 		public static class CalcRegion
 		{
-			public const int RFPI = 1;
-			public const int AUTONOMOUS = 2;
+			public const int RFPI = DectSystemCollection.TargetDectSystemId;
+			public const int AUTONOMOUS = DectSystemCollection.PrepareDectSystemId;
 		}
 
 		#region Status enums

@@ -188,6 +188,6 @@ namespace FENVAVEL
    /// </summary>
    public static class LoggingType
    {
-      public const int LOGGING_NOT_EXIST = 1;
+      public const int LOGGING_NOT_EXIST = DectSystemCollection.TargetDectSystemId;
    }
 }
