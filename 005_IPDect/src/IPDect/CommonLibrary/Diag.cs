@@ -76,11 +76,7 @@ namespace IPDect.CommonLibrary
             if (ex != null)
             {
                 HandleException(new StackFrame(1, true), ex.Message);
-                Trace(TraceLevels.Debug, ex.GetType().ToString());
-                foreach (string line in (ex.StackTrace ?? string.Empty).Split('\n'))
-                {
-                    Trace(TraceLevels.Debug, line);
-                }
+                TraceStack(ex);
             }
         }
 
@@ -142,11 +138,19 @@ namespace IPDect.CommonLibrary
             if (diagPresent && ex != null)
             {
                 Trace(traceLevel, new StackFrame(1, true), ex.Message);
-                Trace(TraceLevels.Debug, ex.GetType().ToString());
-                foreach (string line in (ex.StackTrace ?? string.Empty).Split('\n'))
-                {
-                    Trace(TraceLevels.Debug, line);
-                }
+                TraceStack(ex);
+            }
+        }
+
+        /// <summary>
+        /// The exception's type and stack, a Debug trace a line.
+        /// </summary>
+        private static void TraceStack(Exception ex)
+        {
+            Trace(TraceLevels.Debug, ex.GetType().ToString());
+            foreach (string line in (ex.StackTrace ?? string.Empty).Split('\n'))
+            {
+                Trace(TraceLevels.Debug, line);
             }
         }
 

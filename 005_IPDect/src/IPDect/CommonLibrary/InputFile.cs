@@ -20,6 +20,11 @@ namespace IPDect.CommonLibrary
         private string originalLine = string.Empty;
 
         /// <summary>
+        /// The file's lines, read once for all the lookups of a path.
+        /// </summary>
+        private string[] lines;
+
+        /// <summary>
         /// Keys read through ReadIniSettings, lower case with their '=' (e.g. "ps=").
         /// </summary>
         private Collection<string> processedKeys = new Collection<string>();
@@ -41,7 +46,11 @@ namespace IPDect.CommonLibrary
             [DebuggerStepThrough]
             get { return fullPath; }
             [DebuggerStepThrough]
-            set { fullPath = value; }
+            set
+            {
+                fullPath = value;
+                lines = null;
+            }
         }
 
         /// <summary>
@@ -167,17 +176,14 @@ namespace IPDect.CommonLibrary
         public bool SearchItemInFile(string item, bool wholeLine, out string[] parts)
         {
             parts = new string[0];
-            if (FileExists)
+            foreach (string line in Lines())
             {
-                foreach (string line in File.ReadAllLines(fullPath))
+                Match match = Regex.Match(line, item, RegexOptions.IgnoreCase);
+                if (match.Success)
                 {
-                    Match match = Regex.Match(line, item, RegexOptions.IgnoreCase);
-                    if (match.Success)
-                    {
-                        originalLine = line;
-                        parts = wholeLine ? line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries) : new string[] { match.Value };
-                        return true;
-                    }
+                    originalLine = line;
+                    parts = wholeLine ? line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries) : new string[] { match.Value };
+                    return true;
                 }
             }
 
@@ -186,14 +192,11 @@ namespace IPDect.CommonLibrary
 
         public bool SectionPresent(string section)
         {
-            if (FileExists)
+            foreach (string line in Lines())
             {
-                foreach (string line in File.ReadAllLines(fullPath))
+                if (IsHeader(line, section))
                 {
-                    if (IsHeader(line, section))
-                    {
-                        return true;
-                    }
+                    return true;
                 }
             }
 
@@ -219,23 +222,37 @@ namespace IPDect.CommonLibrary
         /// </summary>
         private Collection<string> SectionLines(string section)
         {
-            Collection<string> lines = new Collection<string>();
+            Collection<string> sectionLines = new Collection<string>();
             bool inSection = false;
 
-            if (FileExists)
+            foreach (string line in Lines())
             {
-                foreach (string line in File.ReadAllLines(fullPath))
+                string data = line.Trim();
+                if (IsHeader(data, null))
                 {
-                    string data = line.Trim();
-                    if (IsHeader(data, null))
-                    {
-                        inSection = IsHeader(data, section);
-                    }
-                    else if (inSection && data.Length > 0 && data[0] != CommentChar)
-                    {
-                        lines.Add(data);
-                    }
+                    inSection = IsHeader(data, section);
                 }
+                else if (inSection && data.Length > 0 && data[0] != CommentChar)
+                {
+                    sectionLines.Add(data);
+                }
+            }
+
+            return sectionLines;
+        }
+
+        /// <summary>
+        /// No lines while the file does not exist.
+        /// </summary>
+        private string[] Lines()
+        {
+            if (lines == null)
+            {
+                if (!FileExists)
+                {
+                    return new string[0];
+                }
+                lines = File.ReadAllLines(fullPath);
             }
 
             return lines;
