@@ -54,6 +54,11 @@ internal partial class Module1
     *(int*) p0 = index;
   }
 
+  internal static unsafe void AppendToBuffer(NativeInterop.NativeCharBuffer* p0, string t)
+  {
+    Module1.AssignBuffer(p0, new string(Module1.GetBufferChars(p0)) + t);
+  }
+
   /// <summary>
   /// A radio with no RPN, level, cluster master or local master (1023, "none"), so the tree code
   /// does not draw it, and the white colour that ResetFloor gives.
@@ -126,12 +131,12 @@ internal partial class Module1
       if (rssi < *(int*) ((IntPtr) p + 4255688))
       {
         *(int*) (dap + 8) = 2;
-        Module1.AssignBuffer(info, new string(Module1.GetBufferChars(info)) + string.Format("\r\nLocal master {0:x} is heard with RSSI {1}, below the threshold\r\n", master, rssi));
+        Module1.AppendToBuffer(info, string.Format("\r\nLocal master {0:x} is heard with RSSI {1}, below the threshold\r\n", master, rssi));
       }
       else if (phase > *(int*) ((IntPtr) p + 4255692))
       {
         *(int*) (dap + 8) = 1;
-        Module1.AssignBuffer(info, new string(Module1.GetBufferChars(info)) + string.Format("\r\nPhase difference to local master {0:x} is {1}, above the threshold\r\n", master, phase));
+        Module1.AppendToBuffer(info, string.Format("\r\nPhase difference to local master {0:x} is {1}, above the threshold\r\n", master, phase));
       }
     }
   }

@@ -25,10 +25,6 @@ namespace DapSyncTree
 	/// </remarks>
 	public class Building : MBuilding
 	{
-		const int RssiGridOffset = 69572;
-		const int PhaseDiffGridOffset = 2162630;
-		const int GridRowSize = 2046;
-		const int ClusterMasterOffset = 20;
 		const int Warning = 1;
 		const int Plus = 6;
 		const int Minus = 7;
@@ -206,7 +202,7 @@ namespace DapSyncTree
 				switch( Mark( dap, other ) )
 				{
 					case Plus:
-						dap.Configure( other.RPN, other.Level, ClusterMaster( other ), other.LocalMaster );
+						dap.Configure( other.RPN, other.Level, other.ClusterMaster, other.LocalMaster );
 						dap.Icon = Plus;
 						dap.AddInfoString( "\r\nOnly in " + name + "\r\n" );
 						break;
@@ -318,17 +314,11 @@ namespace DapSyncTree
 		}
 
 
-		static unsafe int ClusterMaster( MDAP dap )
-		{
-			return *(int*)( (byte*)dap.Dap + ClusterMasterOffset );
-		}
-
-
 		/// <summary>
 		/// One radio's line: its place in the tree, and its row of the RSSI and phase difference
 		/// grids.
 		/// </summary>
-		static unsafe void ReadRadio( Cluster target, string line, int lineNumber )
+		static void ReadRadio( Cluster target, string line, int lineNumber )
 		{
 			Match match = VisibilityLine.Match( line );
 			if( ! match.Success )
@@ -345,13 +335,7 @@ namespace DapSyncTree
 				clusterMaster = rpn;
 			}
 
-			short* rssi = (short*)( (byte*)target.m_Cluster + RssiGridOffset + rpn * GridRowSize );
-			short* phaseDiff = (short*)( (byte*)target.m_Cluster + PhaseDiffGridOffset + rpn * GridRowSize );
-			for( int index = 0; index < MDAP.NumDapsConst; index++ )
-			{
-				rssi[index] = 0;
-				phaseDiff[index] = 256;
-			}
+			target.ClearVisibility( rpn );
 			foreach( string heard in match.Groups[5].Value.Split( new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries ) )
 			{
 				string[] fields = heard.Split( '/' );
@@ -360,8 +344,8 @@ namespace DapSyncTree
 					throw new FormatException( General.Format( "Line {0}: \"{1}\" is not RPN/RSSI[/phase difference]", lineNumber, heard ) );
 				}
 				int other = ReadRpn( fields[0], lineNumber );
-				rssi[other] = short.Parse( fields[1], CultureInfo.InvariantCulture );
-				phaseDiff[other] = fields.Length == 3 ? short.Parse( fields[2], CultureInfo.InvariantCulture ) : (short)0;
+				target.SetVisibility( rpn, other, short.Parse( fields[1], CultureInfo.InvariantCulture ),
+					fields.Length == 3 ? short.Parse( fields[2], CultureInfo.InvariantCulture ) : (short)0 );
 			}
 			target.DapArray[rpn].Configure( rpn, level, clusterMaster, localMaster );
 		}

@@ -11,13 +11,16 @@ namespace LegacyDAP {
 		/// </summary>
 		public unsafe String show() {
 			String str = String.Format("RPN = {0:x}\r\nLevel = {1}\r\nCluster master = {2:x}\r\nLocal master = {3:x}\r\n",
-				RPN, Level, *(int*) ((byte*) Dap + ClusterMasterOffset), LocalMaster);
+				RPN, Level, ClusterMaster, LocalMaster);
 			return str + new string(Module1.GetBufferChars((NativeCharBuffer*) ((byte*) Dap + InfoOffset)));
 		}
 
+		public unsafe int ClusterMaster {
+			get { return *(int*) ((byte*) Dap + ClusterMasterOffset); }
+		}
+
 		public unsafe void AddInfoString(String info) {
-			NativeCharBuffer* buffer = (NativeCharBuffer*) ((byte*) Dap + InfoOffset);
-			Module1.AssignBuffer(buffer, new string(Module1.GetBufferChars(buffer)) + info);
+			Module1.AppendToBuffer((NativeCharBuffer*) ((byte*) Dap + InfoOffset), info);
 		}
 
 		/// <summary>
@@ -48,13 +51,42 @@ namespace LegacyDAP {
 		/// </summary>
 		public unsafe String ShowRSIIandPhaseDiff(int RPN) {
 			StringBuilder sb = new StringBuilder();
-			short* prssi = (short*) ((byte*) m_Cluster + SnrMatrixOffset + RPN * SnrRowSize);
-			short* pphase = (short*) ((byte*) m_Cluster + PhaseDiffMatrixOffset + RPN * SnrRowSize);
+			short* prssi = RssiRow(RPN);
+			short* pphase = PhaseDiffRow(RPN);
 
 			for (int i = VisibleRadio(RPN); i < MDAP.NumDapsConst; i = NextVisibleRadio(RPN, i)) {
 				sb.AppendFormat("RPN {0:x}: RSSI = {1}, phase diff = {2}\r\n", i, prssi[i], pphase[i]);
 			}
 			return sb.ToString();
+		}
+
+		/// <summary>
+		/// One radio's rows of the RSSI and phase difference grids as heard by no other radio:
+		/// RSSI 0, phase difference 256.
+		/// </summary>
+		public unsafe void ClearVisibility(int RPN) {
+			short* prssi = RssiRow(RPN);
+			short* pphase = PhaseDiffRow(RPN);
+			for (int i = 0; i < MDAP.NumDapsConst; i++) {
+				prssi[i] = 0;
+				pphase[i] = 256;
+			}
+		}
+
+		/// <summary>
+		/// Radio RPN hears radio other at this RSSI and phase difference.
+		/// </summary>
+		public unsafe void SetVisibility(int RPN, int other, short rssi, short phaseDiff) {
+			RssiRow(RPN)[other] = rssi;
+			PhaseDiffRow(RPN)[other] = phaseDiff;
+		}
+
+		private unsafe short* RssiRow(int RPN) {
+			return (short*) ((byte*) m_Cluster + SnrMatrixOffset + RPN * SnrRowSize);
+		}
+
+		private unsafe short* PhaseDiffRow(int RPN) {
+			return (short*) ((byte*) m_Cluster + PhaseDiffMatrixOffset + RPN * SnrRowSize);
 		}
 
 		/// <summary>
