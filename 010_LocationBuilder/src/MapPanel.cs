@@ -375,12 +375,25 @@ namespace LocationBuilder
 		}
 
 		/// <summary>
+		/// The map of the view: the selected building in building view, else the area.
+		/// </summary>
+		private Map ShownMap
+		{
+			get { return state == ViewState.BuildingView && selectedBuilding != null ? (Map)selectedBuilding : area; }
+		}
+
+		private FloorCollection ShownFloors
+		{
+			get { return ShownMap == area ? area.Floors : selectedBuilding.Floors; }
+		}
+
+		/// <summary>
 		/// Draws the view on floorNumber scaled into bounds. On screen it also keeps where the map
 		/// went and what was drawn, for the mouse.
 		/// </summary>
 		private void Draw(Graphics g, RectangleF bounds, int floorNumber, bool screen)
 		{
-			Map map = state == ViewState.BuildingView && selectedBuilding != null ? (Map)selectedBuilding : area;
+			Map map = ShownMap;
 			SizeF size = MapSize(map);
 
 			if (size.Width <= 0 || size.Height <= 0)
@@ -398,7 +411,7 @@ namespace LocationBuilder
 			}
 			g.SmoothingMode = SmoothingMode.AntiAlias;
 
-			FloorCollection floors = map == area ? area.Floors : selectedBuilding.Floors;
+			FloorCollection floors = ShownFloors;
 			DrawMap(g, map, rect, floors[floorNumber], zero, s);
 			if (gridVisible && gridSize > 0)
 				DrawGrid(g, rect, zero, gridSize * s);
@@ -407,6 +420,7 @@ namespace LocationBuilder
 
 			if (map == area)
 			{
+				using (Brush textBrush = new SolidBrush(textColor))
 				foreach (Building building in area.Buildings)
 				{
 					RectangleF buildingRect = new RectangleF(zero.X + building.X * s, zero.Y + building.Y * s,
@@ -419,10 +433,7 @@ namespace LocationBuilder
 						DrawOutline(g, buildingRect, selectColor, selectWeight);
 					else
 						DrawOutline(g, buildingRect, building.LineColor, building.LineWeight);
-					using (Brush brush = new SolidBrush(textColor))
-					{
-						g.DrawString(building.Name, Font, brush, buildingRect.Location);
-					}
+					g.DrawString(building.Name, Font, textBrush, buildingRect.Location);
 					DrawContents(g, building.Floors[floorNumber], buildingZero, s, showLinesInBuilding, showDapsInBuilding, screen);
 					if (screen)
 					{
@@ -507,21 +518,17 @@ namespace LocationBuilder
 			}
 			if (daps)
 			{
+				using (Brush dapBrush = new SolidBrush(dapColor))
+				using (Brush textBrush = new SolidBrush(textColor))
 				foreach (Dap dap in floor.Daps)
 				{
 					PointF p = ToScreen(dap.Coordinates, zero, s);
 					RectangleF mark = new RectangleF(p.X - DapSize / 2, p.Y - DapSize / 2, DapSize, DapSize);
 
-					using (Brush brush = new SolidBrush(dapColor))
-					{
-						g.FillEllipse(brush, mark);
-					}
+					g.FillEllipse(dapBrush, mark);
 					if (dap == selectedDap)
 						DrawOutline(g, RectangleF.Inflate(mark, 2, 2), selectColor, selectWeight);
-					using (Brush brush = new SolidBrush(textColor))
-					{
-						g.DrawString(DapLabel(dap), Font, brush, mark.Right + 2, mark.Top);
-					}
+					g.DrawString(DapLabel(dap), Font, textBrush, mark.Right + 2, mark.Top);
 					if (screen)
 					{
 						dap.ScreenRectangle = RectangleF.Inflate(mark, 2, 2);
@@ -674,8 +681,8 @@ namespace LocationBuilder
 				return;
 
 			PointF end = CursorCoordinates(e.Location);
-			Map map = state == ViewState.BuildingView && selectedBuilding != null ? (Map)selectedBuilding : area;
-			Floor floor = map == area ? area.Floors[selectedFloor] : selectedBuilding.Floors[selectedFloor];
+			Map map = ShownMap;
+			Floor floor = ShownFloors[selectedFloor];
 			Line line = new Line(lineStart, Snap(end), lineColor, lineWeight);
 
 			if (!end.IsEmpty && floor != null && line.Length > 0 && map.IsLineOnMap(line))
