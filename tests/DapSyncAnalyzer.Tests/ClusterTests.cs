@@ -32,7 +32,7 @@ namespace DapSyncAnalyzer.Tests
                 form.Show();
                 Assert.Equal(9, Program.Controls<TreeViewDSA>(form).Single().GetNodeSearchList().Count - 1);
                 string about = null;
-                using (Program.Answer(f => f is AboutForm && (about = string.Join("|", Program.Controls<Label>(f).Select(l => l.Text))) != null && Close(f)))
+                using (Program.Answer(f => f is AboutForm && (about = string.Join("|", Program.Controls<Label>(f).Select(l => l.Text))) != null && Program.Close(f)))
                 {
                     Program.Menu(form, "&Help", "&About...").PerformClick();
                 }
@@ -195,12 +195,6 @@ namespace DapSyncAnalyzer.Tests
             Assert.StartsWith("Line 2: RPN 3ff is out of range", Assert.Throws<FormatException>(() => building.GetClusterData(Program.File("x.txt", "VISIB", "RPN = 3ff, locked on 1 at distance 001 from root 1:"), false)).Message);
             Assert.Contains("is not RPN/RSSI", Assert.Throws<FormatException>(() => building.GetClusterData(Program.File("x.txt", "VISIB", "RPN = 2, locked on 1 at distance 001 from root 1: 1"), false)).Message);
             Assert.StartsWith("Line 3 is not a visibility line", Assert.Throws<FormatException>(() => building.GetClusterData(Program.File("x.txt", "VISIB", "", "RPN = 2 locked on 1"), false)).Message);
-        }
-
-        static bool Close(Form form)
-        {
-            form.Close();
-            return true;
         }
 
         static bool Settings(SettingsForm settings)

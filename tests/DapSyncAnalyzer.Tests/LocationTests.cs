@@ -16,14 +16,8 @@ namespace DapSyncAnalyzer.Tests
     /// </summary>
     public class LocationTests
     {
-        internal static string Csv
-        {
-            get
-            {
-                return Program.File("location.csv", "RPN,Floor,x,y,Info", "1,0,100,100,Hall", "2,0,300,120,Reception",
-                    "3,1,150,200,Office 1", "4,1,350,220,Office 2", "5,0,420,300,Kitchen", "6,-1,200,150,Cellar");
-            }
-        }
+        internal static readonly string Csv = Program.File("location.csv", "RPN,Floor,x,y,Info", "1,0,100,100,Hall", "2,0,300,120,Reception",
+            "3,1,150,200,Office 1", "4,1,350,220,Office 2", "5,0,420,300,Kitchen", "6,-1,200,150,Cellar");
 
         [Fact]
         public void LoadALocationFileAndUseItsWindow()
@@ -31,7 +25,7 @@ namespace DapSyncAnalyzer.Tests
             bool notes = false;
             using (MainForm form = new MainForm(Program.Visibility))
             using (Program.ChooseFile(Csv))
-            using (Program.Answer(f => f.Text == "Location File" && (notes = Close(f))))
+            using (Program.Answer(f => f.Text == "Location File" && (notes = Program.Close(f))))
             {
                 form.Show();
                 Program.Menu(form, "&View", "&Location...").PerformClick();
@@ -60,7 +54,7 @@ namespace DapSyncAnalyzer.Tests
                 Assert.Equal(3 * zoom.Width, plan.Width);
 
                 // Find by MAC and by location info.
-                using (Program.Answer(f => f is SearchDAP && Search((SearchDAP)f, "Info", "ITCHEN")))
+                using (Program.Answer(f => f is SearchDAP && Search((SearchDAP)f, "ITCHEN")))
                 {
                     Program.Controls<Button>(form).Single(b => b.Text == "F&ind...").PerformClick();
                 }
@@ -111,18 +105,9 @@ namespace DapSyncAnalyzer.Tests
             Assert.Contains("RPN 400 is out of range", Assert.Throws<IOException>(() => FileHandling.OpenLocationFile(Program.File("x.csv", "RPN,Floor,x,y,Info", "400,0,1,1,Hall"), building)).Message);
         }
 
-        static bool Close(Form form)
+        static bool Search(SearchDAP search, string info)
         {
-            form.Close();
-            return true;
-        }
-
-        static bool Search(SearchDAP search, string field, string text)
-        {
-            if (field == "Info")
-            {
-                search.SearchInfo = text;
-            }
+            search.SearchInfo = info;
             Program.Controls<Button>(search).Single(b => b.Text == "Search").PerformClick();
             return true;
         }

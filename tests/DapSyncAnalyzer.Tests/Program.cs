@@ -19,33 +19,28 @@ namespace DapSyncAnalyzer.Tests
     {
         internal static readonly string Folder = Path.Combine(Path.GetTempPath(), "dsa-" + Guid.NewGuid().ToString("N"));
 
+        /// <summary>
+        /// RPN 1 and 10 are cluster masters. 5 hears its master with phase difference 300, 6 hears
+        /// nobody, 7 is locked on 1 three levels down.
+        /// </summary>
+        internal static readonly string Visibility;
+
         static Program()
         {
             General.SetApplicationTitle("DAP Sync Analyzer", "DapSyncAnalyzer.exe");
             Diag.Start();
             Directory.CreateDirectory(Folder);
-        }
-
-        /// <summary>
-        /// RPN 1 and 10 are cluster masters. 5 hears its master with phase difference 300, 6 hears
-        /// nobody, 7 is locked on 1 three levels down.
-        /// </summary>
-        internal static string Visibility
-        {
-            get
-            {
-                return File("visadm.txt",
-                    "VISIBILITY INFORMATION:",
-                    "RPN = 1, locked on 1 at distance 000 from root 1: 2/50/10 3/45/20 4/30/5 7/25/4",
-                    "RPN = 2, locked on 1 at distance 001 from root 1: 1/52/10 3/40/8 5/35/12",
-                    "RPN = 3, locked on 1 at distance 001 from root 1: 1/44/20 2/41/8 4/38/6",
-                    "RPN = 4, locked on 3 at distance 002 from root 1: 3/37/6 1/28/5",
-                    "RPN = 5, locked on 2 at distance 002 from root 1: 2/33/300",
-                    "RPN = 6, locked on 4 at distance 003 from root 1:",
-                    "RPN = 7, locked on 1 at distance 003 from root 1: 1/25/4",
-                    "RPN = 10, locked on 10 at distance 000 from root 10: 11/60",
-                    "RPN = 11, locked on 10 at distance 001 from root 10: 10/58");
-            }
+            Visibility = File("visadm.txt",
+                "VISIBILITY INFORMATION:",
+                "RPN = 1, locked on 1 at distance 000 from root 1: 2/50/10 3/45/20 4/30/5 7/25/4",
+                "RPN = 2, locked on 1 at distance 001 from root 1: 1/52/10 3/40/8 5/35/12",
+                "RPN = 3, locked on 1 at distance 001 from root 1: 1/44/20 2/41/8 4/38/6",
+                "RPN = 4, locked on 3 at distance 002 from root 1: 3/37/6 1/28/5",
+                "RPN = 5, locked on 2 at distance 002 from root 1: 2/33/300",
+                "RPN = 6, locked on 4 at distance 003 from root 1:",
+                "RPN = 7, locked on 1 at distance 003 from root 1: 1/25/4",
+                "RPN = 10, locked on 10 at distance 000 from root 10: 11/60",
+                "RPN = 11, locked on 10 at distance 001 from root 10: 10/58");
         }
 
         internal static string File(string name, params string[] lines)
@@ -75,6 +70,12 @@ namespace DapSyncAnalyzer.Tests
             };
             timer.Start();
             return timer;
+        }
+
+        internal static bool Close(Form form)
+        {
+            form.Close();
+            return true;
         }
 
         /// <summary>

@@ -103,13 +103,10 @@ namespace LocationBuilder.Tests
         [Fact]
         public void ImportsPutNewDapsInTheUnplacedList()
         {
-            string site = Ui.File("site.xml", Site);
             string visibility = Ui.File("visadm.txt", "VISIBILITY INFORMATION:\nRPN = 1a, locked on  at distance 001 from root :\nRPN = 4c, locked on 1a at distance 001 from root 1a:\n");
             string rpnAdm = Ui.File("rpnadm.txt", "1a 00:01:E1:99:99:99 192.168.001.001 49100000 0AP01 10\n5e 08:00:6F:xx:xx:xx 192.168.001.002 49100000 @ 10\n");
-            using (Ui ui = new Ui())
+            using (Ui ui = Ui.Open())
             {
-                ui.AnswerFile(site);
-                ui.Call("MenuItemFileOpen_Click");
                 ui.AnswerFile(visibility);
                 ui.Answer<FormImport>(form => { }, "Ok");
                 ui.Call("MenuItemFileImport_Click");
@@ -127,13 +124,10 @@ namespace LocationBuilder.Tests
         [Fact]
         public void ExportsWriteAVisibilityAndAnRpnAdmFile()
         {
-            string site = Ui.File("site.xml", Site);
             string visibility = Path.Combine(Ui.Data, "visexp.txt");
             string rpnAdm = Path.Combine(Ui.Data, "RPNadm_imp.txt");
-            using (Ui ui = new Ui())
+            using (Ui ui = Ui.Open())
             {
-                ui.AnswerFile(site);
-                ui.Call("MenuItemFileOpen_Click");
                 ui.AnswerFile(visibility);
                 ui.Call("MenuItemExportVisibility_Click");
                 ui.AnswerFile(rpnAdm);
@@ -178,11 +172,8 @@ namespace LocationBuilder.Tests
         [Fact]
         public void DapInfoIsCopiedToTheClipboard()
         {
-            string site = Ui.File("site.xml", Site);
-            using (Ui ui = new Ui())
+            using (Ui ui = Ui.Open())
             {
-                ui.AnswerFile(site);
-                ui.Call("MenuItemFileOpen_Click");
                 ui.Call("PanelMap_SelectionChanged", ui.Area.Floors[0].Daps[0x1a], EventArgs.Empty);
                 ui.Answer("Copy");
                 ui.Call("MenuItemShowDapInfo_Click");

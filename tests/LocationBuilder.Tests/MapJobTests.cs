@@ -13,9 +13,7 @@ namespace LocationBuilder.Tests
     {
         private static Ui Open()
         {
-            Ui ui = new Ui();
-            ui.AnswerFile(Ui.File("site.xml", FileJobTests.Site));
-            ui.Call("MenuItemFileOpen_Click");
+            Ui ui = Ui.Open();
             ui.Map.Refresh();
             return ui;
         }

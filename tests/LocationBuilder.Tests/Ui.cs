@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using IPDect.DrawingObjectsLibrary;
@@ -34,7 +35,7 @@ namespace LocationBuilder.Tests
             DateTime answered = DateTime.Now;
             timer.Tick += delegate
             {
-                foreach (Form form in new List<Form>(Cast(Application.OpenForms)))
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                 {
                     if (form == Form || !form.Visible)
                         continue;
@@ -57,6 +58,17 @@ namespace LocationBuilder.Tests
         }
 
         internal FormMain Form { get; private set; }
+
+        /// <summary>
+        /// A new Ui with the sample site opened from the File menu.
+        /// </summary>
+        internal static Ui Open()
+        {
+            Ui ui = new Ui();
+            ui.AnswerFile(File("site.xml", FileJobTests.Site));
+            ui.Call("MenuItemFileOpen_Click");
+            return ui;
+        }
 
         internal Area Area
         {
@@ -180,12 +192,6 @@ namespace LocationBuilder.Tests
                 }
             }
             throw new InvalidOperationException(form.Text + " has no button " + text);
-        }
-
-        private static IEnumerable<Form> Cast(FormCollection forms)
-        {
-            foreach (Form form in forms)
-                yield return form;
         }
 
         public void Dispose()

@@ -48,7 +48,7 @@ namespace Site.Tests
         {
             string pid = File.ReadAllText(Path.Combine(Root, "fwu", "fwu-service.lock")).Trim();
             Assert.Equal(0, Bash("kill " + pid));
-            Until(() => Directory.Exists("/proc/" + pid).ToString(), running => running == "False");
+            Until(() => Directory.Exists("/proc/" + pid), running => !running);
         }
 
         public void StartService() =>

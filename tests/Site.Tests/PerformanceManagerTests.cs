@@ -80,7 +80,7 @@ namespace Site.Tests
             try
             {
                 pcr.Begin();
-                Assert.Equal("True", SiteFixture.Until(() => File.Exists(visadm).ToString(), exists => exists == "True"));
+                Assert.True(SiteFixture.Until(() => File.Exists(visadm), exists => exists));
                 Assert.Contains(File.ReadAllLines(sync), line => line.StartsWith("03 "));
             }
             finally

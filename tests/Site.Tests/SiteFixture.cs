@@ -76,9 +76,9 @@ namespace Site.Tests
         }
 
         /// <summary>Reads a value until it is what the test waits for, or the time has passed.</summary>
-        public static string Until(Func<string> read, Func<string, bool> done, int seconds = 20)
+        public static T Until<T>(Func<T> read, Func<T, bool> done, int seconds = 20)
         {
-            string value = read();
+            T value = read();
             for (DateTime end = DateTime.Now.AddSeconds(seconds); !done(value) && DateTime.Now < end; value = read())
             {
                 Thread.Sleep(1000);
