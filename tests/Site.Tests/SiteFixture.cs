@@ -14,11 +14,12 @@ namespace Site.Tests
 {
     /// <summary>
     /// The site started as the README starts it (001_FENVAVEL/site.sh) at http://localhost/FENVAVEL/, in a folder of
-    /// its own: a registry store of its own, an ini folder with the OEM names, and the DDS stand-in with radios
-    /// 001-004 and a new 01A, where 003 has 8 channels of a package that needs 2-channel upgrade licences, all in
-    /// calls half of the time, and the system is dual band (GPS status); handsets are subscribed to the numbers 2001
-    /// and 2002 and to the first number prepared for another system (#*#00000). web.config holds the settings of the
-    /// runs while the site runs: lab mode, alarms without reaction time and archive mails split above 1 MB.
+    /// its own that only its owner may enter (as a home folder): a registry store of its own, an ini folder with the
+    /// OEM names, and the DDS stand-in with radios 001-004 and a new 01A, where 003 has 8 channels of a package that
+    /// needs 2-channel upgrade licences, all in calls half of the time, and the system is dual band (GPS status);
+    /// handsets are subscribed to the numbers 2001 and 2002 and to the first number prepared for another system
+    /// (#*#00000). web.config holds the settings of the runs while the site runs: lab mode, alarms without reaction
+    /// time and archive mails split above 1 MB.
     /// </summary>
     public class SiteFixture : IDisposable
     {
@@ -34,6 +35,7 @@ namespace Site.Tests
             File.WriteAllText(WebConfig, Regex.Replace(webConfig, "(key=\"(\\w+)\" value=\")[^\"]*",
                 setting => settings.ContainsKey(setting.Groups[2].Value) ? setting.Groups[1].Value + settings[setting.Groups[2].Value] : setting.Value));
             Directory.CreateDirectory(Path.Combine(Root, "ini"));
+            Assert.Equal(0, Bash($"chmod 700 \"{Root}\""));
             File.WriteAllLines(Path.Combine(Root, "ini", "dc_config.ini"),
                 new[] { "[OEM]", "PRODUCTNAME=Example DECT Manager", "NAME=Example Telephony" });
             File.WriteAllLines(Path.Combine(Root, "dds.conf"), new[] {
