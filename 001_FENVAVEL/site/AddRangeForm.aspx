@@ -1,6 +1,6 @@
 <%@ Page Language="C#" Inherits="FENVAVEL.AddRangeForm" %>
 <html>
-<head><title>DAP Manager</title></head>
+<head><title>DAP Manager</title><link href="bodystyle.css" type="text/css" rel="stylesheet" /></head>
 <body>
 <form id="Form1" runat="server" enctype="multipart/form-data">
 <table width="100%"><tr>
@@ -9,7 +9,7 @@
   <asp:Panel id="m_MenuPanel" runat="server" />
 </td>
 <td valign="top">
-  <h3><asp:Image id="m_imgAddRange" runat="server" /> <asp:Label id="m_lblTitle" runat="server" /></h3>
+  <h3><asp:Image id="m_imgAddRange" runat="server" ImageUrl="images/blank.gif" /> <asp:Label id="m_lblTitle" runat="server" /></h3>
   <p><asp:Label id="m_lblStatus" runat="server" /></p>
   <asp:Label id="m_lblFrom" runat="server" /> <asp:TextBox id="m_txtFrom" runat="server" />
   <asp:RegularExpressionValidator id="m_ValidateFrom" runat="server" ControlToValidate="m_txtFrom" ValidationExpression="[0-9*#]*" /><br />

@@ -1,6 +1,6 @@
 <%@ Page Language="C#" Inherits="FENVAVEL.ConfigureFWUForm" %>
 <html>
-<head><title>DAP Manager</title></head>
+<head><title>DAP Manager</title><link href="bodystyle.css" type="text/css" rel="stylesheet" /></head>
 <body>
 <form id="ConfigurationForm" runat="server">
 <table width="100%"><tr>

@@ -1,6 +1,6 @@
 <%@ Page Language="C#" Inherits="FENVAVEL.ExportAnySubscriptionForm" %>
 <html>
-<head><title>DAP Manager</title></head>
+<head><title>DAP Manager</title><link href="bodystyle.css" type="text/css" rel="stylesheet" /></head>
 <body>
 <form id="ExportForm" runat="server">
 <table width="100%"><tr>
@@ -9,7 +9,7 @@
   <asp:Panel id="m_MenuPanel" runat="server" />
 </td>
 <td valign="top">
-  <h3><asp:Image id="m_imgExport" runat="server" /> <asp:Label id="m_lblTitle" runat="server" /></h3>
+  <h3><asp:Image id="m_imgExport" runat="server" ImageUrl="images/blank.gif" /> <asp:Label id="m_lblTitle" runat="server" /></h3>
   <asp:Panel id="Panel1" runat="server">
     <table><tr>
       <td><asp:Label id="m_lblSelection" runat="server" /><br /><asp:ListBox id="lstSelectSubscription" runat="server" SelectionMode="Multiple" Rows="10" /></td>

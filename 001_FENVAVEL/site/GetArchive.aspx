@@ -10,6 +10,7 @@ function Close(choice) {
   window.close();
 }
 </script>
+<link href="bodystyle.css" type="text/css" rel="stylesheet" />
 </head>
 <body>
 <form id="Form1" runat="server">

@@ -1,6 +1,6 @@
 <%@ Page Language="C#" Inherits="FENVAVEL.HandsetFirmwareUpdateForm" %>
 <html>
-<head><title>DAP Manager</title></head>
+<head><title>DAP Manager</title><link href="bodystyle.css" type="text/css" rel="stylesheet" /></head>
 <body>
 <form id="Form1" runat="server">
 <table width="100%"><tr>

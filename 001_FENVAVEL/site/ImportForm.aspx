@@ -1,6 +1,6 @@
 <%@ Page Language="C#" Inherits="FENVAVEL.ImportForm" %>
 <html>
-<head><title>DAP Manager</title></head>
+<head><title>DAP Manager</title><link href="bodystyle.css" type="text/css" rel="stylesheet" /></head>
 <body>
 <form id="Form1" runat="server" enctype="multipart/form-data">
 <table width="100%"><tr>
@@ -9,7 +9,7 @@
   <asp:Panel id="m_MenuPanel" runat="server" />
 </td>
 <td valign="top">
-  <h3><asp:Image id="m_imgImport" runat="server" /> <asp:Label id="m_lblTitle" runat="server" /></h3>
+  <h3><asp:Image id="m_imgImport" runat="server" ImageUrl="images/blank.gif" /> <asp:Label id="m_lblTitle" runat="server" /></h3>
   <asp:Panel id="Panel1" runat="server">
     <input type="file" id="m_inputFile" runat="server" /> <asp:LinkButton id="m_cmdOK" runat="server" />
     <p><asp:Label id="m_txtError" runat="server" /></p>

@@ -1,6 +1,6 @@
 <%@ Page Language="C#" Inherits="FENVAVEL.LicencesForm" %>
 <html>
-<head><title>DAP Manager</title></head>
+<head><title>DAP Manager</title><link href="bodystyle.css" type="text/css" rel="stylesheet" /></head>
 <body>
 <form id="Form1" runat="server">
 <table width="100%"><tr>
@@ -9,7 +9,7 @@
   <asp:Panel id="m_MenuPanel" runat="server" />
 </td>
 <td valign="top">
-  <h3><asp:Image id="m_imgLicences" runat="server" /> <asp:Label id="m_lblTitle" runat="server" /></h3>
+  <h3><asp:Image id="m_imgLicences" runat="server" ImageUrl="images/blank.gif" /> <asp:Label id="m_lblTitle" runat="server" /></h3>
   <p><asp:Label id="m_lblStatus" runat="server" /></p>
   <table>
     <tr><td><asp:Label id="m_lblNumLics" runat="server" /></td><td><asp:TextBox id="m_txtNumLics" runat="server" />

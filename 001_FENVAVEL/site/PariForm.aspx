@@ -1,6 +1,6 @@
 <%@ Page Language="C#" Inherits="FENVAVEL.PariForm" %>
 <html>
-<head><title>DAP Manager</title></head>
+<head><title>DAP Manager</title><link href="bodystyle.css" type="text/css" rel="stylesheet" /></head>
 <body>
 <form id="Form1" runat="server">
 <table width="100%"><tr>
@@ -9,7 +9,7 @@
   <asp:Panel id="m_MenuPanel" runat="server" />
 </td>
 <td valign="top">
-  <h3><asp:Image id="m_imgPari" runat="server" /> <asp:Label id="m_lblTitle" runat="server" /></h3>
+  <h3><asp:Image id="m_imgPari" runat="server" ImageUrl="images/blank.gif" /> <asp:Label id="m_lblTitle" runat="server" /></h3>
   <asp:Panel id="Panel1" runat="server">
     <asp:CheckBox id="m_chkMultiSite" runat="server" AutoPostBack="True" OnCheckedChanged="m_chkMultiSite_CheckedChanged" /><br />
     <asp:Label id="m_lblPari" runat="server" /> <asp:TextBox id="m_txtPari" runat="server" MaxLength="8" />

@@ -1,6 +1,6 @@
 <%@ Page Language="C#" Inherits="FENVAVEL.PerfFormManager" %>
 <html>
-<head><title>DAP Manager</title></head>
+<head><title>DAP Manager</title><link href="bodystyle.css" type="text/css" rel="stylesheet" /></head>
 <body>
 <form id="PerfForm" runat="server">
 <h3><asp:Label id="m_lblTitle" runat="server" Text="Performance Manager" /></h3>

@@ -1,6 +1,6 @@
 <%@ Page Language="C#" Inherits="FENVAVEL.PrepareSubscriptionsForm" %>
 <html>
-<head><title>DAP Manager</title></head>
+<head><title>DAP Manager</title><link href="bodystyle.css" type="text/css" rel="stylesheet" /></head>
 <body onkeypress="OnKeyPress()">
 <form id="Form1" runat="server">
 <table width="100%"><tr>
@@ -8,12 +8,12 @@
   <asp:Panel id="m_MainMenuPanel" runat="server"><iframe src="PackAndGoMainMenuForm.aspx" width="100%" height="100%" frameborder="0"></iframe></asp:Panel>
   <asp:Panel id="m_MenuPanel" runat="server">
     <asp:Table id="m_SubsMenuHeader" runat="server" Width="100%"><asp:TableRow><asp:TableCell /></asp:TableRow></asp:Table>
-    <asp:LinkButton id="m_cmdEnable" runat="server"><asp:Image id="m_imgEnable" runat="server" /> <asp:Literal id="m_txtEnable" runat="server" /></asp:LinkButton><br />
-    <asp:LinkButton id="m_cmdDisable" runat="server"><asp:Image id="m_imgDisable" runat="server" /> <asp:Literal id="m_txtDisable" runat="server" /></asp:LinkButton><br />
-    <asp:LinkButton id="m_cmdRemove" runat="server"><asp:Image id="m_imgRemove" runat="server" /> <asp:Literal id="m_txtRemove" runat="server" /></asp:LinkButton><br />
-    <asp:LinkButton id="m_cmdDeleteNumber" runat="server"><asp:Image id="m_imgDeleteNumber" runat="server" /> <asp:Literal id="m_txtDeleteNumber" runat="server" /></asp:LinkButton><br />
-    <asp:LinkButton id="m_cmdExport" runat="server"><asp:Image id="m_imgExport" runat="server" /> <asp:Literal id="m_txtExport" runat="server" /></asp:LinkButton><br />
-    <asp:LinkButton id="m_cmdClearHost" runat="server"><asp:Image id="m_imgClearHost" runat="server" /> <asp:Literal id="m_txtClearHost" runat="server" /></asp:LinkButton>
+    <asp:LinkButton id="m_cmdEnable" runat="server"><asp:Image id="m_imgEnable" runat="server" ImageUrl="images/blank.gif" /> <asp:Literal id="m_txtEnable" runat="server" /></asp:LinkButton><br />
+    <asp:LinkButton id="m_cmdDisable" runat="server"><asp:Image id="m_imgDisable" runat="server" ImageUrl="images/blank.gif" /> <asp:Literal id="m_txtDisable" runat="server" /></asp:LinkButton><br />
+    <asp:LinkButton id="m_cmdRemove" runat="server"><asp:Image id="m_imgRemove" runat="server" ImageUrl="images/blank.gif" /> <asp:Literal id="m_txtRemove" runat="server" /></asp:LinkButton><br />
+    <asp:LinkButton id="m_cmdDeleteNumber" runat="server"><asp:Image id="m_imgDeleteNumber" runat="server" ImageUrl="images/blank.gif" /> <asp:Literal id="m_txtDeleteNumber" runat="server" /></asp:LinkButton><br />
+    <asp:LinkButton id="m_cmdExport" runat="server"><asp:Image id="m_imgExport" runat="server" ImageUrl="images/blank.gif" /> <asp:Literal id="m_txtExport" runat="server" /></asp:LinkButton><br />
+    <asp:LinkButton id="m_cmdClearHost" runat="server"><asp:Image id="m_imgClearHost" runat="server" ImageUrl="images/blank.gif" /> <asp:Literal id="m_txtClearHost" runat="server" /></asp:LinkButton>
   </asp:Panel>
 </td>
 <td valign="top">

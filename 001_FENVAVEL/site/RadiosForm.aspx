@@ -1,6 +1,6 @@
 <%@ Page Language="C#" Inherits="FENVAVEL.RadiosForm" %>
 <html>
-<head><title>DAP Manager</title></head>
+<head><title>DAP Manager</title><link href="bodystyle.css" type="text/css" rel="stylesheet" /></head>
 <body>
 <form id="Form1" runat="server">
 <table width="100%"><tr>
@@ -9,12 +9,12 @@
   <asp:Panel id="m_MenuPanel" runat="server">
     <div id="m_RadioMenuPanel" runat="server" style="position:relative;">
       <asp:Table id="m_RadioMenuHeader" runat="server" Width="100%"><asp:TableRow><asp:TableCell /></asp:TableRow></asp:Table>
-      <asp:LinkButton id="m_cmdReboot" runat="server" style="position:absolute;top:25px;"><asp:Image id="m_imgReboot" runat="server" /> <asp:Literal id="m_txtReboot" runat="server" /></asp:LinkButton>
-      <asp:LinkButton id="m_cmdRebootAll" runat="server" style="position:absolute;top:45px;"><asp:Image id="m_imgRebootAll" runat="server" /> <asp:Literal id="m_txtRebootAll" runat="server" /></asp:LinkButton>
-      <asp:LinkButton id="m_cmdRemove" runat="server" style="position:absolute;top:65px;"><asp:Image id="m_imgRemove" runat="server" /> <asp:Literal id="m_txtRemove" runat="server" /></asp:LinkButton>
-      <asp:LinkButton id="m_cmdSetNrChannels" runat="server" style="position:absolute;top:85px;"><asp:Image id="m_imgSetNrChannels" runat="server" /> <asp:Literal id="m_txtSetNrChannels" runat="server" /></asp:LinkButton>
+      <asp:LinkButton id="m_cmdReboot" runat="server" style="position:absolute;top:25px;"><asp:Image id="m_imgReboot" runat="server" ImageUrl="images/blank.gif" /> <asp:Literal id="m_txtReboot" runat="server" /></asp:LinkButton>
+      <asp:LinkButton id="m_cmdRebootAll" runat="server" style="position:absolute;top:45px;"><asp:Image id="m_imgRebootAll" runat="server" ImageUrl="images/blank.gif" /> <asp:Literal id="m_txtRebootAll" runat="server" /></asp:LinkButton>
+      <asp:LinkButton id="m_cmdRemove" runat="server" style="position:absolute;top:65px;"><asp:Image id="m_imgRemove" runat="server" ImageUrl="images/blank.gif" /> <asp:Literal id="m_txtRemove" runat="server" /></asp:LinkButton>
+      <asp:LinkButton id="m_cmdSetNrChannels" runat="server" style="position:absolute;top:85px;"><asp:Image id="m_imgSetNrChannels" runat="server" ImageUrl="images/blank.gif" /> <asp:Literal id="m_txtSetNrChannels" runat="server" /></asp:LinkButton>
       <asp:LinkButton id="m_cmdConnect" runat="server" style="position:absolute;"><asp:Literal id="m_txtConnect" runat="server" /></asp:LinkButton>
-      <asp:LinkButton id="m_cmdImportRPNs" runat="server" style="position:absolute;"><asp:Image id="m_imgImportRPNs" runat="server" /> <asp:Literal id="m_txtImportRPNs" runat="server" /></asp:LinkButton>
+      <asp:LinkButton id="m_cmdImportRPNs" runat="server" style="position:absolute;"><asp:Image id="m_imgImportRPNs" runat="server" ImageUrl="images/blank.gif" /> <asp:Literal id="m_txtImportRPNs" runat="server" /></asp:LinkButton>
     </div>
     <div id="m_GpsPanel" runat="server">
       <asp:Table id="m_GpsMenuHeader" runat="server" Width="100%"><asp:TableRow><asp:TableCell /></asp:TableRow></asp:Table>
@@ -28,7 +28,7 @@
   </asp:Panel>
 </td>
 <td valign="top">
-  <h3><asp:Image id="m_imgTitle" runat="server" /> <asp:Label id="m_lblTitle" runat="server" /> <asp:Image id="Image1" runat="server" /></h3>
+  <h3><asp:Image id="m_imgTitle" runat="server" ImageUrl="images/blank.gif" /> <asp:Label id="m_lblTitle" runat="server" /> <asp:Image id="Image1" runat="server" ImageUrl="images/blank.gif" /></h3>
   <asp:Label id="m_lblBO" runat="server" />
   <asp:DropDownList id="m_DropDownListBO" runat="server" AutoPostBack="True" OnSelectedIndexChanged="m_DropDownListBO_SelectedIndexChanged" />
   <p><asp:Label id="m_lblStatus" runat="server" /></p>

@@ -5,6 +5,7 @@
 <script type="text/javascript">
 function Close(value) { window.returnValue = value; window.close(); }
 </script>
+<link href="bodystyle.css" type="text/css" rel="stylesheet" />
 </head>
 <body>
 <form id="Form1" runat="server">

@@ -1,6 +1,6 @@
 <%@ Page Language="C#" Inherits="FENVAVEL.SubscriptionsForm" %>
 <html>
-<head><title>DAP Manager</title></head>
+<head><title>DAP Manager</title><link href="bodystyle.css" type="text/css" rel="stylesheet" /></head>
 <body onkeypress="OnKeyPress()">
 <form id="Form1" runat="server">
 <table width="100%"><tr>
@@ -9,11 +9,11 @@
   <asp:Panel id="m_MenuPanel" runat="server">
     <div id="m_SubscriptionsMenuPanel" runat="server" style="position:relative;height:145px;">
       <asp:Table id="m_SubsMenuHeader" runat="server" Width="100%"><asp:TableRow><asp:TableCell /></asp:TableRow></asp:Table>
-      <asp:LinkButton id="m_cmdEnable" runat="server" style="position:absolute;top:25px;"><asp:Image id="m_imgEnable" runat="server" /> <asp:Literal id="m_txtEnable" runat="server" /></asp:LinkButton>
-      <asp:LinkButton id="m_cmdEnableMultiSite" runat="server" OnClick="m_cmdEnableMultiSite_Click" style="position:absolute;top:45px;"><asp:Image id="m_imgEnableMultiSite" runat="server" /> <asp:Literal id="m_txtEnableMultiSite" runat="server" /></asp:LinkButton>
-      <asp:LinkButton id="m_cmdDisable" runat="server" style="position:absolute;top:65px;"><asp:Image id="m_imgDisable" runat="server" /> <asp:Literal id="m_txtDisable" runat="server" /></asp:LinkButton>
-      <asp:LinkButton id="m_cmdRemove" runat="server" style="position:absolute;top:85px;"><asp:Image id="m_imgRemove" runat="server" /> <asp:Literal id="m_txtRemove" runat="server" /></asp:LinkButton>
-      <asp:LinkButton id="m_cmdDeleteNumber" runat="server" style="position:absolute;top:105px;"><asp:Image id="m_imgDeleteNumber" runat="server" /> <asp:Literal id="m_txtDeleteNumber" runat="server" /></asp:LinkButton>
+      <asp:LinkButton id="m_cmdEnable" runat="server" style="position:absolute;top:25px;"><asp:Image id="m_imgEnable" runat="server" ImageUrl="images/blank.gif" /> <asp:Literal id="m_txtEnable" runat="server" /></asp:LinkButton>
+      <asp:LinkButton id="m_cmdEnableMultiSite" runat="server" OnClick="m_cmdEnableMultiSite_Click" style="position:absolute;top:45px;"><asp:Image id="m_imgEnableMultiSite" runat="server" ImageUrl="images/blank.gif" /> <asp:Literal id="m_txtEnableMultiSite" runat="server" /></asp:LinkButton>
+      <asp:LinkButton id="m_cmdDisable" runat="server" style="position:absolute;top:65px;"><asp:Image id="m_imgDisable" runat="server" ImageUrl="images/blank.gif" /> <asp:Literal id="m_txtDisable" runat="server" /></asp:LinkButton>
+      <asp:LinkButton id="m_cmdRemove" runat="server" style="position:absolute;top:85px;"><asp:Image id="m_imgRemove" runat="server" ImageUrl="images/blank.gif" /> <asp:Literal id="m_txtRemove" runat="server" /></asp:LinkButton>
+      <asp:LinkButton id="m_cmdDeleteNumber" runat="server" style="position:absolute;top:105px;"><asp:Image id="m_imgDeleteNumber" runat="server" ImageUrl="images/blank.gif" /> <asp:Literal id="m_txtDeleteNumber" runat="server" /></asp:LinkButton>
     </div>
   </asp:Panel>
 </td>
