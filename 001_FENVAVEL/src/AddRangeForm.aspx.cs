@@ -126,23 +126,29 @@ namespace FENVAVEL {
 				    // disk.
 				    if (importFile.PostedFile.ContentLength <= MaxFileSize)
 					{
-						string folderName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Temp");
+						string folderName = Path.GetTempPath();
 
 						if (!Directory.Exists(folderName))
 						{
 							Directory.CreateDirectory(folderName);
 						}
 
-						// Only the file name part of the client path is kept, so every upload goes
-						// into the Temp folder. An upload with the same name overwrites the
-						// earlier file.
-						string fullPath = Path.Combine(folderName, Path.GetFileName(importFile.PostedFile.FileName));
+						// The client file name is not used. Every upload gets a random name in the
+						// system temp folder and is removed after the import.
+						string fullPath = Path.Combine(folderName, Path.GetRandomFileName());
 
 						importFile.PostedFile.SaveAs(fullPath);
 
 						if (File.Exists(fullPath))
 						{
-							ImportCdaFile(fullPath);
+							try
+							{
+								ImportCdaFile(fullPath);
+							}
+							finally
+							{
+								File.Delete(fullPath);
+							}
 						}
 					}
 					else
