@@ -240,7 +240,10 @@ namespace FENVAVEL {
             // Events.txt into the data directory, so those files are picked up here. The list is
             // not deduplicated.
             AddDirFilesToList(archiveFiles, Data.Instance().GetDataDir());
-            AddDirFilesToList(archiveFiles, this.diagFolder);
+            if (Directory.Exists(this.diagFolder))
+            {
+                AddDirFilesToList(archiveFiles, this.diagFolder);
+            }
             AddDirFilesToList(archiveFiles, Data.Instance().GetIniFilesDir(), IniFiles);
             AddDirFilesToList(archiveFiles, Data.Instance().GetIniFilesDir(), ConfigFiles);
             AddDirFilesToList(archiveFiles, AppDomain.CurrentDomain.BaseDirectory, ConfigFiles);
