@@ -61,6 +61,9 @@ namespace FENVAVEL
                             Response.ContentType = "binary/octet-stream";
                             Response.AddHeader("Content-Disposition", "attachment; filename=" + fileName);
                             Response.TransmitFile(archiveFilename);
+                            Response.Flush();
+                            Response.SuppressContent = true;
+                            Context.ApplicationInstance.CompleteRequest();
                         }
 					}
 				}
@@ -199,16 +202,16 @@ namespace FENVAVEL
 			{
 				Global.GetDiag().Exception(ex);
 
-				sb.AppendFormat("<b>Error in</b> : {0}", Request.Url.ToString());
+				sb.AppendFormat("<b>Error in</b> : {0}", Server.HtmlEncode(Request.Url.ToString()));
 				if(ex.InnerException != null)
 				{
 					string[] stackTrace = ((String)ex.InnerException.StackTrace).Split(new string[] {"\r\n"}, StringSplitOptions.None);
-					sb.AppendFormat("<br /><br /><b>Error message</b> : {0}", ex.InnerException.Message);
-					sb.AppendFormat("<br /><b>Source</b> : {0}", ex.InnerException.Source);
+					sb.AppendFormat("<br /><br /><b>Error message</b> : {0}", Server.HtmlEncode(ex.InnerException.Message));
+					sb.AppendFormat("<br /><b>Source</b> : {0}", Server.HtmlEncode(ex.InnerException.Source));
 					sb.Append("<br /><b>Stack trace</b> :");
 					for(int i = 0; i < stackTrace.GetLength(0); i++)
 					{
-						sb.AppendFormat("<br />&nbsp;&nbsp;&nbsp;&nbsp;{0}", stackTrace[i]);
+						sb.AppendFormat("<br />&nbsp;&nbsp;&nbsp;&nbsp;{0}", Server.HtmlEncode(stackTrace[i]));
 					}
 				}
 				ExceptionLabel.Text = sb.ToString();
