@@ -16,7 +16,7 @@ namespace FENVAVEL
 		protected void Page_Load(object sender, System.EventArgs e)
 		{
 			m_rm = (ResourceManager)Session["ResourceManager"];
-			CultureInfo ci = CultureInfo.CreateSpecificCulture( Request.UserLanguages[0] );
+			CultureInfo ci = Global.UserCulture(Request);
 			System.Threading.Thread.CurrentThread.CurrentCulture = ci;
 			System.Threading.Thread.CurrentThread.CurrentUICulture = ci;
 

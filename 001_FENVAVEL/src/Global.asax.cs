@@ -232,6 +232,25 @@ namespace FENVAVEL
          return diag;
       }
 
+      /// <summary>
+      /// The culture of the browser's first preferred language, or the current culture when the
+      /// request names no language or one that is not known.
+      /// </summary>
+      public static CultureInfo UserCulture(HttpRequest request)
+      {
+         try
+         {
+            if (request.UserLanguages != null && request.UserLanguages.Length > 0)
+            {
+               return CultureInfo.CreateSpecificCulture(request.UserLanguages[0]);
+            }
+         }
+         catch (ArgumentException)
+         {
+         }
+         return Thread.CurrentThread.CurrentCulture;
+      }
+
       public static DateTime GetNextAlarmTime(DateTime lastTime)
       {
          try
