@@ -1088,7 +1088,7 @@ namespace FENVAVEL
                                                                          "^(?:(?:25[0-5]|2[0-4][0-9]|[0-1]?[0-9]{1,2})[.](?:25[0-5]|2[0-4][0-9]|[0-1]?[0-9]{1,2})[.](?:25[0-5]|2[0-4][0-9]|[0-1]?[0-9]{1,2})[.](?:25[0-5]|2[0-4][0-9]|[0-1]?[0-9]{1,2}))$") &&
                             System.Text.RegularExpressions.Regex.IsMatch(portNumber, @"^\d+$"))
                             iPEndPoint = new System.Net.IPEndPoint(System.Net.IPAddress.Parse(IPAddress),
-                                                                   Convert.ToInt16(portNumber, FwuManager.MaximumWorkingHandsets));
+                                                                   Convert.ToInt32(portNumber, FwuManager.MaximumWorkingHandsets));
                         else
                             this.diag.Event(GetType().Name + ": Invalid combination of IP address and port number entered.");
                     }
@@ -1432,8 +1432,10 @@ namespace FENVAVEL
             // A version of 0 is treated as unknown and never updated. Versions are compared as
             // integers. For example, file version "160" updates a handset at 156. A handset
             // already on the list is skipped.
+            int newVersion;
             if (sub.PPSWVersion > 0 &&
-                sub.PPSWVersion < Convert.ToInt32(newFirmwareVersion) &&
+                int.TryParse(System.Text.RegularExpressions.Regex.Match(newFirmwareVersion, @"^\d+").Value, out newVersion) &&
+                sub.PPSWVersion < newVersion &&
                 !this.handsetManagment.HandsetPresent(sub.Number))
             {
                 // On timer runs, only handsets with APStatus 1 qualify. The other reasons update
@@ -1552,6 +1554,10 @@ namespace FENVAVEL
                 {
                     // Sends the cached values back, which makes the service receive the current
                     // static switch. The send result is ignored.
+                    lock (typeof(FwuTempData))
+                    {
+                        configurationParameters[PariIndex] = Convert.ToInt32(this.fwuCache.Configuration.pari);
+                    }
                     SetConfigurationParameters(configurationParameters);
                     success = true;
                 }
