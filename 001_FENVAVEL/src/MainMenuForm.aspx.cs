@@ -177,7 +177,12 @@ public class MainMenuForm : System.Web.UI.Page {
                             Response.ContentType = "binary/octet-stream";
                             Response.AddHeader("Content-Disposition", "attachment; filename=" + archname);
                             Response.TransmitFile(tmpfile);
+                            Response.End();
                         }
+                    }
+                    catch (ThreadAbortException)
+                    {
+                        throw;
                     }
                     catch (Exception ex)
                     {
@@ -215,6 +220,7 @@ public class MainMenuForm : System.Web.UI.Page {
                     {
                         Global.ReportArchive(tmpfile, m_txtHiddenEmailTo.Value);
                     }
+                    Response.End();
                 }
                 else
                 {
