@@ -85,12 +85,12 @@ namespace FENVAVEL
         SetMultisiteSelection();
 
         uint pari = dectManagement.GetPari(Subscription.CalcRegion.AUTONOMOUS);
-        // A stored zero means no PARI yet, so the box stays empty. Any other value shows as hex
-        // without leading zeros, for example 0x00012AB0 shows as "12AB0".
+        // A stored zero means no PARI yet, so the box stays empty. Any other value shows as eight
+        // hex digits with leading zeros, for example 0x00012AB0 shows as "00012AB0".
         if (pari==0)
           m_txtPari.Text = string.Empty;
         else
-          m_txtPari.Text = pari.ToString("X");
+          m_txtPari.Text = pari.ToString("X8");
         // While any subscription is still SUBSCRIBED, a warning is shown on entry. OK later
         // refuses for the same reason.
         if(this.subscriptionManagement.CountStatus(Subscription.Status.SUBSCRIBED) > 0)
@@ -284,7 +284,7 @@ namespace FENVAVEL
         }
         else
         {
-          m_txtSari.Text = sari.ToString("X");
+          m_txtSari.Text = sari.ToString("X8");
         }
       }
       else
