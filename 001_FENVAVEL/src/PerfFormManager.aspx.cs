@@ -425,6 +425,9 @@ namespace FENVAVEL {
                     Response.ContentType = "binary/octet-stream";
                     Response.AddHeader("Content-Disposition", "attachment; filename=" + archiveFileName);
                     Response.TransmitFile(fileName);
+                    Response.Flush();
+                    Response.SuppressContent = true;
+                    HttpContext.Current.ApplicationInstance.CompleteRequest();
                 }
                 else
                 {
@@ -464,9 +467,9 @@ namespace FENVAVEL {
                             
                             for (int i = 0; i < filesList.Count; i++)
                             {
-                                // Links point to the parts by their server-side file path,
-                                // numbered from 1.
-                                sbFile.AppendFormat("<a href=\"file://{0}\" style=\"line-height=150%\">{1}. {2}</a><br />",
+                                // Links point to the parts by their file name relative to
+                                // download.html in the temp folder, numbered from 1.
+                                sbFile.AppendFormat("<a href=\"{2}\" style=\"line-height=150%\">{1}. {2}</a><br />",
                                     filesList[i], (i + 1), Path.GetFileName(filesList[i]));
                             }
 
@@ -489,7 +492,10 @@ namespace FENVAVEL {
                         {
                             Response.ContentType = "binary/octet-stream";
                             Response.AddHeader("Content-Disposition", "attachment; filename=" + archiveFileName);
-                            Response.TransmitFile(fileName);                            
+                            Response.TransmitFile(fileName);
+                            Response.Flush();
+                            Response.SuppressContent = true;
+                            HttpContext.Current.ApplicationInstance.CompleteRequest();
                         }
                     }
                 }
