@@ -413,7 +413,7 @@ namespace FENVAVEL
             // archive.
             filename = Directory.GetParent(this.dataDir).ToString();
             int MaxSize = 0;
-            if (ConfigurationManager.AppSettings["archiveEmailMaxSize"].Length > 0)
+            if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["archiveEmailMaxSize"]))
             {
                 MaxSize = Convert.ToInt32(ConfigurationManager.AppSettings["archiveEmailMaxSize"]);
             }
