@@ -145,15 +145,18 @@ namespace FENVAVEL
 						m_UPMDataSet.ppstat.AddppstatRow(m_objectID+1, m_dateAndTime, IPUI, DNR, m_counters, m_UPMDataSet.data[0]);
 						Subscription subscription = SubscriptionCollection.Instance().GetSubscription(DNR);
 						// A subscription is created only if none exists and none is being
-						// prepared; if one is being prepared, subscription stays null here and the
-						// exception is caught, ending the walk.
+						// prepared; if one is being prepared, subscription stays null here and its
+						// data is not stored.
 						if(subscription == null && !SubscriptionCollection.Instance().IsSubscriptionPrepared(DNR))
 						{
 							SubscriptionCollection.Instance().CreateSubscription(DNR, 1);
 							subscription = SubscriptionCollection.Instance().GetSubscription(DNR);
 							subscription.Refresh();
 						}
-						subscription.SavePerfData(m_countersArray, PPName);
+						if(subscription != null)
+						{
+							subscription.SavePerfData(m_countersArray, PPName);
+						}
 					}
 
 					// The next object is requested from the current id, keeping the chain running
