@@ -191,9 +191,15 @@ namespace FENVAVEL
 			if (m_resendStartLog)
 			{
 				m_Diag.Trace(DiagLevel.FUNCTIONS, "Resending the Start Logging command to all radios ...");
-				m_ProtocolEventMessageRadios.StartTermTBCLogging();
+				if ((object)m_ProtocolEventMessageRadios != null)
+				{
+					m_ProtocolEventMessageRadios.StartTermTBCLogging();
+				}
 				m_Diag.Trace(DiagLevel.FUNCTIONS, "Resending the Start Logging command to DDS ...");
-				m_ProtocolEventMessageDDS.StartTermTBCLogging();
+				if ((object)m_ProtocolEventMessageDDS != null)
+				{
+					m_ProtocolEventMessageDDS.StartTermTBCLogging();
+				}
 				m_resendStartLog = false;
 			}
 			return true;
