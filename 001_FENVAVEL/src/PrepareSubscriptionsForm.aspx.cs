@@ -96,9 +96,9 @@ namespace FENVAVEL
             // The confirm dialog returns false on Cancel, which stops the postback, so Terminate
             // and Disable run only after the user confirms.
             m_cmdRemove.Attributes.Add("onclick", "return window.confirm('" +
-                rm.GetString("Do you really want to terminate the selected subscription(s) ? This is only allowed if the handset is unreachable or defect ! Normally, you should Disable a Subscription") + "')");
+                rm.GetString("Do you really want to terminate the selected subscription(s) ? This is only allowed if the handset is unreachable or defect ! Normally, you should Disable a Subscription").Replace("\\", "\\\\").Replace("'", "\\'") + "')");
             m_cmdDisable.Attributes.Add("onclick", "return window.confirm('" +
-                rm.GetString("Do you really want to disable the selected subscription(s) ?") + "')");
+                rm.GetString("Do you really want to disable the selected subscription(s) ?").Replace("\\", "\\\\").Replace("'", "\\'") + "')");
         }
         
         public void TranslateUI()
@@ -140,7 +140,7 @@ namespace FENVAVEL
             // Data grid tooltip and area around it
             m_DataGrid.ToolTip = rm.GetString("Select Subscription");
             string parkFormat = rm.GetString("Park : {0}");
-            m_lblPark.Text = String.Format(parkFormat, dectManagement.GetPark(1));
+            m_lblPark.Text = String.Format(parkFormat, dectManagement.GetPark(2));
             m_DataGrid.Columns[0].HeaderText = rm.GetString("Number");
             m_DataGrid.Columns[1].HeaderText = rm.GetString("Status");
             m_DataGrid.Columns[COLUMN_PIN].HeaderText = rm.GetString("PIN");
