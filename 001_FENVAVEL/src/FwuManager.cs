@@ -849,7 +849,7 @@ namespace FENVAVEL
             string filter = "RPN='" + System.Convert.ToInt32(sub.RPN, 16) + "'";
             DectDataSet.RadioDataTable radios = Data.Instance().GetRadios();
             DectDataSet.RadioRow[] radio = (DectDataSet.RadioRow[])radios.Select(filter);
-            if (radio.Length > 0)
+            if (radio.Length > 0 && !radio[0].IsIPAddressNull())
                 inputHandset.location = radio[0].IPAddress;
 
             inputHandset.nrOfRetries = (byte)sub.FWURetryAttempts;

@@ -108,7 +108,7 @@ namespace FENVAVEL
 				{
 					bool dataChanged = false;
 
-					if(!this.radioRow.IPAddress.Equals(message.GetResponseData().GetIPAddress(), StringComparison.InvariantCultureIgnoreCase))
+					if(this.radioRow.IsIPAddressNull() || !this.radioRow.IPAddress.Equals(message.GetResponseData().GetIPAddress(), StringComparison.InvariantCultureIgnoreCase))
 					{
 						// A parse failure here is logged and the IP and branch office part is
 						// skipped, but the MAC, package, channel and handset fields are still
