@@ -117,13 +117,15 @@ namespace FENVAVEL
 
 		public int CountTotal()
 		{
-			return m_Radios.Rows.Count;
+			lock(m_Radios)
+				return m_Radios.Rows.Count;
 		}
 
 		public int CountTotal(string selectedBOText)
 		{
 			int iReturn = 0;
 
+			lock(m_Radios)
 			using(System.Data.DataView radioView =  new DataView(m_Radios))
 			{
 				radioView.RowFilter = GetRadioViewFilter(selectedBOText);
@@ -138,6 +140,7 @@ namespace FENVAVEL
 		{
 			int iReturn = 0;
 
+			lock(m_Radios)
 			foreach(DectDataSet.RadioRow row in m_Radios)
 			{
 				if(row.Status) iReturn++;
@@ -150,6 +153,7 @@ namespace FENVAVEL
 		{
 			int iReturn = 0;
 
+			lock(m_Radios)
 			using(System.Data.DataView radioView =  new DataView(m_Radios))
 			{
 				string filter = GetRadioViewFilter(selectedBOText);
@@ -170,6 +174,7 @@ namespace FENVAVEL
 		public int CountUsed2ChannelUpgrades()
 		{
 			int iReturn =0;
+			lock(m_Radios)
 			foreach(DectDataSet.RadioRow row in m_Radios)
 			{
 				if(!row.IsNofChannelsNull() && (!row.PackageID.StartsWith("4900")) && (row.NofChannels > 0))
@@ -181,6 +186,7 @@ namespace FENVAVEL
 		public int CountUsedBranchOfficeDAPs()
 		{
 			int iReturn =0;
+			lock(m_Radios)
 			foreach(DectDataSet.RadioRow row in m_Radios)
 			{
 				// Unlike CountUsed2ChannelUpgrades, a radio with 0 channels is not skipped here
@@ -194,6 +200,7 @@ namespace FENVAVEL
 		public int CountUsedChannels()
 		{
 			int iReturn =0;
+			lock(m_Radios)
 			foreach(DectDataSet.RadioRow row in m_Radios)
 			{
 				if(!row.IsNofChannelsNull() && (!row.PackageID.StartsWith("4900")))
@@ -242,6 +249,7 @@ namespace FENVAVEL
 				BitArray actualStatusMap = message.GetResponseData().GetActualStatusMap();
 				// Each bit index is an RPN. A clear required bit deletes that row, and a set bit
 				// creates the row if it is missing.
+				lock(m_Radios)
 				for(int i = 0, stop = requiredStatusMap.Count; i < stop; i++)
 				{
 					DectDataSet.RadioRow radioRow =  m_Radios.FindByRPN(i);
@@ -326,7 +334,8 @@ namespace FENVAVEL
 		{
 			// The table is emptied before the request is sent. Rows come back only through a later
 			// board poll; RadioManagement.OnImport starts one.
-			this.m_Radios.Clear();
+			lock(m_Radios)
+				this.m_Radios.Clear();
 			ProtocolMessage message = new ProtocolMessage(resultDelegate, this.GetDectSystem().GetIPEndPoint());
 			message.ImportRPNs();
 		}
