@@ -153,7 +153,7 @@ namespace FENVAVEL
       this.m_cmdRemove.Attributes.Add("onclick", "return window.confirm(\"" + m_rm.GetString("Do you really want to delete the selected DECT Access Point(s) ?") +"\")");
       this.m_cmdRebootAll.Attributes.Add("onclick", "return window.confirm(\"" + m_rm.GetString("Do you really want to reboot all DECT Access Points ?") +"\")");
       // showModalDialog returns the chosen channel count, which is copied into the hidden field
-      // before the postback. A cancelled dialog returns null and leaves the field unchanged.
+      // before the postback. A cancelled dialog returns null and sets the field to -1.
       this.m_cmdSetNrChannels.Attributes.Add("onclick",
       "var strReturn; " +
        "var xPos=event.screenX; var yPos=event.screenY; " +
@@ -163,7 +163,7 @@ namespace FENVAVEL
       "'dialogLeft:' + xPos + ';dialogTop:' + yPos + " +
       "';center:no;resizable:no;dialogWidth:280px;dialogHeight:160px" +
       ",dialogHide:true;help:no;scroll:no;status:no;');" +
-      "if (strReturn != null) document.getElementById('txtSelectNofChannels').value=strReturn;");
+      "document.getElementById('txtSelectNofChannels').value=(strReturn != null) ? strReturn : '-1';");
       m_cmdImportRPNs.Attributes.Add("onclick", "return window.confirm(\"" + m_rm.GetString("Do you really want to import the file with RPNs?") + "\")");
     }
 
@@ -253,9 +253,9 @@ namespace FENVAVEL
         m_RadioManagement = (RadioManagement)Session["RadioManagement"];
         m_DectManagement = (DectManagement)Session["DectManagement"];
         m_rm = (ResourceManager)Session["ResourceManager"];
-        // The thread culture follows the browser's first preferred language. This throws if the
-        // browser sends no languages.
-        CultureInfo culture = CultureInfo.CreateSpecificCulture(Request.UserLanguages[0]);
+        // The thread culture follows the browser's first preferred language. If the browser sends
+        // no languages or an unknown one, the current culture is kept.
+        CultureInfo culture = Global.UserCulture(Request);
         Thread.CurrentThread.CurrentCulture = culture;
         Thread.CurrentThread.CurrentUICulture = culture;
         m_DectDataSet = Data.Instance().GetDataSet();
@@ -279,7 +279,7 @@ namespace FENVAVEL
         m_DataGrid.SelectedIndex = -1;
         m_DataGrid.EditItemIndex = -1;
         Session["SelectedFirstRadio"] = -1;
-        Session["SelectedPage"] = 1;
+        Session["SelectedPage"] = 0;
 
         m_DropDownListBO.Items.Add(new ListItem(m_rm.GetString("All"), "All"));
         ArrayList subnets = BOAdm.Instance().GetSubnets;
@@ -408,6 +408,7 @@ namespace FENVAVEL
       m_RadioView.RowFilter = RadioCollection.GetRadioViewFilter(Session["SelectedBranchOffice"].ToString());
       // A new filter can have fewer pages, so the grid returns to the first page.
       m_DataGrid.CurrentPageIndex = 0;
+      Session["SelectedPage"] = 0;
       UpdateDataGrid();
     }
 
@@ -612,8 +613,8 @@ namespace FENVAVEL
     {
       m_Diag.Trace(0, "RadiosForm.RebootAll");
       this.m_RadioManagement.RebootAllBranchOfficeDAPs = true;
-      // With a branch office filter, only the radios listed in the grid's current items are
-      // rebooted one by one. With "All", RebootAll is used instead.
+      // With a branch office filter, all radios in the filtered view are rebooted one by one.
+      // With "All", RebootAll is used instead.
       if (Session["SelectedBranchOffice"].ToString().Equals("All", StringComparison.InvariantCultureIgnoreCase))
       {
         this.m_RadioManagement.RebootAll();
@@ -621,9 +622,9 @@ namespace FENVAVEL
       else
       {
         int rpn;
-        foreach (DataGridItem item in this.m_DataGrid.Items)
+        foreach (DataRowView row in this.m_RadioView)
         {
-          rpn = Convert.ToInt32(((Label)item.FindControl("lblRPN")).Text, RPN_BASE);
+          rpn = Convert.ToInt32(row["RPN"]);
           this.m_RadioManagement.Reboot(rpn);
         }
       }
@@ -906,8 +907,8 @@ namespace FENVAVEL
         this.m_DataGrid.DataBind();
 
         // The grid's page index is set back to the page stored in the session after binding. This
-        // happens only when that page exists and is above 1.
-        if (m_DataGrid.PageCount > 1 && (int)Session["SelectedPage"] > 1 && (int)Session["SelectedPage"] <= m_DataGrid.PageCount)
+        // happens only when that page exists.
+        if (m_DataGrid.PageCount > 1 && (int)Session["SelectedPage"] >= 0 && (int)Session["SelectedPage"] < m_DataGrid.PageCount)
         {
           m_DataGrid.CurrentPageIndex = (int)Session["SelectedPage"];
         }
