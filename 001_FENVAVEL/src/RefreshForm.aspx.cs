@@ -133,6 +133,14 @@ namespace FENVAVEL
                     }
                     try
                     {
+                        // Missing managers get a never-signalled event so indexes stay aligned.
+                        for (int i = 0; i < objWaitHandle.Length; i++)
+                        {
+                            if (objWaitHandle[i] == null)
+                            {
+                                objWaitHandle[i] = new ManualResetEvent(false);
+                            }
+                        }
                         // A zero timeout only polls the events and never blocks the request. The
                         // return value 258 means none was signalled.
                         indexHandle = WaitHandle.WaitAny(objWaitHandle,0,false);
@@ -200,15 +208,15 @@ namespace FENVAVEL
                             }
                         }
                         // Compares the history state with the flag stored in the session. Only DAP
-                        // and SUB pages react, and the flag is set to true so the same mismatch is
-                        // not reported again.
+                        // and SUB pages react, and the flag is set to the current history state so
+                        // the same mismatch is not reported again.
                         if(Data.Instance().IsHistoryChanged() != (bool)Session["HistoryAttention"]) 
                         {
                             if(Session["PageType"].ToString().Equals("DAP", StringComparison.InvariantCultureIgnoreCase) ||
                                Session["PageType"].ToString().Equals("SUB", StringComparison.InvariantCultureIgnoreCase) )
                             {
                                 this.m_txtHiddenAnyChanges.Value = "1";	
-                                Session["HistoryAttention"] = true;
+                                Session["HistoryAttention"] = Data.Instance().IsHistoryChanged();
                             }
                         }                          
                     }
