@@ -60,7 +60,8 @@ namespace FENVAVEL
 			}
 
 			// Runs on every request because m_rm must come from the session. On postbacks m_rm is
-			// never loaded, so this call depends on it being set elsewhere.
+			// loaded here, since the block above runs only on the first load.
+			m_rm = (ResourceManager)Session["ResourceManager"];
 			TranslateUI();			
 		}
 
