@@ -477,7 +477,7 @@ namespace FENVAVEL
 					// returns -1 and Substring throws.
 					string pari = GetDectSystem().GetPari().ToString("X");
 					pari = pari.Substring(1);
-					ipui = ipui.Substring(0, ipui.IndexOf(pari));
+					ipui = ipui.Substring(0, ipui.IndexOf(pari, StringComparison.OrdinalIgnoreCase));
 					m_SubscriptionRow.PrepNumber = ipui.Substring(3);
 				}
 				else
