@@ -236,28 +236,33 @@ namespace FENVAVEL
 
         /// <summary>
         /// Succeeds only when no row has this prep number yet. The count and the later insert are
-        /// not done under one lock, so two callers can both pass the check.
+        /// done under one lock, so only one caller can pass the check.
         /// </summary>
         public bool CreatePrepareSubscription(string number, string prepNumber, int dectSystemID)
         {
-            if (this.CountPrepNumber(prepNumber) == 0)
+            lock (lockObject)
             {
-                this.CreateSubscription(number, dectSystemID);
-                // If a row with this number already exists, CreateSubscription leaves it alone and
-                // this line sets the prep number on that existing row.
-                DectDataSet.SubscriptionRow row = this.subscriptions.FindByNumber(number);
-                row.PrepNumber = prepNumber;
-                return true;
+                if (this.CountPrepNumber(prepNumber) == 0)
+                {
+                    this.CreateSubscription(number, dectSystemID);
+                    // If a row with this number already exists, CreateSubscription leaves it alone and
+                    // this line sets the prep number on that existing row.
+                    DectDataSet.SubscriptionRow row = this.subscriptions.FindByNumber(number);
+                    row.PrepNumber = prepNumber;
+                    return true;
+                }
+                return false;
             }
-            return false;
         }
 
         /// <summary>
         /// Does nothing when the number already exists, so repeated calls do not add duplicate
-        /// rows. The insert runs without taking lockObject.
+        /// rows. The lookup and the insert run under lockObject.
         /// </summary>
         public void CreateSubscription(string number, int dectSystemID)
         {
+            lock (lockObject)
+            {
             DectDataSet.SubscriptionRow row = this.subscriptions.FindByNumber(number);
             if (row == null)
             {
@@ -265,6 +270,7 @@ namespace FENVAVEL
                 // A new row gets status 1 and required status 2. A status of 1 is excluded from
                 // both licence counts.
                 this.subscriptions.AddSubscriptionRow(number, 0, string.Empty, string.Empty, dectSystem.GetRow(), 1, string.Empty, string.Empty, string.Empty, 2, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, 0, 0xff, 0, 0, 0, 0, 0, DateTime.MinValue, DateTime.MinValue, false);
+            }
             }
         }
 
