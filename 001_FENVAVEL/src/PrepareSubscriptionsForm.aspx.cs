@@ -435,8 +435,9 @@ namespace FENVAVEL
         {
             string script;
             // While a row is being edited the Shift+E shortcut is replaced by an empty handler.
-            // This stops a stray keypress from posting an Enable in the middle of an edit.
-            if (IsEditing)
+            // This stops a stray keypress from posting an Enable in the middle of an edit. The
+            // grid is asked directly, so the status of a refused update stays shown.
+            if (m_DataGrid.EditItemIndex != -1)
             {
                 script = @"<script language=javascript>
                     function OnKeyPress()

@@ -487,7 +487,7 @@ namespace FENVAVEL
 			// may be null for unknown numbers.
 			foreach(Subscription subscription in exportSubscriptions)
 			{
-				if(subscription.IsSubscribed())
+				if(subscription != null && subscription.IsSubscribed())
 				{
 					string park = subscription.GetPark().ToUpper(CultureInfo.InvariantCulture);
 					if(park.Length == 0)
@@ -804,6 +804,7 @@ namespace FENVAVEL
 					else
 					{
 						SetStatusText("Number already exists");
+						ok = false;
 					}
 				}
 				else

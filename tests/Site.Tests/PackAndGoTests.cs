@@ -48,7 +48,6 @@ namespace Site.Tests
             browser.Post("m_DataGrid$ctl03$ctl01");
             browser.Post("m_DataGrid$ctl03$ctl01", "m_DataGrid$ctl03$editNumber", "5001");
             Assert.Equal("Number already exists", browser.Text("m_lblStatus"));
-            browser.Post("m_DataGrid$ctl03$ctl01");
             browser.Post("m_DataGrid$ctl03$ctl01", "m_DataGrid$ctl03$editNumber", "5009");
             Assert.Contains("<td>5009</td><td>Free</td>", browser.Html);
             browser.Post("m_DataGrid$ctl03$ctl00");
