@@ -142,7 +142,7 @@ namespace FENVAVEL
 
                   Subscription pSubscription = SubscriptionCollection.Instance().GetSubscription( devname );
                   // If the subscription is missing but already prepared, pSubscription stays null
-                  // and the call below throws; the catch then ends the whole walk.
+                  // and no data is stored for this record; the walk goes on.
                   if ( pSubscription == null && SubscriptionCollection.Instance().IsSubscriptionPrepared( devname )==false)
                   {
                      //create new subscription
@@ -151,7 +151,10 @@ namespace FENVAVEL
                      pSubscription.Refresh();
                   }
 
-                  pSubscription.SavePerfData( m_counters, pp_name );
+                  if ( pSubscription != null )
+                  {
+                     pSubscription.SavePerfData( m_counters, pp_name );
+                  }
                }
 
                // The next request is sent only after this record is handled, so records are
