@@ -46,7 +46,7 @@ namespace FENVAVEL
         private const string SubOperations = "SubscriptionOperations";
 
         protected System.Data.DataView subscriptionView;
-        private static string defaultRowFilter;
+        private string defaultRowFilter = string.Format(CultureInfo.InvariantCulture, "DectSystemID = '{0}'", 1);
         private DectDataSet dectDataSet;
         private DectManagement dectManagement;
         private Diag diag;
@@ -54,7 +54,7 @@ namespace FENVAVEL
         private ResourceManager rm;
         private ArrayList selectedNumbers = new ArrayList();
         private SubscriptionManagement subscriptionManagement;
-        private static Filter usedFilter = Filter.NoFilter;
+        private Filter usedFilter = Filter.NoFilter;
 
         protected HtmlTable Resize;
         protected DataGrid dataGrid;
@@ -308,6 +308,7 @@ namespace FENVAVEL
 
         protected override void OnPreRender(EventArgs e)
         {
+            Session["UsedFilter"] = usedFilter;
             AddClientScriptBlocks();
         }
 
@@ -331,6 +332,10 @@ namespace FENVAVEL
                     defaultRowFilter = string.Format(CultureInfo.InvariantCulture, "DectSystemID = '{0}'", 1);
 
                     Session["SelectedPage"] = 1;
+                }
+                else if (Session["UsedFilter"] != null)
+                {
+                    usedFilter = (Filter)Session["UsedFilter"];
                 }
                 // Mutual read locks until data is updated
                 lock (typeof(Data))
@@ -485,7 +490,7 @@ namespace FENVAVEL
                     }
                     
                     // Subscription count may be modified after Add Page
-                    if (!Request.UrlReferrer.AbsolutePath.Equals("/FENVAVEL/AddRangeForm.aspx"))
+                    if (Request.UrlReferrer == null || !Request.UrlReferrer.AbsolutePath.Equals("/FENVAVEL/AddRangeForm.aspx"))
                     {
                         subscriptionManagement.RefreshSubscribed();
                         SubscriptionManagement.RetrieveSubscriptionsPerfData();
