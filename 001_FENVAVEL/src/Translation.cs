@@ -23,13 +23,13 @@ namespace FENVAVEL
         /// <returns>The translated text, or the original text if it wasn't found in the table</returns>
         public static string Translate(ResourceManager rm, string originalText, params object[] parameters)
         {
-            // A null manager yields an empty string, not the original text, unlike a missing table
-            // entry below.
-            if (rm == null)
-                return string.Empty;
-
             if (string.IsNullOrEmpty(originalText))
                 return string.Empty;
+
+            // A null manager yields the original text, like a missing table
+            // entry below.
+            if (rm == null)
+                return originalText;
 
             // Attempt to fetch the translation
             string translation = rm.GetString(originalText);
