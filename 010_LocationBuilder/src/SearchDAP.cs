@@ -83,7 +83,7 @@ namespace LocationBuilder
 			}
 			set
 			{
-				txtSearch.Text		= value.ToString();
+				txtSearch.Text		= value.ToString("X");
 				cmbxCriterium.SelectedIndex	= 0;
 			}
 		}

@@ -207,7 +207,7 @@ namespace DapSyncAnalyzer.Tests
 
         static bool Search(SearchDAP search)
         {
-            search.SearchRPN = 11;
+            search.SearchRPN = 0x11;
             Program.Controls<Button>(search).Single(b => b.Text == "Search").PerformClick();
             return true;
         }
