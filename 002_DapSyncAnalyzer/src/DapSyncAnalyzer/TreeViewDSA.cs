@@ -34,7 +34,7 @@ namespace DapSyncAnalyzer
 		public static int NodeToRPN(TreeNode tn)
 		{
 			// A node without a Tag maps to 0, the value UpdateTree treats as no selection.
-			return (tn.Tag==null?0:(int)tn.Tag);
+			return (tn==null||tn.Tag==null?0:(int)tn.Tag);
 		}
 
 		public void DrawCluster(Cluster cluster, bool syncMode, bool compareMode)
