@@ -257,7 +257,7 @@ namespace CALTETIX.FileSplitter	//namespace CALTETIX.FileSplitter
 				throw new ArgumentOutOfRangeException("filePart", "There are no valid file parts to combine.");
 
 			//Sort ascending
-			AL.Sort();
+			AL.Sort(new PartNumberComparer());
 
 			#endregion
 
@@ -542,9 +542,9 @@ namespace CALTETIX.FileSplitter	//namespace CALTETIX.FileSplitter
 							AL.CopyTo(GenByte);
 
 							//Compare, report wrong parts/ file
-							bool Corrupt = false;
+							bool Corrupt = OrgByte.Length != GenByte.Length;
 
-							for (int i = 0; i < OrgByte.Length; i++)
+							for (int i = 0; !Corrupt && i < OrgByte.Length; i++)
 							{
 								if (OrgByte[i] != GenByte[i])	//Difference found
 								{
@@ -575,6 +575,19 @@ namespace CALTETIX.FileSplitter	//namespace CALTETIX.FileSplitter
 					this._file, this._files, this._mode);
 			}
 		}	//private void CompactFiles()
+
+		/// <summary>
+		/// Orders part files by their numeric extension.
+		/// </summary>
+		private class PartNumberComparer : IComparer
+		{
+			public int Compare(object x, object y)
+			{
+				uint X = Convert.ToUInt32(Path.GetExtension((string)x).TrimStart('.'));
+				uint Y = Convert.ToUInt32(Path.GetExtension((string)y).TrimStart('.'));
+				return X.CompareTo(Y);
+			}
+		}
 
 		#endregion // ** Private Methods **
 
