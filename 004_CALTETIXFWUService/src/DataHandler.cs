@@ -462,17 +462,16 @@ namespace CALTETIX.FWU.Service {
                 associations.Add(association.handsetType, association);
             }
 
-            // The handlers are rebuilt from the stored names exactly as saved, without adding the
-            // .bin extension as SaveDataParameters does.
+            // The handlers are rebuilt from the stored names, adding the .bin extension as
+            // SaveDataParameters does.
             firmwareHandlers.Clear();
             foreach(FirmwareHandsetAssociation association in associations.Values)
             {
                 if(association.firmwareFile.Length > 0)
                 {
-                    FirmwareFileHandler fileHandler = new FirmwareFileHandler(systemFolder, association.firmwareFile);
-                    // Two handset types that share one firmware name would make Add throw on the
-                    // duplicate key.
-                    firmwareHandlers.Add(association.firmwareFile, fileHandler);
+                    FirmwareFileHandler fileHandler = new FirmwareFileHandler(systemFolder, WithExtension(association.firmwareFile));
+                    // Two handset types that share one firmware name share one handler.
+                    firmwareHandlers[association.firmwareFile] = fileHandler;
                 }
             }
         }
