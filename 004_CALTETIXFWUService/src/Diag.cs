@@ -216,13 +216,15 @@ namespace CALTETIX.FWU.Service
             if (!Thread.CurrentThread.IsThreadPoolThread && Thread.CurrentThread.Name != null)
                 key = Thread.CurrentThread.Name;
 
+            lock (diagClients.SyncRoot)
+            {
             diag = (DiagClientXClass)diagClients[key];
             if (diag == null)
             {
                 diag = new DiagClientXClass();
 
-                // The lookup and the Add are not done atomically, so two threads with the same key
-                // can race, and the second Add throws.
+                // The lookup and the Add are done under the table's lock, so threads sharing a key
+                // get a single client.
                 diagClients.Add(key, diag);
 
                 string[] traceLevels = System.Enum.GetNames(typeof(TraceLevels));
@@ -234,6 +236,7 @@ namespace CALTETIX.FWU.Service
                 // Per-thread clients register the levels and start, but unlike the constructor
                 // they do not enable or disable any level explicitly.
                 Start(diag, "FWU.Service.exe", "FWU Manager", "FWU Service", "DECT Manager");
+            }
             }
 
             return diag;
