@@ -101,6 +101,7 @@ namespace CALTETIX.FWU.Service {
                 catch(IOException ex)
                 {
                     diag.Exception(ex.Message);
+                    buffer = null;
                 }
             }
             else
