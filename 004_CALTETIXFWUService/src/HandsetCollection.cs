@@ -10,7 +10,7 @@ namespace CALTETIX.FWU.Service
 
         private SortedList handsetCollection;        
         public int CountAll { get { return handsetCollection.Count; } }
-        public ICollection Handsets { get { return handsetCollection.Values; } }
+        public ICollection Handsets { get { lock (handsetCollection.SyncRoot) { return new ArrayList(handsetCollection.Values); } } }
 
         #endregion
 
@@ -115,10 +115,13 @@ namespace CALTETIX.FWU.Service
             // The target's previous contents are discarded before copying.
             newCollection.RemoveAll();
             HandsetElement ele;
-            foreach (object key in this.handsetCollection.Keys)
+            lock (handsetCollection.SyncRoot)
             {
-                ele = (HandsetElement)this.handsetCollection[key];
-                newCollection.Add(ele);
+                foreach (object key in this.handsetCollection.Keys)
+                {
+                    ele = (HandsetElement)this.handsetCollection[key];
+                    newCollection.Add(ele);
+                }
             }
         }
 
