@@ -950,10 +950,10 @@ namespace CALTETIX.FWU.Service
                 // stay aligned with the file offsets.
                 uploadedBytes += toRead;
                 // When the file ends on skipped blocks there is no write confirm to trigger the
-                // CRC check, so the mode switch is sent directly from here.
+                // CRC check, so the final CRC check is requested directly from here.
                 if (uploadedBytes == fileHandler.FileLength)
                 {
-                    SendFwuModeRequest(FWUModes.Other);
+                    SendBlockCrcRequest(tempAreaInfo.StartAddress, uploadedBytes);
                 }
                 else
                 {
