@@ -530,11 +530,11 @@ namespace CALTETIX.FWU.Service
 			foreach (UpdatePeriod updatePeriod in serviceManagement.UpdatePeriods)
 			{
 				// A period matches only when today lies between its start and end day and the
-				// current hour is in [startHour, endHour). Because Sunday maps to 0, a period
-				// ending on Sunday has an end day lower than any other start day and only matches
-				// when it also starts on Sunday.
-				if (((now.DayOfWeek >= WeekDay(updatePeriod.startDay)) 
-					&& (now.DayOfWeek <= WeekDay(updatePeriod.endDay)))
+				// current hour is in [startHour, endHour). Days are compared in the stored
+				// numbering, where Monday is 0 and Sunday is 6, so a period ending on Sunday
+				// covers every day from its start day.
+				if ((((((int)now.DayOfWeek + 6) % 7) >= updatePeriod.startDay) 
+					&& ((((int)now.DayOfWeek + 6) % 7) <= updatePeriod.endDay))
 					&& ((now.Hour >= updatePeriod.startHour)
 					&& (now.Hour < updatePeriod.endHour)))
 				{
@@ -725,8 +725,9 @@ namespace CALTETIX.FWU.Service
 					element.FirmwareHandler = fileHandler;
 				}
 				element.StartUpdate();
+				return true;
 			}
-			return true;
+			return false;
 		}
 
 		private void UpgradeThreadEntryPoint()

@@ -105,8 +105,10 @@ namespace FWU.Tests
             using (var service = new ServiceRun())
             {
                 Associate(service);
-                // A handset that is ready keeps the run going without calling any agent.
-                Assert.Equal(Result.Success, service.Api.AddHandsetList(new[] { NewHandset("1002", 1, HandsetState.READY) }));
+                // A handset that is ready keeps the run going without calling any agent, and a scheduled one whose type
+                // has no firmware any more waits without holding up a pause.
+                Assert.Equal(Result.Success, service.Api.AddHandsetList(new[] { NewHandset("1002", 1, HandsetState.READY), NewHandset("1003", 1, HandsetState.SCHEDULED) }));
+                Assert.Equal(Result.Success, service.Api.SetFirmwareHandsetAssociation(string.Empty, HandsetTypes.G355));
 
                 Assert.Equal(Result.Success, service.Api.StartUpdate());
                 Assert.Equal(Result.ReqFailed, service.Api.StartUpdate());
