@@ -172,7 +172,7 @@ namespace CALTETIX.FWU.Service
 
 			SerializerAttribute rootDeserializer = Attribute.GetCustomAttribute(type, this.GetType()) as SerializerAttribute;		
 
-			if (rootDeserializer != null)
+			if (rootDeserializer != null && val != null)
 			{
 				SerializerAttribute deserializer = null;
 		
@@ -512,6 +512,10 @@ namespace CALTETIX.FWU.Service
 						// A single byte needs no reordering.
 						stream.WriteByte((byte)data);
 					}
+					else if (type.Equals(typeof(sbyte)))
+					{
+						stream.WriteByte(unchecked((byte)(sbyte)data));
+					}
 					else // Get method for converting to byte[]
 					{
 						// Only types with a matching BitConverter.GetBytes overload are written;
@@ -558,6 +562,18 @@ namespace CALTETIX.FWU.Service
 							if (deserializer != null)
 							{
 								deserializer.Serialize(field.GetValue(data), innerStream);
+							}
+						}
+
+						PropertyInfo[] properties = type.GetProperties();
+
+						foreach (PropertyInfo property in properties)
+						{
+							deserializer = Attribute.GetCustomAttribute(property, this.GetType()) as SerializerAttribute;
+
+							if (deserializer != null)
+							{
+								deserializer.Serialize(property.GetValue(data, null), innerStream);
 							}
 						}
 
