@@ -175,7 +175,7 @@ namespace CALTETIX.FWU.Service
 			Result result = Result.OtherFailure;
 
 			// verify if association already exists --> do nothing and return
-			if (((FirmwareHandsetAssociation) associations[handsetType]).firmwareFile.Equals(firmwareVersion,StringComparison.InvariantCultureIgnoreCase))
+			if (associations.ContainsKey(handsetType) && ((FirmwareHandsetAssociation) associations[handsetType]).firmwareFile.Equals(firmwareVersion,StringComparison.InvariantCultureIgnoreCase))
 			{
 				diag.Trace (Diag.TraceLevels.BusinessLogic, "ServiceManagement, Association already defined");
 				return Result.ReqSucceeded;
