@@ -111,6 +111,11 @@ namespace CALTETIX.FWU.Service
 			{
 				// A failed connect leaves isOpen false, so the caller sees IsConnected == false
 				// and reports the message as failed.
+				if (!isOpen && socket != null)
+				{
+					socket.Close();
+					socket = null;
+				}
 				ReportConnectionFailed(e.Message);
 			}
 		}
@@ -134,7 +139,14 @@ namespace CALTETIX.FWU.Service
                     isOpen = false;
                     if (socket != null)
                     {
-                        socket.Shutdown(SocketShutdown.Both);
+                        try
+                        {
+                            socket.Shutdown(SocketShutdown.Both);
+                        }
+                        catch (SocketException e)
+                        {
+                            diag.Exception(e);
+                        }
                         socket.Close();
                         socket = null;
                         GC.Collect();
@@ -182,7 +194,7 @@ namespace CALTETIX.FWU.Service
 
                 // The send completes asynchronously; a failure surfaces only in SendCallback's
                 // log, and the caller has already started its response timer.
-                socket.BeginSend(messageToSend.ToArray(), 0, (int)messageToSend.Length, SocketFlags.None, new AsyncCallback(SendCallback), null);
+                socket.BeginSend(messageToSend.ToArray(), 0, (int)messageToSend.Length, SocketFlags.None, new AsyncCallback(SendCallback), socket);
 			}
 			catch(Exception e)
 			{
@@ -269,12 +281,13 @@ namespace CALTETIX.FWU.Service
             try
             {
                 // Complete sending the data to the remote device.
-                int bytesSent = socket.EndSend(ar);
-                diag.Trace(Diag.TraceLevels.Transport, bytesSent + " bytes were sent to " + socket.RemoteEndPoint.ToString());
+                Socket sendSocket = (Socket)ar.AsyncState;
+                int bytesSent = sendSocket.EndSend(ar);
+                diag.Trace(Diag.TraceLevels.Transport, bytesSent + " bytes were sent to " + sendSocket.RemoteEndPoint.ToString());
             }
             catch
             {
-                diag.Exception("A message could not be sent to " + socket.RemoteEndPoint.ToString());
+                diag.Exception("A message could not be sent to " + remoteEP.ToString());
             }
 		}
 
@@ -318,10 +331,10 @@ namespace CALTETIX.FWU.Service
 				bytesRead = (int) socket.EndReceive(asyncState);
 	
 				// A zero-byte read means the peer closed its side; the loop stops without posting
-				// another receive, while isOpen stays true.
+				// another receive, and the connection is closed and reported as failed.
 				if (bytesRead <= 0)
 				{
-					diag.Exception("Nothing received");
+					ReportConnectionFailed("Nothing received");
 					return;
 				}
 
