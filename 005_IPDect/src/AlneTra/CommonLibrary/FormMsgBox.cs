@@ -220,9 +220,12 @@ namespace AlneTra.CommonLibrary
 
             if (formIcon != null)
             {
-                icon = new Icon(formIcon, 40, 40);
-                // A 40-pixel icon at x=10 ends at 50, left of the prompt label at 54.
-                e.Graphics.DrawImage(icon.ToBitmap(), new Point(10, 10));
+                using (icon = new Icon(formIcon, 40, 40))
+                using (Bitmap bitmap = icon.ToBitmap())
+                {
+                    // A 40-pixel icon at x=10 ends at 50, left of the prompt label at 54.
+                    e.Graphics.DrawImage(bitmap, new Point(10, 10));
+                }
             }
         }
 
