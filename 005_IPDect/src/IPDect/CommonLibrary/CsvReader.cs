@@ -222,7 +222,7 @@ namespace IPDect.CommonLibrary
             {
                 // A header line without the separator is rejected, so a one-column file cannot use
                 // a header.
-                if (line.IndexOf(separationChar) < 0)
+                if (line == null || line.IndexOf(separationChar) < 0)
                 {
                     throw new ArgumentException("Wrong separation character");
                 }
