@@ -195,19 +195,17 @@ namespace IPDect.CommonLibrary
 
             if (input != null)
             {
-                // This array is replaced at once by the result of GetBytes, so its size has no
-                // effect.
+                // One byte per input char.
                 byte[] bbb = new byte[input.Length];
                 StringBuilder retval = new StringBuilder();
 
-                // Encoding.Unicode yields two bytes per char, low byte first, but only the first
-                // input.Length bytes are read. So only about half the byte array is used: "AB"
-                // gives bytes 41 00 42 00 and returns "A" followed by a char 0.
-                bbb = Encoding.Unicode.GetBytes(input);
+                // Each char holds one UTF-8 byte (as produced by ToUtf8); the low 8 bits are
+                // taken and the bytes are then decoded as UTF-8.
                 for (int i = 0; i < input.Length; i++)
                 {
-                    retval.Append(Convert.ToChar(bbb[i]));
+                    bbb[i] = (byte)input[i];
                 }
+                retval.Append(Encoding.UTF8.GetString(bbb));
 
                 return retval.ToString();
             }
