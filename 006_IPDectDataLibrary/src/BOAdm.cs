@@ -163,12 +163,12 @@ namespace IPDect.DataLibrary
 
             // The hex pattern is anchored, so any character outside 0-9, A-F and a-f rejects the
             // whole string.
-            if (Regex.IsMatch(rpnNbr, RpnNbr))
+            if (rpnNbr.Length > 0 && Regex.IsMatch(rpnNbr, RpnNbr))
             {
                 // HexNumber parsing allows no sign, so nbr cannot be negative here. The upper
-                // check accepts 0x000 up to 0x3FE (1022).
+                // check accepts 0x000 up to 0x3FF (1023).
                 int nbr = int.Parse(rpnNbr, NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture);
-                result = (nbr >= 0) && (nbr < 1023);
+                result = (nbr >= 0) && (nbr <= 0x3FF);
             }
 
             return result;
@@ -350,9 +350,9 @@ namespace IPDect.DataLibrary
                                 // stored and that token starts the name.
                                 if (Regex.IsMatch(s[cItem], Integer))
                                 {
-                                    if (cItem < s.GetUpperBound(0))
+                                    int i;
+                                    if (cItem < s.GetUpperBound(0) && int.TryParse(s[cItem], NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out i))
                                     {
-                                        int i = int.Parse(s[cItem], System.Globalization.CultureInfo.InvariantCulture);
                                         // An offset outside -51..55 is stored as 0, and because
                                         // cItem is not advanced the token becomes the first word
                                         // of the name. For example "99 Lab" gives offset 0 and the

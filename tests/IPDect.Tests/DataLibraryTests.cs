@@ -134,11 +134,12 @@ namespace IPDect.Tests
         [Fact]
         public void BranchOfficeSubnetsAreReadAndWrittenBack()
         {
-            string path = Library.File("bo_adm.txt", "10.0.1.0 255.255.255.0 001 0FF 2 Branch North\n10.0.2.0 255.255.255.0 100 1FF Branch South\n");
+            string path = Library.File("bo_adm.txt", "10.0.1.0 255.255.255.0 001 0FF 2 Branch North\n10.0.2.0 255.255.255.0 100 1FF Branch South\n10.0.3.0 255.255.255.0 3C0 3FF 0 Lab\n");
             BOAdm boAdm = new BOAdm();
             Assert.True(boAdm.ReadFile(path));
             Assert.Equal(0x1FF, boAdm.LastRpn[1]);
             Assert.Equal("Branch South", boAdm.SubnetName[1]);
+            Assert.Equal(0x3FF, boAdm.LastRpn[2]);
             Assert.True(boAdm.SaveFile(path));
             Assert.Contains("10.0.2.0 255.255.255.0 100 1FF 0 Branch South", File.ReadAllText(path));
             BOAdm reread = new BOAdm();
