@@ -659,9 +659,9 @@ namespace IPDect.DataLibrary {
 				//Write a section header whenever the section changes
 				string lastSection= string.Empty;
 				for(int i= 0; i < unknownData.Count; i++) {
-					string[] data= unknownData[i].Split(',');
-					// Entries with a comma inside the data split into more than two parts and are
-					// skipped, so such lines are lost on save.
+					string[] data= unknownData[i].Split(new char[] { ',' }, 2);
+					// Only the first comma separates the section from the line, so commas inside
+					// the data are kept.
 					if(data.GetLength(0) == 2) {
 						// A header is only written when the section changes, so each run of
 						// entries from one section gets a single header.
