@@ -51,9 +51,18 @@ namespace IPDect.DataLibrary {
 		/// </summary>
 		/// <returns>The hashcode.</returns>
 		public int CalculateHashCode() {
-			// Uses the array references, so two instances holding equal data usually give
-			// different values.
-			return dnrPrefix.GetHashCode() ^ domain.GetHashCode() ^ ipAddress.GetHashCode() ^ pbxType.GetHashCode() ^ port.GetHashCode();
+			// Uses the content of all slots, with strings compared the same way as in CompareTo.
+			int hash = nbrOfGks;
+			unchecked {
+				for (int iLoop = GKFirstIdx; iLoop <= GKLastIdx; ++iLoop) {
+					hash = hash * 31 + StringComparer.InvariantCultureIgnoreCase.GetHashCode(dnrPrefix[iLoop]);
+					hash = hash * 31 + StringComparer.InvariantCultureIgnoreCase.GetHashCode(domain[iLoop]);
+					hash = hash * 31 + StringComparer.InvariantCultureIgnoreCase.GetHashCode(ipAddress[iLoop]);
+					hash = hash * 31 + pbxType[iLoop];
+					hash = hash * 31 + port[iLoop];
+				}
+			}
+			return hash;
 		}
 
 		public object Clone() {
