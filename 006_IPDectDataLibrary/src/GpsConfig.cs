@@ -28,9 +28,17 @@ namespace IPDect.DataLibrary
 
         public int CalculateHashCode()
         {
-            // Combines the array references, not their contents, so two configs with equal entries
-            // usually hash differently.
-            return this.defined.GetHashCode() ^ this.ipAddress.GetHashCode() ^ this.port.GetHashCode();
+            // Combines the entries of all three slots, so two configs with equal entries hash alike.
+            int hash = this.defined.GetHashCode();
+            for (int index = 0; index < 3; ++index)
+            {
+                unchecked
+                {
+                    hash = hash * 31 + StringComparer.InvariantCultureIgnoreCase.GetHashCode(this.ipAddress[index]);
+                    hash = hash * 31 + this.port[index].GetHashCode();
+                }
+            }
+            return hash;
         }
 
         public object Clone()
