@@ -956,15 +956,22 @@ namespace IPDect.DataLibrary
 						{
 							Diag.Trace(Diag.TraceLevels.Warning, configEx.Message);
 							// This is the fallback for files without alarmNotification: the older
-							// Yes/No "alarmEmail" key maps to SendEmail or NoAction. This GetValue
-							// is not guarded, so a missing key here leaves ReadFile with an
-							// exception.
-							if (webConfig.GetValue(KeyAlarmEmail).Equals(YesValue, StringComparison.InvariantCultureIgnoreCase))
+							// Yes/No "alarmEmail" key maps to SendEmail or NoAction. When that key
+							// is also missing, the notification becomes NoAction.
+							try
 							{
-								alarmNotification = AlarmAction.SendEmail;
+								if (webConfig.GetValue(KeyAlarmEmail).Equals(YesValue, StringComparison.InvariantCultureIgnoreCase))
+								{
+									alarmNotification = AlarmAction.SendEmail;
+								}
+								else
+								{
+									alarmNotification = AlarmAction.NoAction;
+								}
 							}
-							else
+							catch (ConfigException oldKeyEx)
 							{
+								Diag.Trace(Diag.TraceLevels.Warning, oldKeyEx.Message);
 								alarmNotification = AlarmAction.NoAction;
 							}
 						}
