@@ -467,6 +467,7 @@ namespace IPDect.DataLibrary {
                 this.notReachableAction.GetHashCode() ^
                 this.ownNumber.GetHashCode() ^
                 this.rejectAction.GetHashCode() ^
+                this.ringPattern.GetHashCode() ^
                 this.softkeys.GetHashCode() ^
                 this.swapG711Codec.GetHashCode() ^
                 this.threePartyConferenceDigit.GetHashCode() ^
@@ -534,6 +535,7 @@ namespace IPDect.DataLibrary {
                     && this.notReachableAction == other.notReachableAction
                     && this.ownNumber == other.ownNumber
                     && this.rejectAction == other.rejectAction
+                    && this.ringPattern == other.ringPattern
                     && this.softkeys.Equals(other.softkeys, StringComparison.InvariantCultureIgnoreCase)
                     && this.swapG711Codec == other.swapG711Codec
                     && this.threePartyConferenceDigit.Equals(other.threePartyConferenceDigit, StringComparison.InvariantCultureIgnoreCase)
