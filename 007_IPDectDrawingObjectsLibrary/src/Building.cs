@@ -51,7 +51,15 @@ namespace IPDect.DrawingObjectsLibrary
 			}
 			set
 			{
+				if (floors != null)
+				{
+					floors.FloorAdded -= new IPDect.DrawingObjectsLibrary.AddedEventHandler(this.Floors_FloorAdded);
+				}
 				floors = value;
+				if (floors != null)
+				{
+					floors.FloorAdded += new IPDect.DrawingObjectsLibrary.AddedEventHandler(this.Floors_FloorAdded);
+				}
 			}
 		}
 
@@ -115,8 +123,8 @@ namespace IPDect.DrawingObjectsLibrary
 		public override int GetHashCode()
 		{
 			Diag.TraceProgramFlow();
-			// Throws when name is null, as it is after the parameterless constructor.
-			return base.GetHashCode() ^  this.floors.GetHashCode() ^ this.name.GetHashCode();
+			// A null name, as after the parameterless constructor, contributes zero.
+			return base.GetHashCode() ^  this.floors.GetHashCode() ^ (this.name == null ? 0 : this.name.GetHashCode());
 
 		}
 
