@@ -80,6 +80,10 @@ namespace IPDect.DrawingObjectsLibrary
 			// none matches. The index string itself is not written into the new building.
 			set
 			{
+				if (value == null)
+				{
+					throw new ArgumentNullException("value");
+				}
 				foreach (Building building in buildings)
 				{
 					if (building.Name.Equals(index, StringComparison.InvariantCultureIgnoreCase))
