@@ -127,8 +127,12 @@ namespace IPDect.DrawingObjectsLibrary
             }
             set
             {
-                // Only the first floor with the number is replaced. A null value throws in
-                // AddFloor after the old floor has already been removed.
+                // Only the first floor with the number is replaced. A null value throws before
+                // the old floor is removed.
+                if (value == null)
+                {
+                    throw new ArgumentNullException("value");
+                }
                 foreach (Floor floor in floors)
                 {
                     if (floor.Number == floorId)
@@ -150,19 +154,20 @@ namespace IPDect.DrawingObjectsLibrary
             Diag.TraceProgramFlow();
             if (floor != null)    // Valid Floor object
             {
-                // Finding a duplicate number does not stop the add, because status is overwritten
-                // below. Duplicate numbers can be added, and the indexer then returns the first
-                // one.
+                // A floor whose number already exists in the collection is not added, so the
+                // indexer always finds the single floor with a given number.
+                var duplicate = false;
                 foreach (Floor f in floors)
                 {
                     if (f.Number == floor.Number)
                     {
-                        status = -1;
+                        duplicate = true;
                         break;
                     }
                 }
                 // FloorAdded fires for every floor added here.
-                status = AddFloor(floor);
+                if (!duplicate)
+                    status = AddFloor(floor);
             }
 
             return status;

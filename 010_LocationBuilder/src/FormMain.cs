@@ -1373,7 +1373,7 @@ namespace LocationBuilder
 
                 if (mbResult == DialogResult.Yes)
                 {
-                    floors.Add(floor);
+                    floors[floor.Number] = floor;
 
                     // Fills the gap between floor 0 and the new number with copies of the new
                     // floor's settings, skipping numbers already in use. New floor 3 with 0 and 2
