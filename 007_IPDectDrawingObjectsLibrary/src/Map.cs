@@ -82,12 +82,9 @@ namespace IPDect.DrawingObjectsLibrary
 			}
 			set
 			{
-				// Any previous bitmap is disposed first, so a reference taken earlier from
-				// ImageObject is unusable after this setter runs.
-				if (baseImageObject != null)
-				{
-					baseImageObject.Dispose();
-				}
+				// Any previous bitmap is disposed once the new one is in place, so a reference taken
+				// earlier from ImageObject is unusable after this setter runs.
+				Bitmap previousImageObject = baseImageObject;
 				if (!String.IsNullOrEmpty(value))
 				{
 					// Get the image from a file
@@ -105,6 +102,10 @@ namespace IPDect.DrawingObjectsLibrary
 					// non-null for GetHashCode.
 					baseImageFile = String.Empty;
 					baseImageObject = null;
+				}
+				if (previousImageObject != null)
+				{
+					previousImageObject.Dispose();
 				}
 			}
 		}
