@@ -759,7 +759,7 @@ internal partial class Module1
     {
       CCluster* ptr = (CCluster*) ((IntPtr) p + index * 68);
       int num3 = *(int*) ((IntPtr) ptr + 20);
-      if (num3 == t)
+      if (num3 == t && t != 1023)
       {
         *(int*) ((IntPtr) ptr + 16) = *(int*) ((IntPtr) ptr + 16) != 0 ? 5 : 4;
         if (*(int*) ((IntPtr) ptr + 28) == num3 && num3 != 1023)

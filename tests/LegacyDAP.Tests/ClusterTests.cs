@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using LegacyDAP;
 using Xunit;
 
@@ -67,6 +68,12 @@ namespace LegacyDAP.Tests
             cluster.ColorTree(3);
             // chain 3, 2, 1 synchronizes (4); 3 hears 2 (now 5), 4 (3) and 1 (5)
             Assert.Equal(new[] { 5, 5, 4, 3, 0 }, Icons(cluster));
+
+            // a chain that reaches a radio locked on no master (1023) ends there
+            cluster.DapArray[5].Configure(5, 1, 1, 1023);
+            cluster.ClearDAPArray(false);
+            Assert.True(Task.Run(() => cluster.ColorTree(5)).Wait(5000));
+            Assert.Equal(4, cluster.DapArray[5].Icon);
         }
 
         [Fact]
