@@ -685,6 +685,8 @@ namespace LocationBuilder
             areaForm.ObjectInfo = area.Info;
             areaForm.ObjectWidth = area.Width;
             areaForm.ObjectHeight = area.Height;
+            areaForm.FloorX = -area.X;
+            areaForm.FloorY = -area.Y;
             areaForm.Transparant = area.Transparant;
 
             if (areaForm.ShowDialog() == DialogResult.OK)
@@ -1955,6 +1957,9 @@ namespace LocationBuilder
                 // Resets first, which includes the prompt for unsaved changes. The Open sender
                 // skips the create-area dialog.
                 MenuItemFileNew_Click(sender, e);
+                // A cancelled prompt leaves the unsaved layout in place, so nothing is read.
+                if (areaHash != area.GetHashCode())
+                    return;
                 ofdMainForm.InitialDirectory = Path.GetDirectoryName(ofdMainForm.FileName);
                 ReadLocationFile(ofdMainForm.FileName);
                 SetFormatString(area);

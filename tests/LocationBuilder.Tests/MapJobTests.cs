@@ -84,6 +84,13 @@ namespace LocationBuilder.Tests
                 ui.Answer<FormBuilding>(form => form.BuildingName = "Main", "Ok");
                 ui.Call("ButtonEdit_Click");
                 Assert.Equal("Main", building.Name);
+
+                // An edited area keeps its place.
+                ui.Area.X = -20;
+                ui.Call("PanelMap_SelectionChanged", ui.Area, EventArgs.Empty);
+                ui.Answer<FormArea>(form => { }, "Ok");
+                ui.Call("ButtonEdit_Click");
+                Assert.Equal(-20, ui.Area.X);
             }
         }
 
