@@ -344,17 +344,28 @@ namespace FENVAVEL
                  */
 
                 ServiceController svc = new ServiceController("DAP Controller (DDS)");
-                if (!svc.Status.Equals(ServiceControllerStatus.Running))
+                try
                 {
-                    m_StatusText = "DDS service is not running";
-                    m_DdsRunning = false; // DDS is not running
+                    if (!svc.Status.Equals(ServiceControllerStatus.Running))
+                    {
+                        m_StatusText = "DDS service is not running";
+                        m_DdsRunning = false; // DDS is not running
+                    }
+                    else
+                    {
+                        m_StatusText = exc.Message;             
+                        m_DdsRunning = true; // DDS running
+                    }
                 }
-                else
+                catch (Exception svcExc)
                 {
-                    m_StatusText = exc.Message;             
-                    m_DdsRunning = true; // DDS running
+                    m_Diag.Exception("Protocol.Receive, EXCEPTION: " + svcExc);
+                    m_StatusText = exc.Message;
                 }
-                svc.Dispose();
+                finally
+                {
+                    svc.Dispose();
+                }
 
                 // Closing here ends the receive loop. Receiving resumes only when a later Send
                 // reopens the socket.
