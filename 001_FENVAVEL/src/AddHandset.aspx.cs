@@ -42,9 +42,8 @@ namespace FENVAVEL
 			diagnostics = Global.GetDiag();
 			rm = (ResourceManager) Session["ResourceManager"];
 
-			// Culture follows the browser's first preferred language, so this throws if the
-			// request sends no Accept-Language header.
-			CultureInfo ci = CultureInfo.CreateSpecificCulture(Request.UserLanguages[0]);
+			// Culture follows the browser's first preferred language.
+			CultureInfo ci = Global.UserCulture(Request);
 			Thread.CurrentThread.CurrentCulture = ci;
 			Thread.CurrentThread.CurrentUICulture = ci;
 

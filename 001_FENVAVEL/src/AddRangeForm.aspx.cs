@@ -91,7 +91,7 @@ namespace FENVAVEL {
                 subscriptionManagement.SetPrepareMode(false);
                 rm = (ResourceManager) Session["ResourceManager"];
 
-                CultureInfo ci = CultureInfo.CreateSpecificCulture(Request.UserLanguages[0]);
+                CultureInfo ci = Global.UserCulture(Request);
                 Thread.CurrentThread.CurrentCulture = ci;
                 Thread.CurrentThread.CurrentUICulture = ci;
             }

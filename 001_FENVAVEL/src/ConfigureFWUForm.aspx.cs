@@ -176,9 +176,8 @@ namespace FENVAVEL
 
             // Get resource manager and set correct language
             rm = (System.Resources.ResourceManager)Session["ResourceManager"];
-            // The culture comes from the first Accept-Language entry. That throws when the browser
-            // sends none, because UserLanguages is then null.
-            var ci = System.Globalization.CultureInfo.CreateSpecificCulture(Request.UserLanguages[0]);
+            // The culture comes from the first Accept-Language entry.
+            var ci = Global.UserCulture(Request);
             System.Threading.Thread.CurrentThread.CurrentCulture = ci;
             System.Threading.Thread.CurrentThread.CurrentUICulture = ci;
 

@@ -58,9 +58,9 @@ namespace FENVAVEL
 				m_DectManagement = (DectManagement)Session["DectManagement"];
 				m_SubscriptionManagement.SetPrepareMode(false);
 				m_rm = (ResourceManager)Session["ResourceManager"];
-				// Needs at least one browser language. The first entry sets both the format
-				// culture and the UI culture for this request.
-				CultureInfo ci = CultureInfo.CreateSpecificCulture( Request.UserLanguages[0] );
+				// The first browser language sets both the format culture and the UI culture for
+				// this request.
+				CultureInfo ci = Global.UserCulture(Request);
 				System.Threading.Thread.CurrentThread.CurrentCulture = ci;
 				System.Threading.Thread.CurrentThread.CurrentUICulture = ci;
 

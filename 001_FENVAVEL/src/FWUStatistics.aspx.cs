@@ -31,10 +31,9 @@ namespace FENVAVEL
         protected void Page_Load(object sender, System.EventArgs e)
         {
             resManager = (ResourceManager)Session["ResourceManager"];
-            // Uses the browser's first preferred language, so a request without an Accept-Language
-            // header has no element 0 and fails here.
+            // Uses the browser's first preferred language.
             System.Globalization.CultureInfo info =
-                System.Globalization.CultureInfo.CreateSpecificCulture(this.Request.UserLanguages[0]);
+                Global.UserCulture(this.Request);
             System.Threading.Thread.CurrentThread.CurrentCulture = info;
             System.Threading.Thread.CurrentThread.CurrentUICulture = info;
 

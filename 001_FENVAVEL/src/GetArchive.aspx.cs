@@ -47,7 +47,7 @@ namespace FENVAVEL
                 {
                     // Find the resource manager and use it
                     m_rm = (ResourceManager)Session["ResourceManager"];
-                    CultureInfo info = CultureInfo.CreateSpecificCulture(Request.UserLanguages[0]);
+                    CultureInfo info = Global.UserCulture(Request);
                     System.Threading.Thread.CurrentThread.CurrentCulture = info;
                     System.Threading.Thread.CurrentThread.CurrentUICulture = info;
                 }

@@ -76,7 +76,7 @@ namespace FENVAVEL
             Session["PageType"] = "FWU";
             m_Diag = Global.GetDiag();
             m_rm = (ResourceManager)Session["ResourceManager"];
-            CultureInfo culture = CultureInfo.CreateSpecificCulture(Request.UserLanguages[0]);
+            CultureInfo culture = Global.UserCulture(Request);
             Thread.CurrentThread.CurrentCulture = culture;
             Thread.CurrentThread.CurrentUICulture = culture;
 

@@ -97,8 +97,8 @@ namespace FENVAVEL
 			diag = Global.GetDiag();
 			rm = (ResourceManager)Session["ResourceManager"];
 
-			// At least one browser language is required, since the first one sets the culture.
-			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CreateSpecificCulture(Request.UserLanguages[0]);
+			// The first browser language sets the culture.
+			System.Globalization.CultureInfo culture = Global.UserCulture(Request);
 			System.Threading.Thread.CurrentThread.CurrentCulture		= culture;
 			System.Threading.Thread.CurrentThread.CurrentUICulture	= culture;
 

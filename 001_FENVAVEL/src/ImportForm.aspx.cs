@@ -52,7 +52,7 @@ namespace FENVAVEL
 				// out of prepare mode.
 				m_SubscriptionManagement.SetPrepareMode(false);
 				m_rm						= (ResourceManager)Session["ResourceManager"];
-				System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CreateSpecificCulture(Request.UserLanguages[0]);
+				System.Globalization.CultureInfo culture = Global.UserCulture(Request);
 				System.Threading.Thread.CurrentThread.CurrentCulture		= culture;
 				System.Threading.Thread.CurrentThread.CurrentUICulture	= culture;
 			}

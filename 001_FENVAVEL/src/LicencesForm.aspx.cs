@@ -95,10 +95,8 @@ public class LicencesForm : System.Web.UI.Page {
         try {
             dectManagement = (DectManagement) Session["DectManagement"];
             rm             = (ResourceManager) Session["ResourceManager"];
-            // The culture comes from the browser's first preferred language; a request without an
-            // Accept-Language header gives no element here and throws, and the outer catch logs it
-            // and rethrows.
-            CultureInfo culture = CultureInfo.CreateSpecificCulture(Request.UserLanguages[0]);
+            // The culture comes from the browser's first preferred language.
+            CultureInfo culture = Global.UserCulture(Request);
             System.Threading.Thread.CurrentThread.CurrentCulture   = culture;
             System.Threading.Thread.CurrentThread.CurrentUICulture = culture;
         }

@@ -85,7 +85,7 @@ public class MainMenuForm : System.Web.UI.Page {
             radioManagement        = (RadioManagement) Session["RadioManagement"];
             dectManagement         = (DectManagement) Session["DectManagement"];
             rm                     = (ResourceManager) Session["ResourceManager"];
-            CultureInfo culture = CultureInfo.CreateSpecificCulture(Request.UserLanguages[0]);
+            CultureInfo culture = Global.UserCulture(Request);
             Thread.CurrentThread.CurrentCulture = culture;
             Thread.CurrentThread.CurrentUICulture = culture;
         }

@@ -57,9 +57,8 @@ namespace FENVAVEL
         m_DectManagement = (DectManagement)Session["DectManagement"];
         m_rm = (ResourceManager)Session["ResourceManager"];
 
-        // Culture comes from the first browser language. A request with no Accept-Language header
-        // gives a null UserLanguages array, so this line throws.
-        CultureInfo ci = CultureInfo.CreateSpecificCulture(Request.UserLanguages[0]);
+        // Culture comes from the first browser language.
+        CultureInfo ci = Global.UserCulture(Request);
         Thread.CurrentThread.CurrentCulture = ci;
         Thread.CurrentThread.CurrentUICulture = ci;
       }

@@ -52,9 +52,8 @@ namespace FENVAVEL
       {
         m_rm = (ResourceManager)Session["ResourceManager"];
 
-        // The thread culture follows the browser's first language. A request with no
-        // Accept-Language header makes UserLanguages null and throws here.
-        CultureInfo ci = CultureInfo.CreateSpecificCulture(Request.UserLanguages[0]);
+        // The thread culture follows the browser's first language.
+        CultureInfo ci = Global.UserCulture(Request);
         Thread.CurrentThread.CurrentCulture = ci;
         Thread.CurrentThread.CurrentUICulture = ci;
       }

@@ -69,7 +69,7 @@ namespace FENVAVEL
         dectManagement         = (DectManagement)        Session["DectManagement"];
         rm                     = (ResourceManager)       Session["ResourceManager"]; 
 
-        CultureInfo ci = CultureInfo.CreateSpecificCulture(Request.UserLanguages[0]);
+        CultureInfo ci = Global.UserCulture(Request);
         Thread.CurrentThread.CurrentCulture = ci;
         Thread.CurrentThread.CurrentUICulture = ci;
       }

@@ -38,9 +38,8 @@ namespace FENVAVEL
 					#region Language
 					m_rm = (ResourceManager)Session["ResourceManager"];
 
-					// Takes the browser's first preferred language. This throws if the request has
-					// no Accept-Language header or if the tag is not a known culture.
-					CultureInfo ci = CultureInfo.CreateSpecificCulture(Request.UserLanguages[0]);
+					// Takes the browser's first preferred language.
+					CultureInfo ci = Global.UserCulture(Request);
 
 					Thread.CurrentThread.CurrentCulture = ci;
 					Thread.CurrentThread.CurrentUICulture = ci;	

@@ -348,7 +348,7 @@ namespace FENVAVEL
                     selectedNumbers = (ArrayList)Session["SelectedSubscriptions"];
                     rm = (ResourceManager)Session["ResourceManager"];
 
-                    CultureInfo culture = CultureInfo.CreateSpecificCulture(Request.UserLanguages[0]);
+                    CultureInfo culture = Global.UserCulture(Request);
                     Thread.CurrentThread.CurrentCulture = culture;
                     Thread.CurrentThread.CurrentUICulture = culture;
 
