@@ -290,9 +290,8 @@ namespace FENVAVEL
               // if file length is bigger than the parameter of archiveEmailMaxSize
               // split archive file to smaller chunks
               int archiveEmailMaxSize = 0;
-              // An empty setting leaves the limit at 0, which turns splitting off. A missing key
-              // makes Length throw, since AppSettings returns null for it.
-              if (ConfigurationManager.AppSettings["archiveEmailMaxSize"].Length > 0)
+              // An empty or missing setting leaves the limit at 0, which turns splitting off.
+              if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["archiveEmailMaxSize"]))
               {
                  archiveEmailMaxSize = Convert.ToInt32(ConfigurationManager.AppSettings["archiveEmailMaxSize"]);
               }

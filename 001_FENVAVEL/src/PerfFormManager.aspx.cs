@@ -435,10 +435,9 @@ namespace FENVAVEL {
                     {
                         FileInfo fi = new FileInfo(fileName);
                         int MaxBytes = 5;
-                        // The setting is compared in megabytes. An empty value keeps the default
-                        // of 5. A missing key yields null, and the resulting exception is caught
-                        // below.
-                        if (ConfigurationManager.AppSettings["archiveEmailMaxSize"].Length > 0)
+                        // The setting is compared in megabytes. An empty or missing value keeps
+                        // the default of 5.
+                        if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["archiveEmailMaxSize"]))
                         {
                             MaxBytes = Convert.ToInt32(ConfigurationManager.AppSettings["archiveEmailMaxSize"]);
                         }
