@@ -148,7 +148,7 @@ namespace FENVAVEL
             m_cmdRemove.Attributes.Add("onclick", "return window.confirm('" 
                 + rm.GetString("Do you really want to terminate the selected subscription(s) ? " + 
                     "This is only allowed if the handset is unreachable or defect ! " + 
-                    "Normally, you should Disable a Subscription") + "')");
+                    "Normally, you should Disable a Subscription").Replace("\\", "\\\\").Replace("'", "\\'") + "')");
         }
 
         public void AddWarningMessageBoxes() 
