@@ -48,7 +48,9 @@ namespace Site.Tests
             Assert.Equal("Send by e-mail to", Regex.Match(browser.Html, "for=\"chkSendEmail\">([^<]*)<").Groups[1].Value);
             Assert.Contains("value=\"admin@dap-manager.test\"", browser.Html);
 
-            Assert.StartsWith("PK\u0003\u0004", GetArchive("1"));
+            string zip = GetArchive("1");
+            Assert.StartsWith("PK\u0003\u0004", zip);
+            Assert.DoesNotContain("</form>", zip, StringComparison.OrdinalIgnoreCase);
             GetArchive("1", "admin@dap-manager.test; nobody");
             Assert.Contains(site.Mails(), mail => Regex.IsMatch(mail, "^Subject: Archive SYS1$", RegexOptions.Multiline) &&
                 Regex.IsMatch(mail, "filename=Archive_SYS1_[0-9_]+\\.zip"));
@@ -74,7 +76,11 @@ namespace Site.Tests
                 var browser = new Browser();
                 browser.Get("PerfFormManager.aspx");
                 Assert.Contains("window.open('Temp/download.html'", browser.Post("m_SplittedArchive"));
-                Assert.Contains("Archive is splitted into 2 files:", browser.Get("Temp/download.html"));
+                string list = browser.Get("Temp/download.html");
+                Assert.Contains("Archive is splitted into 2 files:", list);
+                string part = Regex.Match(list, "href=\"(Archive_[^\"]+\\.002)\"").Groups[1].Value;
+                Assert.NotEmpty(part);
+                Assert.NotEmpty(browser.Get(part));
             }
             finally
             {
