@@ -752,12 +752,12 @@ namespace IPDect.DataLibrary
         /// <returns>Calculated hash code</returns>
         public int CalculateHashCode()
         {
-            // The items array adds its reference hash, not a hash of its contents. Two instances
-            // with equal items can therefore still hash differently. Every string field must be
-            // non-null here, which holds after the constructor with defaults, Initialize or Clone.
+            // The items array adds a hash of its text, so two instances with equal items hash
+            // alike. Every string field must be non-null here, which holds after the constructor
+            // with defaults, Initialize or Clone.
             Diag.TraceProgramFlow();
             return 
-                this.configItems.GetHashCode() ^
+                string.Concat(this.configItems).GetHashCode() ^
                 this.configItemsPresent.GetHashCode() ^
                 this.domain.GetHashCode() ^
                 this.localTimeZone.GetHashCode() ^

@@ -471,7 +471,7 @@ namespace IPDect.DataLibrary {
                 this.softkeys.GetHashCode() ^
                 this.swapG711Codec.GetHashCode() ^
                 this.threePartyConferenceDigit.GetHashCode() ^
-                this.unknownData.GetHashCode();
+                string.Concat(this.unknownData).GetHashCode();
         }
 
         /// <summary>
