@@ -1,7 +1,7 @@
 namespace CALTETIX.FWU.Common
 {
 	/// <summary>
-	/// Result of every FWU API call. The service (004) and the web application (001) name the
+	/// Result of every FWU API call. The FWU service and the web application name the
 	/// same results differently; Success and ReqSucceeded are one value, because the web
 	/// application tests the service's answers for Success.
 	/// </summary>

@@ -6,7 +6,7 @@
  *
  * A request is one struct dm_request (the encoders' length byte caps it at 255 bytes).
  * A reply is a struct dm_reply_head followed by the record of its message type, laid out as the
- * LayoutKind.Sequential classes of 012_FENVAVEL/src/ResponseData.cs marshal (checked below
+ * LayoutKind.Sequential classes of Protocol/src/ResponseData.cs marshal (checked below
  * against their Marshal.SizeOf).
  */
 #ifndef DECTMSG_H

@@ -1,6 +1,6 @@
 /*
  * Stand-in for ipdcmip.dll, the closed native encoder/decoder of DECT-system messages that
- * 012_FENVAVEL (ProtocolMessage, ResponseData) and 001_FENVAVEL (DectSystem) P/Invoke. Mono finds
+ * Protocol (ProtocolMessage, ResponseData) and FENVAVEL (DectSystem) P/Invoke. Mono finds
  * it as libipdcmip.so beside the assembly. It speaks the layout of dectmsg.h, which the DDS
  * stand-in (stubs/DdsStandIn) answers; only the exports the code calls are here.
  * The licence checks always refuse: this stand-in validates no key.

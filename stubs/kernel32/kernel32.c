@@ -1,5 +1,5 @@
 /*
- * Stand-in for the two KERNEL32 profile calls that 001_FENVAVEL/src/IniFile.cs P/Invokes
+ * Stand-in for the two KERNEL32 profile calls that FENVAVEL/src/IniFile.cs P/Invokes
  * (GetPrivateProfileStringA, WritePrivateProfileStringA): they read and write a key of an ini
  * file. Mono finds it as libKERNEL32.so beside the assembly. As on Windows, section and key names
  * match in any case, and '\' separates folders in the file name.

@@ -9,7 +9,7 @@ namespace DectLink.Tests
 {
     /// <summary>
     /// What the web app's core jobs (tests/FENVAVEL.Tests) don't reach of the protocol layer and
-    /// the native stand-ins: the parameter deviation list of 012's ProtocolMessage and
+    /// the native stand-ins: the parameter deviation list of Protocol's ProtocolMessage and
     /// ResponseData against the DDS stand-in, and the ini file calls of KERNEL32.
     /// </summary>
     public class DectLinkTests : IClassFixture<DectSystemFixture>

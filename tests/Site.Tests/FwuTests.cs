@@ -52,7 +52,7 @@ namespace Site.Tests
         }
 
         public void StartService() =>
-            Assert.Equal(0, Bash($"004_CALTETIXFWUService/fwu-service.sh \"{Root}/fwu\" > \"{Root}/log/fwu-service.log\" 2>&1"));
+            Assert.Equal(0, Bash($"CALTETIX.FWU.Service/fwu-service.sh \"{Root}/fwu\" > \"{Root}/log/fwu-service.log\" 2>&1"));
 
         /// <summary>A firmware image: its release label, a NUL and data, as the agent stand-in runs it.</summary>
         public static byte[] Image(string label) =>

@@ -13,7 +13,7 @@ using Xunit;
 namespace Site.Tests
 {
     /// <summary>
-    /// The site started as the README starts it (001_FENVAVEL/site.sh) at http://localhost/FENVAVEL/, in a folder of
+    /// The site started as the README starts it (FENVAVEL/site.sh) at http://localhost/FENVAVEL/, in a folder of
     /// its own that only its owner may enter (as a home folder): a registry store of its own, an ini folder with the
     /// OEM names, and the DDS stand-in with radios 001-004 and a new 01A, where 003 has 8 channels of a package that
     /// needs 2-channel upgrade licences, all in calls half of the time, and the system is dual band (GPS status);
@@ -26,7 +26,7 @@ namespace Site.Tests
         public readonly string Root = Path.Combine(Path.GetTempPath(), "fenvavel-site-" + Guid.NewGuid().ToString("N"));
         public readonly DateTime Created = DateTime.Now;
         public string DataDir => Path.Combine(Root, "SYS1");
-        private static readonly string WebConfig = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../001_FENVAVEL/site/web.config"));
+        private static readonly string WebConfig = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../FENVAVEL/site/web.config"));
         private readonly string webConfig = File.ReadAllText(WebConfig);
 
         public SiteFixture()
@@ -61,7 +61,7 @@ namespace Site.Tests
         {
         }
 
-        public int Site(string command, string settings = "") => Bash($"001_FENVAVEL/site.sh {command} \"{Root}\" {settings}");
+        public int Site(string command, string settings = "") => Bash($"FENVAVEL/site.sh {command} \"{Root}\" {settings}");
 
         /// <summary>Runs a command line in the repository's root folder, with this site's registry and log folder.</summary>
         public int Bash(string commandLine)

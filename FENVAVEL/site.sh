@@ -9,12 +9,12 @@
 # DDS_SETTINGS (default: the sample stubs/DdsStandIn/dds.conf), Mono's fastcgi server on 127.0.0.1:9000, nginx on
 # port 80 (nginx.conf) and the mail sink of web.config's SMTP server on port 25 (Debian's aiosmtpd), which keeps each
 # mail the web app sends in the maildir STATE_DIR/mail (new/), and beside them the FWU service
-# (004_CALTETIXFWUService/fwu-service.sh, its data in STATE_DIR/fwu, on port 28010 as web.config names it) and the
+# (CALTETIX.FWU.Service/fwu-service.sh, its data in STATE_DIR/fwu, on port 28010 as web.config names it) and the
 # FWU agent stand-in on the port the web app gives the handsets: the first port of dapcfg.txt's [DAP] line plus 3;
 # its handsets are G355s running G355_v0150. It writes STATE_DIR/ini/pp_data.ini, the handset models, when there is
 # none. Logs (fastcgi, nginx, DDS, mail sink, FWU agent, the FWU service's Diag@Net log) go to STATE_DIR/log, the
 # web app's Diag@Net log "DECT Manager.log" to STATE_DIR/log/DAP Controller. Build first:
-#   dotnet build 001_FENVAVEL/FENVAVEL.csproj; dotnet build 004_CALTETIXFWUService/FWU.Service.csproj;
+#   dotnet build FENVAVEL/FENVAVEL.csproj; dotnet build CALTETIX.FWU.Service/FWU.Service.csproj;
 #   dotnet build stubs/FwuAgent/FwuAgent.csproj
 set -e
 here=$(cd "$(dirname "$0")" && pwd)
@@ -22,7 +22,7 @@ state=$(realpath -m "${2:?usage: site.sh start|stop STATE_DIR [DDS_SETTINGS]}")
 case "$1" in
 start)
     agent=$here/../stubs/FwuAgent/bin/Debug/net48/FwuAgent.exe
-    for built in "$here/site/bin/FENVAVEL.dll" "$here/../004_CALTETIXFWUService/bin/Debug/net48/FWU.Service.exe" "$agent"; do
+    for built in "$here/site/bin/FENVAVEL.dll" "$here/../CALTETIX.FWU.Service/bin/Debug/net48/FWU.Service.exe" "$agent"; do
         [ -f "$built" ] || { echo "site.sh: build first: $built is missing" >&2; exit 1; }
     done
     data=$state/SYS1
@@ -36,7 +36,7 @@ key.SetValue(\"DiagDir\", @\"$state/log\"); key.Close();"
         '[DAP]' '127.0.0.1 41000-41009 1' '[DAPPRF]' '127.0.0.1 41000' > "$data/dapcfg.txt"
     [ -f "$state/ini/pp_data.ini" ] || printf '%s\n' 'PP_1=415240,G355' 'PP_2=415241,G955' 'PP_3=415246,I755' \
         'PP_4=415245,M155' 'PP_5=415312,C124' > "$state/ini/pp_data.ini"
-    DIAGNET_LOG_DIR="$state/log" "$here/../004_CALTETIXFWUService/fwu-service.sh" "$state/fwu" > "$state/log/fwu-service.log" 2>&1
+    DIAGNET_LOG_DIR="$state/log" "$here/../CALTETIX.FWU.Service/fwu-service.sh" "$state/fwu" > "$state/log/fwu-service.log" 2>&1
     port=$(sed -n '/\[DAP\]/,$s/^[^ ]* \([0-9]*\)-.*/\1/p' "$data/dapcfg.txt" | head -n 1)
     mono "$agent" $((port + 3)) 228196395 G355_v0150 > "$state/log/fwu-agent.log" 2>&1 &
     echo $! > "$state/fwu-agent.pid"
