@@ -748,8 +748,9 @@ internal partial class Module1
   /// <summary>
   /// Follows the chain starting at cluster t. Every record whose field at +20 equals the current t
   /// is marked 4 (or 5 if already set), and the search restarts from index 0 at the record's next
-  /// link (+32). It stops when a record links to itself (+28 equals t, not 1023) or when a full
-  /// pass finds no match.
+  /// link (+32). It stops when a record links to itself (+28 equals t), when the chain reaches the
+  /// sentinel 1023 (no cluster), which no record is matched against, or when a full pass finds no
+  /// match.
   /// </summary>
   internal static unsafe void ResolveClusterChain(CCluster* p, int t)
   {
