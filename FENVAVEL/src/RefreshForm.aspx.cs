@@ -142,7 +142,7 @@ namespace FENVAVEL
                             }
                         }
                         // A zero timeout only polls the events and never blocks the request. The
-                        // return value 258 means none was signalled.
+                        // return value WaitHandle.WaitTimeout means none was signalled.
                         indexHandle = WaitHandle.WaitAny(objWaitHandle,0,false);
 
                         refresh = false;
@@ -151,7 +151,7 @@ namespace FENVAVEL
                         // left signalled. This can only end if WaitAny clears the event it
                         // reports, which is true for auto-reset events; a manual-reset event that
                         // is not relevant here would be returned again on each pass.
-                        while(refresh == false && indexHandle != 258 /*WAIT TIMEOUT*/)
+                        while(refresh == false && indexHandle != WaitHandle.WaitTimeout)
                         {
                             // DECT changes refresh every page type, whatever the PageType value
                             // is.
