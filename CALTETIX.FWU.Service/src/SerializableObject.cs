@@ -518,8 +518,8 @@ namespace CALTETIX.FWU.Service
 					}
 					else // Get method for converting to byte[]
 					{
-						// Only types with a matching BitConverter.GetBytes overload are written;
-						// sbyte has none and writes nothing.
+						// Only types with a matching BitConverter.GetBytes overload are written; byte
+						// and sbyte are handled above.
 						MethodInfo convertMethod = typeof(BitConverter).GetMethod("GetBytes", new Type[]{type});
 
 						// A byte converter method existed

@@ -752,7 +752,7 @@ namespace FENVAVEL
                     }
                 }
 
-                //If there are no overlap warnings the periods are saved in the session
+                //If the table is editable and there are no overlap warnings the periods are saved in the session
                 if (newUpdatePeriods.Count >= 0 && !txtErrorOverlap.Visible && activePeriods.Rows[RowFirstPeriod].Cells[ColumnMaximumUpdates].Controls.Count > 0)
                 {
                     updatePeriods = (UpdatePeriod[])newUpdatePeriods.ToArray(typeof(UpdatePeriod));

@@ -216,7 +216,7 @@ namespace FENVAVEL
         public int[] GetConfigurationParameters()
         {
             // The array is built in index order: 0 holds max updates, 1 retries, 2 retry interval,
-            // and 4 the automatic flag. The PariIndex slot stays 0.
+            // and 4 the automatic flag. The PariIndex slot stays 0 here.
             int[] configParams = new int[ConfigParamsArrayLength];
 
             lock (typeof(FwuTempData))
@@ -1429,9 +1429,9 @@ namespace FENVAVEL
         private bool HandsetMustBeUpdated(DectDataSet.SubscriptionRow sub, UpdateReason updateReason, string newFirmwareVersion)
         {
             bool updateHandset = false;
-            // A version of 0 is treated as unknown and never updated. Versions are compared as
-            // integers. For example, file version "160" updates a handset at 156. A handset
-            // already on the list is skipped.
+            // A version of 0 is treated as unknown and never updated. The file version's leading
+            // digits are compared as an integer. For example, file version "160" updates a handset
+            // at 156. A handset already on the list is skipped.
             int newVersion;
             if (sub.PPSWVersion > 0 &&
                 int.TryParse(System.Text.RegularExpressions.Regex.Match(newFirmwareVersion, @"^\d+").Value, out newVersion) &&
@@ -1552,8 +1552,8 @@ namespace FENVAVEL
                 if (configurationParameters != null &&
                     configurationParameters.Length == FwuManager.ConfigParamsArrayLength)
                 {
-                    // Sends the cached values back, which makes the service receive the current
-                    // static switch. The send result is ignored.
+                    // Sends the cached values back, with the cached pari in its slot, which makes the
+                    // service receive the current static switch. The send result is ignored.
                     lock (typeof(FwuTempData))
                     {
                         configurationParameters[PariIndex] = Convert.ToInt32(this.fwuCache.Configuration.pari);

@@ -424,7 +424,7 @@ namespace FENVAVEL
                 string fileArchiveName = Path.GetFileName(FileToReportPath);
                 FileInfo fInfo = new FileInfo(FileToReportPath);
                 // Only archives larger than MaxSize megabytes are encrypted and split; a MaxSize
-                // of 0 or an empty setting always sends the plain archive in one mail.
+                // of 0 or an empty or missing setting always sends the plain archive in one mail.
                 if ((fInfo.Length / (1024.0 * 1024.0)) > MaxSize && MaxSize > 0)
                 {
                     // Encrypt File

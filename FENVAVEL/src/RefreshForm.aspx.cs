@@ -88,8 +88,8 @@ namespace FENVAVEL
                 case System.Int32.MaxValue:
                     return;
                 default:
-                    // Array slots follow the index constants above; a slot stays null when its
-                    // manager is missing.
+                    // Array slots follow the index constants above; a slot is null while its manager
+                    // is missing and gets a never-signalled event before WaitAny below.
                     objWaitHandle = new System.Threading.WaitHandle[5];
                     if (m_RadioManagement != null)
                     {

@@ -472,7 +472,7 @@ namespace FENVAVEL
 				{
 					string ipui = GetIpui();
 					// Takes the hex form of the PARI without its first digit and cuts the IPUI at
-					// the first place that text occurs, then drops the first three characters; the
+					// the first place that text occurs in any case, then drops the first three characters; the
 					// rest becomes PrepNumber. If the PARI text is absent from the IPUI, IndexOf
 					// returns -1 and Substring throws.
 					string pari = GetDectSystem().GetPari().ToString("X");

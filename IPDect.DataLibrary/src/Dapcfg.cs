@@ -394,7 +394,7 @@ namespace IPDect.DataLibrary {
 								while(inputFile.GetLineInSection(unknownSections[sects], line, out data)) {
 									line++;
 									// Each stored entry has the form "section,line", and
-									// WriteUnknownSections splits it back on the comma.
+									// WriteUnknownSections splits it back at the first comma.
 									unknownData.Add(unknownSections[sects] + "," + data);
 								}
 							}
