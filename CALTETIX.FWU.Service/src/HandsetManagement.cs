@@ -387,22 +387,6 @@ namespace CALTETIX.FWU.Service
         #endregion
         #region Private Operations
 
-		/// <summary>
-		/// Maps the stored day number, where 0 is Monday and 6 is Sunday, onto DayOfWeek, where
-		/// Sunday is 0. Example: 0 becomes Monday (1), 5 becomes Saturday (6), 6 becomes Sunday
-		/// (0).
-		/// </summary>
-		private static DayOfWeek WeekDay(byte customDay)
-		{
-			switch (customDay)
-			{
-				case 6:
-					return DayOfWeek.Sunday;
-				default:
-					return (DayOfWeek) (++customDay);
-			}
-		}
-
 
 		private void AddResponseHandlers()
 		{
@@ -527,14 +511,16 @@ namespace CALTETIX.FWU.Service
 			// and it is enabled again on both exit paths.
 			checkUpdatesTimer.Enabled = false;
 			DateTime now = DateTime.Now;
+			// Today in the stored day numbering, where Monday is 0 and Sunday is 6 (DayOfWeek has
+			// Sunday as 0).
+			int today = ((int)now.DayOfWeek + 6) % 7;
 			foreach (UpdatePeriod updatePeriod in serviceManagement.UpdatePeriods)
 			{
 				// A period matches only when today lies between its start and end day and the
-				// current hour is in [startHour, endHour). Days are compared in the stored
-				// numbering, where Monday is 0 and Sunday is 6, so a period ending on Sunday
-				// covers every day from its start day.
-				if ((((((int)now.DayOfWeek + 6) % 7) >= updatePeriod.startDay) 
-					&& ((((int)now.DayOfWeek + 6) % 7) <= updatePeriod.endDay))
+				// current hour is in [startHour, endHour). A period ending on Sunday covers every
+				// day from its start day.
+				if (((today >= updatePeriod.startDay) 
+					&& (today <= updatePeriod.endDay))
 					&& ((now.Hour >= updatePeriod.startHour)
 					&& (now.Hour < updatePeriod.endHour)))
 				{
