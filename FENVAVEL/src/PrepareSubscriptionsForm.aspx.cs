@@ -222,13 +222,9 @@ namespace FENVAVEL
                 subscriptionManagement.SetPrepareMode(true);
                 dectManagement = (DectManagement)Session["DectManagement"];
                 rm = (System.Resources.ResourceManager)Session["ResourceManager"];
-                string[] userLanguages = Request.UserLanguages;
-                if (userLanguages != null && userLanguages.Length > 0)
-                {
-                    CultureInfo culture = CultureInfo.CreateSpecificCulture(userLanguages[0]);
-                    Thread.CurrentThread.CurrentCulture = culture;
-                    Thread.CurrentThread.CurrentUICulture = culture;
-                }
+                CultureInfo culture = Global.UserCulture(Request);
+                Thread.CurrentThread.CurrentCulture = culture;
+                Thread.CurrentThread.CurrentUICulture = culture;
                 dectDataSet = Data.Instance().GetDataSet();
                 subscriptionView.Table = dectDataSet.Subscription;
                 subscriptionView.Sort = (string)Session["SortPrepSubs"];
