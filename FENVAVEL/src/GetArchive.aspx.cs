@@ -36,17 +36,14 @@ namespace FENVAVEL
             {
                 chkSendEmail.Visible = false;
             }
-            // Set on every load, so a postback puts back the configured address over anything the
-            // user typed.
-            txtAddressEmailTo.Text = ConfigurationManager.AppSettings["archiveEmailTo"];
 			if (!IsPostBack)
 			{
+                // The configured address is the first suggestion; a postback keeps what the user typed.
+                txtAddressEmailTo.Text = ConfigurationManager.AppSettings["archiveEmailTo"];
                 // The shared lock keeps culture setup in step with other code that locks on the
                 // same type.
                 lock (typeof(FENVAVEL.Data))
                 {
-                    // Find the resource manager and use it
-                    m_rm = (ResourceManager)Session["ResourceManager"];
                     CultureInfo info = Global.UserCulture(Request);
                     System.Threading.Thread.CurrentThread.CurrentCulture = info;
                     System.Threading.Thread.CurrentThread.CurrentUICulture = info;
@@ -62,8 +59,8 @@ namespace FENVAVEL
                     rblOptions.Items[1].Enabled = !Request.QueryString[0].Equals("N", StringComparison.InvariantCultureIgnoreCase);
                 }
 			}
-			// Runs on postbacks too, and m_rm is only assigned on the first request, so a postback
-			// reaches here with m_rm null.
+			// Find the resource manager and use it, on postbacks too
+			m_rm = (ResourceManager)Session["ResourceManager"];
 			TranslateUI();
 		}
 

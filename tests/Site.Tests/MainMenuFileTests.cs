@@ -47,6 +47,10 @@ namespace Site.Tests
             browser.Get("GetArchive.aspx");
             Assert.Equal("Send by e-mail to", Regex.Match(browser.Html, "for=\"chkSendEmail\">([^<]*)<").Groups[1].Value);
             Assert.Contains("value=\"admin@dap-manager.test\"", browser.Html);
+            // Enter in the address box posts the dialog back: it keeps the address typed
+            browser.Post("", "chkSendEmail", "on", "txtAddressEmailTo", "other@dap-manager.test");
+            Assert.Contains("value=\"other@dap-manager.test\"", browser.Html);
+            Assert.Contains(">Send by e-mail to<", browser.Html);
 
             string zip = GetArchive("1");
             Assert.StartsWith("PK\u0003\u0004", zip);
