@@ -54,14 +54,16 @@ namespace LegacyDAP {
 		}
 
 		/// <summary>
-		/// The cluster borrows memory inside this building, so it must not be used after the
-		/// building is freed.
+		/// The cluster's own block is freed and it borrows memory inside this building, so it must
+		/// not be used after the building is freed.
 		/// </summary>
 		protected unsafe void SetCluster(MCluster cluster) {
+			Module1.DeleteBlock(cluster.m_Cluster);
 			cluster.m_Cluster = (CCluster*) ((byte*) m_Building + MasterClusterOffset);
 		}
 
 		protected unsafe void SetCompareCluster(MCluster cluster) {
+			Module1.DeleteBlock(cluster.m_Cluster);
 			cluster.m_Cluster = (CCluster*) ((byte*) m_Building + CompareClusterOffset);
 		}
 
