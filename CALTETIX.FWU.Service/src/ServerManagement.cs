@@ -29,7 +29,7 @@ namespace CALTETIX.FWU.Service
 			// replaces the older one.
 			protocolMessages	= Hashtable.Synchronized(new Hashtable());
 			diag				= Diag.Instance();
-            confirmedServiceCalls = new ArrayList();
+            confirmedServiceCalls = ArrayList.Synchronized(new ArrayList());
 
             // Delegate for the async's call
             timeoutEventProcessed = new AsyncCallback(OnTimeoutEventProcessed);
@@ -164,15 +164,18 @@ namespace CALTETIX.FWU.Service
         /// </summary>
         public void RemoveAllOutstandingMessages()
         {
-            // Enumerating the synchronized Hashtable is not itself locked, so a timeout removing
-            // an entry at the same time can make this loop throw.
-            foreach (DictionaryEntry d in protocolMessages)
+            // Enumerating the synchronized Hashtable is not itself locked: its SyncRoot keeps a
+            // timeout from removing an entry meanwhile.
+            lock (protocolMessages.SyncRoot)
             {
-                ProtocolMessage pm = (ProtocolMessage)d.Value;
-                pm.StopTimer();
-            }
+                foreach (DictionaryEntry d in protocolMessages)
+                {
+                    ProtocolMessage pm = (ProtocolMessage)d.Value;
+                    pm.StopTimer();
+                }
 
-            protocolMessages.Clear();
+                protocolMessages.Clear();
+            }
         }
 
 
