@@ -147,7 +147,13 @@ namespace DapSyncAnalyzer.Tests
             {
                 form.Show();
                 Program.Controls<Button>(form).Single(b => b.Text == "F&ind...").PerformClick();
-                Assert.Equal(0x11, Program.Controls<TreeViewDSA>(form).Single().SelectedNode.Tag);
+                TreeViewDSA tree = Program.Controls<TreeViewDSA>(form).Single();
+                Assert.Equal(0x11, tree.SelectedNode.Tag);
+
+                // the search by MAC or text walks the tree as it is drawn now
+                tree.GetNodeSearchList();
+                Program.Menu(form, "&View", "S&ynchronization").PerformClick();
+                Assert.Same(tree.RootNode, tree.GetNodeSearchList()[0]);
             }
         }
 

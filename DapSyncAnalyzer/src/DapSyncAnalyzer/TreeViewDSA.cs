@@ -66,6 +66,7 @@ namespace DapSyncAnalyzer
 				// wipeout the tree, keep the root
 				this.BeginUpdate();
 				this.Nodes.Clear();
+				NodeSearchList = null;
 				TreeNode tnRoot = this.Nodes.Add("Building");
 				ta[0] = tnRoot;
 				RootNode = ta[0];
@@ -292,8 +293,7 @@ namespace DapSyncAnalyzer
 
 		private void AddNodesToSearchList(TreeNode tn)
 		{
-			// The list is built once and then reused; it is rebuilt only when empty, so it can lag
-			// behind a redrawn tree.
+			// The list is built once for each drawn tree and then reused.
 			if (NodeSearchList == null || NodeSearchList.Count == 0)
 			{	NodeSearchList = new ArrayList();
 				AddNodesToList(tn, NodeSearchList);
