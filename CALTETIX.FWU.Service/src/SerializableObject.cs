@@ -606,8 +606,9 @@ namespace CALTETIX.FWU.Service
 			}
 			else if (type.IsArray)
 			{
-				// Data must begin with a length field to be able to create an instance with a defined size
-				object length = CustomDeserialization(stream, typeof(byte));
+				// Data must begin with a length field to be able to create an instance with a defined size;
+				// an array written without one takes the rest of the message
+				object length = SerializeArrayLength ? CustomDeserialization(stream, typeof(byte)) : (object)(int)(stream.Length - stream.Position);
 
 				// Null means the count's tag did not match, so the array stays null.
 				if (length != null)
