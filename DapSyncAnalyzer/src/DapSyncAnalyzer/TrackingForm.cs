@@ -939,6 +939,9 @@ namespace DapSyncAnalyzer
 				return null;
 			}
 
+			// the time span is this file's alone
+			startTimeStamp = stopTimeStamp = DateTime.MinValue;
+
 			// keep track of call nr.
 			Hashtable CallNr = new Hashtable();
 
