@@ -263,13 +263,10 @@ namespace IPDect.DataLibrary
         public bool ReadFile(string fullPath)
         {
             Diag.TraceProgramFlow(Path.GetFileName(fullPath));
+            this.Initialize();
 
             if (File.Exists(fullPath))
             {
-                // Previous data is cleared only when the file exists. For a missing path the old
-                // contents stay and the result depends on the old count.
-                this.Initialize();
-
                 using (StreamReader sr = new StreamReader(fullPath))
                 {
                     int cItem = 0;

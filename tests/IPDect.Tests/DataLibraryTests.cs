@@ -145,6 +145,8 @@ namespace IPDect.Tests
             BOAdm reread = new BOAdm();
             Assert.True(reread.ReadFile(path));
             Assert.Equal(0, boAdm.CompareTo(reread));
+            Assert.False(reread.ReadFile(path + ".missing"));
+            Assert.Empty(reread.SubnetName);
 
             File.WriteAllText(path, "10.0.1 255.255.255.0 001 0FF Branch\n");
             Assert.False(new BOAdm().ReadFile(path));
