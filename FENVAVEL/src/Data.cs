@@ -1092,10 +1092,12 @@ namespace FENVAVEL
                                             else if (line.IndexOf("GPS info", StringComparison.InvariantCultureIgnoreCase) != -1)
                                             {
                                                 // The frequency is the first space-separated word of
-                                                // the "GPS info" line. A non-numeric word throws
-                                                // FormatException, which the IOException retry loop
-                                                // does not catch.
-                                                this.gpsFrequency = Int32.Parse(line.Split(' ')[0], CultureInfo.InvariantCulture);
+                                                // the "GPS info" line; a non-numeric word leaves it at -1.
+                                                int frequency;
+                                                if (Int32.TryParse(line.Split(' ')[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out frequency))
+                                                {
+                                                    this.gpsFrequency = frequency;
+                                                }
                                             }
                                         }
                                     }
